@@ -1,0 +1,221 @@
+using System;
+using System.Text;
+using System.Xml.Serialization;
+using System.Windows.Forms;
+using System.IO;
+
+namespace etray_core
+{
+    /// <summary>
+    /// Writes one trace container as ETRAY_nnnnnn.csv in the trace folder; path is ignored. Trace
+    /// 42 becomes ETRAY_000042.csv.
+    /// </summary>
+    public class CSVSaver : ITraceContainerSaver
+    {
+        public void save(ITraceContainer tcInterface, int traceID, string path)
+        {
+            saveTraceContainerAsCSV(tcInterface, traceID);
+        }
+
+        protected void saveTraceContainerAsCSV(ITraceContainer tc, int traceId)
+        {
+            Settings s = SettingsSingleton.getInstance();
+            // An existing file with the same ID is overwritten, because the writer is opened with
+            // append false.
+            string fileNameie = Path.Combine(s.TracePath, string.Format("ETRAY_{0:000000}.csv", traceId));
+
+            // Returns without creating a file when the TDR, fault and raw traces are all null or
+            // empty.
+            if (FaultTraceIsNullOrEmpty(tc) && TDRTraceIsNullOrEmpty(tc) && RawFaultTraceListIsNullOrEmpty(tc))
+            {
+                return;
+            }
+
+            StringBuilder sb = new StringBuilder();
+            using (TextWriter eventTrace = new StreamWriter(fileNameie, false))
+            {
+                // Header columns go in the same order the sample builders append values: TDR,
+                // fault, raw traces, Comp1, Comp2. Every cell ends in a comma.
+                if (!TDRTraceIsNullOrEmpty(tc))
+                {
+                    sb.Append(buildTDRTraceCSVHeader(tc));
+                }
+                if (!FaultTraceIsNullOrEmpty(tc))
+                {
+                    sb.Append(buildFaultTraceCSVHeader(tc));
+                }
+                if (!RawFaultTraceListIsNullOrEmpty(tc))
+                {
+                    sb.Append(buildRawFaultTraceListCSVHeader(tc));
+                }
+                if (!OptimalFaultTraceIsNullOrEmpty(tc))
+                {
+                    sb.Append(buildOptimalFaultTraceCSVHeader());
+                }
+                if (!SecondaryFaultTraceIsNullOrEmpty(tc))
+                {
+                    sb.Append(buildSecondaryFaultTraceCSVHeader());
+                }
+                // End the row with a <NEWLINE>
+                sb.AppendLine("");
+
+                int numSamples = 0;
+                int sampleIndex = 0;
+                eventTrace.Write(sb.ToString());
+                eventTrace.Flush();
+                // The row count comes from the first present trace in the order TDR, fault, raw.
+                // Every other trace must have at least that many samples, or indexing throws.
+                if (!TDRTraceIsNullOrEmpty(tc))
+                {
+                    numSamples = tc.PrimaryWellTrace.Count;
+                }
+                else if (!FaultTraceIsNullOrEmpty(tc))
+                {
+                    numSamples = tc.FaultTrace.Count;
+                }
+                else
+                {
+                    // Reached only when the raw list has entries, because of the early return
+                    // above.
+                    numSamples = tc.RawFaultTraceList[0].Count;
+                }
+                sb = new StringBuilder();
+                for (sampleIndex = 0; sampleIndex < numSamples; sampleIndex++)
+                {
+                    // Sample builders check only for null, not empty, so an empty non-null trace
+                    // with no header still gets indexed here.
+                    sb.Append(buildTDRTraceSample(tc, sampleIndex));
+                    sb.Append(buildFaultTraceSample(tc, sampleIndex));
+                    sb.Append(buildRawFaultTraceListSample(tc, sampleIndex));
+                    // Comp1 and Comp2 values are written whenever the trace is not null, which
+                    // matches the headers only when they are also not empty.
+                    sb.Append(buildTraceListSample(tc.OptimalFaultTrace, sampleIndex));
+                    sb.Append(buildTraceListSample(tc.SecondaryFaultTrace, sampleIndex));
+                    // End the row with a <NEWLINE>
+                    sb.AppendLine("");
+                }
+                eventTrace.Write(sb.ToString());
+                eventTrace.Flush();
+                eventTrace.Close();                
+            } // using
+        }
+
+        protected bool OptimalFaultTraceIsNullOrEmpty(ITraceContainer tc)
+        {
+            return tc.OptimalFaultTrace == null || tc.OptimalFaultTrace.Count == 0;
+        }
+
+        protected bool SecondaryFaultTraceIsNullOrEmpty(ITraceContainer tc)
+        {
+            return tc.SecondaryFaultTrace == null || tc.SecondaryFaultTrace.Count == 0;
+        }
+
+        protected bool RawFaultTraceListIsNullOrEmpty(ITraceContainer tc)
+        {
+            return tc.RawFaultTraceList == null || tc.RawFaultTraceList.Count == 0;
+        }
+
+        protected bool TDRTraceIsNullOrEmpty(ITraceContainer tc)
+        {
+            return tc.PrimaryWellTrace == null || tc.PrimaryWellTrace.Count == 0;
+        }
+
+        protected bool FaultTraceIsNullOrEmpty(ITraceContainer tc)
+        {
+            return tc.FaultTrace == null || tc.FaultTrace.Count == 0;
+        }
+
+        protected string buildTDRTraceCSVHeader(ITraceContainer tc)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("TdrTrace,");
+            return sb.ToString();
+        }
+
+        protected string buildOptimalFaultTraceCSVHeader()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("Comp1,");
+            return sb.ToString();
+        }
+
+        protected string buildSecondaryFaultTraceCSVHeader()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("Comp2,");
+            return sb.ToString();
+        }
+
+        protected string buildOldCompoundFaultTraceCSVHeader()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("OldCompoundFaultTrace,");
+            return sb.ToString();
+        }
+
+        protected string buildRawFaultTraceListCSVHeader(ITraceContainer tc)
+        {
+            StringBuilder sb = new StringBuilder();
+            int i = 0;
+            for(i = 0; i < tc.RawFaultTraceList.Count; i++)
+            {
+                // Raw columns are numbered from 1; three traces give "Raw fault trc 1 of 3," up to
+                // "Raw fault trc 3 of 3,".
+                sb.Append(string.Format("Raw fault trc {0} of {1},", i + 1, tc.RawFaultTraceList.Count));
+            }
+            return sb.ToString();
+        }
+
+        protected string buildFaultTraceCSVHeader(ITraceContainer tc)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (tc.FaultTrace != null)
+            {
+                sb.Append("FaultTrace,");
+            }
+            return sb.ToString();
+        }
+
+        protected string buildTDRTraceSample(ITraceContainer tcInterface, int sampleIndex)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (tcInterface.PrimaryWellTrace != null)
+            {
+                sb.Append(tcInterface.PrimaryWellTrace.TraceBuffer[sampleIndex] + ",");
+            }
+            return sb.ToString();
+        }
+
+        protected string buildFaultTraceSample(ITraceContainer tcInterface, int sampleIndex)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (tcInterface.FaultTrace != null)
+            {
+                sb.Append(tcInterface.FaultTrace.TraceBuffer[sampleIndex] + ",");
+            }
+            return sb.ToString();
+        }
+
+        protected string buildRawFaultTraceListSample(ITraceContainer tcInterface, int sampleIndex)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (tcInterface.RawFaultTraceList != null)
+            {
+                for (int i = 0; i < tcInterface.RawFaultTraceList.Count; i++)
+                {
+                    sb.Append(tcInterface.RawFaultTraceList[i].TraceBuffer[sampleIndex] + ",");
+                }
+            }
+            return sb.ToString();
+        }
+        protected string buildTraceListSample(Util.TraceData td, int sampleIndex)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (td != null)
+            {
+                sb.Append(td.TraceBuffer[sampleIndex] + ",");
+            }
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using etray_core.Hardware;
+
+namespace etray_core
+{
+    /// <summary>
+    /// Fixed step of 1.0 kV per voltage increment.
+    /// </summary>
+    public class CaplessSTStepVoltageStrategy : IStepVoltageStrategy
+    {
+
+        public double getStepVoltageIncrementKV(){
+            return 1.0;
+        }
+
+    }
+}

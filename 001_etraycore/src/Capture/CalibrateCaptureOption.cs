@@ -1,0 +1,17 @@
+namespace etray_core.Capture
+{
+    /// <summary>
+    /// Capture option that only forwards to the visitor's overload for this type.
+    /// </summary>
+    public class CalibrateCaptureOption : ICaptureOption
+    {
+        #region ICaptureOption Members
+
+        public void acceptCaptureOptionVisitor(ICaptureOptionVisitor visitor)
+        {
+            visitor.visit(this);
+        }
+
+        #endregion
+    }
+}

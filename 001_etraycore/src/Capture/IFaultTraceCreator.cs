@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Util;
+
+namespace etray_core.Capture
+{
+    public interface IFaultTraceCreator
+    {
+        /// <summary>
+        /// Builds a single fault trace from the raw captures.
+        /// </summary>
+        TraceData CreateFaultTrace(List<TraceData> rawFaultTraceList);
+    }
+}

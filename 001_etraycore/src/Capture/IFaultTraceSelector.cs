@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Util;
+
+namespace etray_core.Capture
+{
+    public interface IFaultTraceSelector
+    {
+        /// <summary>
+        /// Chooses or builds the best fault trace, using the TDR trace as reference.
+        /// </summary>
+        TraceData generateOptimalFaultTrace(List<TraceData> faultTraceList, TraceData tdrTrace);
+    }
+}

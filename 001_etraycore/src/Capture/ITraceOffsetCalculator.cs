@@ -1,0 +1,12 @@
+using Util;
+
+namespace etray_core.Capture
+{
+    /// <summary>
+    /// Computes an integer offset from an echo trace.
+    /// </summary>
+    public interface ITraceOffsetCalculator
+    {
+        int calculateOffset(TraceData tdrTraceData);
+    }
+}

@@ -1,0 +1,7 @@
+namespace etray_core
+{
+    public class GenericLogging :SystemLogging
+    {
+        public GenericLogging() { }
+    }
+}

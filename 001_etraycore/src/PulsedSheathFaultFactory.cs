@@ -1,0 +1,10 @@
+namespace etray_core
+{
+    public class PulsedSheathFaultFactory
+    {
+        public static PulsedSheathFaultSettings createSettings()
+        {
+            return new DefaultPulsedSheathFaultSettings();
+        }
+    }
+}

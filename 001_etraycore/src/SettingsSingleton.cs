@@ -1,0 +1,51 @@
+namespace etray_core
+{
+    /// <summary>
+    /// Holds one process-wide Settings, loaded on first use and replaceable through setInstance or
+    /// makeNull.
+    /// </summary>
+    public class SettingsSingleton
+    {
+        private Settings _settings;
+        public SettingsSingleton(Settings settings)
+        {
+            _settings = settings;
+        }
+        private static readonly object m_Lock = new object();
+        private static Settings m_Instance;
+        /// <summary>
+        /// After makeNull, the next getInstance builds a fresh Settings and loads it again.
+        /// </summary>
+        public static void makeNull()
+        {
+            lock (m_Lock)
+            {
+                m_Instance = null;
+            }
+        }
+        public static Settings getInstance()
+        {
+            // Double-checked locking means the load runs once even when threads race on first
+            // access.
+            if (m_Instance == null)
+            {
+                lock (m_Lock)
+                {
+                    if (m_Instance == null)
+                    {
+                        m_Instance = new Settings();
+                        m_Instance.load();
+                    }
+                }
+            }
+            return m_Instance;
+        }
+        public static void setInstance(Settings s)
+        {
+            lock (m_Lock)
+            {
+                m_Instance = s;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace etray_core.Testing.DutyCycle
+{
+    public class NullDutyCycleController : AbstractDutyCycleController
+    {
+        public NullDutyCycleController()
+        {
+        }
+    }
+}

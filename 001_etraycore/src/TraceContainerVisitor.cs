@@ -1,0 +1,12 @@
+using Util;
+
+namespace etray_core
+{
+    /// <summary>
+    /// Visitor for work done on a whole TraceContainer.
+    /// </summary>
+    public interface TraceContainerVisitor
+    {
+        void visit(TraceContainer tc);
+    }
+}
