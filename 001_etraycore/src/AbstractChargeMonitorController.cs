@@ -10,6 +10,10 @@ namespace etray_core
         void handle_startTest();
         void handle_charging();
         void handle_chargingComplete();
+        void handle_minTimeoutAbort();
+        void handle_maxTimeoutAbort();
+        void handle_systemAbort();
+        void handle_noBreakdownAbort();
     }
 
     public interface IChargeTimerExpired

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using etray_core.Capture;
-using etray_core.Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using etray_core.Util;
+using static etray_core.Util;
 using etray_core.Capture;
 
 namespace etray_core

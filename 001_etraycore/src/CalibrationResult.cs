@@ -1,5 +1,5 @@
 using System;
-using Const;
+using static etray_core.Const;
 using etray_analyze;
 
 namespace etray_core

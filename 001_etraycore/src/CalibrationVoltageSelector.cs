@@ -1,5 +1,5 @@
 using System;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {
@@ -82,7 +82,7 @@ namespace etray_core
         protected virtual bool slowClickTimeoutExceedsMSec(int millisecondsElapsed,
                                                            int millisecondsTimeout)
         {
-            return Util.Util.lastEnvironmentTicksOlderThan(millisecondsElapsed, millisecondsTimeout);
+            return Util.lastEnvironmentTicksOlderThan(millisecondsElapsed, millisecondsTimeout);
         }
 
     }

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Util;
+using static etray_core.Util;
 using System.Diagnostics;
 
 namespace etray_core

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using etray_analyze;
 using etray_core.Screens;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

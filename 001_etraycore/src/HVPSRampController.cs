@@ -1,5 +1,5 @@
 using System;
-using Const;
+using static etray_core.Const;
 
 namespace etray_core
 {

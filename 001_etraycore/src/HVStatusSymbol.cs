@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using Const;
+using static etray_core.Const;
 using System.Drawing;
 
 namespace etray_core

@@ -1,4 +1,4 @@
-using Util;
+using static etray_core.Util;
 using Microsoft.Win32;
 using System.Security.AccessControl;
 

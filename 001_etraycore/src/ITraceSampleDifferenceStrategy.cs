@@ -1,4 +1,4 @@
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

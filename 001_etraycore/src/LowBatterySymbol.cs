@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Const;
+using static etray_core.Const;
 
 namespace etray_core
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using IOBoard;
+using static etray_core.IOBoard;
 
 
 namespace etray_core

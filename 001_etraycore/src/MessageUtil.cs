@@ -1,5 +1,5 @@
-using IOBoard;
-using Settings;
+using static etray_core.IOBoard;
+using static etray_core.Settings;
 
 namespace etray_core
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Util;
+using static etray_core.Util;
 using etray_core.Capture;
 
 namespace etray_core

@@ -4,7 +4,7 @@ namespace etray_core {
     using System.Linq;
 
     using etray_core.Capture;
-    using Util;
+    using static etray_core.Util;
 
     public class MultishotGroupedTraceSelector: IFaultTraceSelector {
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

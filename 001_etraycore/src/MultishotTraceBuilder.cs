@@ -3,8 +3,8 @@ namespace etray_core {
     using System.Collections.Generic;
 
     using etray_core.Capture;
-    using Util;
-    using IOBoard;
+    using static etray_core.Util;
+    using static etray_core.IOBoard;
 
     /// <summary>
     /// Clients are supposed to add TraceDataListener instances.

@@ -4,10 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Runtime.CompilerServices;
-using etray_core.Const;
-using etray_core.JSON;
-using etray_core.Settings;
-using etray_core.Util;
+using static etray_core.Const;
+using static etray_core.Settings;
+using static etray_core.Util;
 
 namespace etray_core
 {

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
-using Const;
+using static etray_core.Const;
 
 namespace etray_core
 {

@@ -1,4 +1,4 @@
-using Const;
+using static etray_core.Const;
 
 namespace etray_core
 {

@@ -1,4 +1,4 @@
-using Const;
+using static etray_core.Const;
 using etray_analyze;
 
 namespace etray_core

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using etray_core.Logging;
 using SignalUtils;
 using static etray_core.Const;
 using Timer = System.Windows.Forms.Timer;

@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 
 using System.Windows.Forms;
-using Etray;
 using etray_analyze;
-using etray_core.gui.core;
 
 namespace etray_core {
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

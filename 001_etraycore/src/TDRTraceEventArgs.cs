@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using IOBoard;
+using static etray_core.IOBoard;
 
 namespace etray_core
 {

@@ -1,6 +1,5 @@
 using System;
 using etray_core;
-using Analysis;
 using etray_core.Capture;
 
 namespace etray_core

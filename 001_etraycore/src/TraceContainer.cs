@@ -1,8 +1,8 @@
 using System;
 using etray_core.Capture;
 using System.Collections.Generic;
-using etray_core.Util;
-using etray_core.Const;
+using static etray_core.Util;
+using static etray_core.Const;
 
 namespace etray_core
 {

@@ -1,4 +1,4 @@
-using Analyze;
+using static etray_core.Analyze;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using etray_core;
 using System;
-using Util;
+using static etray_core.Util;
 ///<summary>Namensraum core!!!!</summary>
 namespace etray_core
 {

@@ -1,5 +1,5 @@
 using System.IO;
-using Util;
+using static etray_core.Util;
 namespace etray_core
 {
     public class TraceInfoAdapter

@@ -1,5 +1,5 @@
 using System;
-using IOBoard;
+using static etray_core.IOBoard;
 using System.Drawing;
 
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Diagnostics;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

@@ -1,6 +1,6 @@
 using System;
 
-using Util;
+using static etray_core.Util;
 
 namespace etray_core
 {

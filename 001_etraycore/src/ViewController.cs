@@ -73,6 +73,7 @@ namespace etray_core {
       etrayScreen.getNavigationPanel().upClick +=new EventHandler<EventArgs>(this.upClickEvent);
       etrayScreen.getNavigationPanel().downClick +=new EventHandler<EventArgs>(this.downClickEvent);
       etrayScreen.getNavigationPanel().okClick +=new EventHandler<EventArgs>(this.okClickEvent);
+      etrayScreen.userKeyEvent += new EventHandler<KeyEventArgs>(this.userEvent);
       ScreenKeyValueMap scrStatePersistence;
       scrStatePersistence = new ScreenKeyValueMap();
       scrStatePersistence.Add(MainScreen.KEY_CHECK_FOHM, true);

@@ -1,4 +1,4 @@
-using etray_core.Settings;
+using static etray_core.Settings;
 
 namespace etray_core.Capture
 {

@@ -2,7 +2,7 @@ namespace etray_core.Capture {
 
     using System.Collections.Generic;
 
-    using Util;
+    using static etray_core.Util;
 
     public class FaultTraceCreator : IFaultTraceCreator {
 

@@ -1,4 +1,3 @@
-using Backend;
 
 namespace etray_core.Capture
 {

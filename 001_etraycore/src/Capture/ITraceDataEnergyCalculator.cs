@@ -1,5 +1,5 @@
 using etray_core.Capture;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core.Capture
 {

@@ -1,11 +1,8 @@
 using System;
 using etray_core;
-using Const;
-using Const.Languages;
+using static etray_core.Const;
 using RS = Const.Languages.Resources;
 using etray_core.gui.screen;
-using etray_core.Animation;
-using etray_core.Controls.Options;
 using System.Drawing.Drawing2D;
 using MonitorInterface;
 using etray_analyze;

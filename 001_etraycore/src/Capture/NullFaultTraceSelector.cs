@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core.Capture
 {

@@ -1,4 +1,4 @@
-using IOBoard;
+using static etray_core.IOBoard;
 namespace etray_core.Capture
 {
     public class TraceDataFactory

@@ -6,12 +6,11 @@ using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-using etray_core.DataAccess.etrayObj;
 using etray_core.gui.screen;
 
 using structSendData = System.UInt64;
 using etray_core.gui;
-using etray_core.Util;
+using static etray_core.Util;
 
 namespace etray_core.MeasuringMethods
 {
@@ -924,7 +923,7 @@ namespace etray_core.MeasuringMethods
 
                     if (tp.ZoomInPossible)
                     {
-                        double[] zoomValues = Util.Util.getZoomValues();
+                        double[] zoomValues = Util.getZoomValues();
                         tp.setZoomFactorWithoutChangeEvent(zoomValues[zoomValues.Length - 1]);
 
                         tp.ViewPos.Start = tp.ConvertTimeInBufIdx(tp.CableEndPos -
@@ -973,7 +972,7 @@ namespace etray_core.MeasuringMethods
             {
                 if (tp.ZoomOutPossible)
                 {
-                    tp.setZoomFactorWithoutChangeEvent(Util.Util.getPrevZoomValue(tp.ZoomFactor));
+                    tp.setZoomFactorWithoutChangeEvent(Util.getPrevZoomValue(tp.ZoomFactor));
                 }
 
                 tp.TraceBufferUpdated();
@@ -1025,7 +1024,7 @@ namespace etray_core.MeasuringMethods
             {
                 if (tp.ZoomInPossible)
                 {
-                    tp.setZoomFactorWithoutChangeEvent(Util.Util.getNextZoomValue(tp.ZoomFactor));
+                    tp.setZoomFactorWithoutChangeEvent(Util.getNextZoomValue(tp.ZoomFactor));
                 }
 
                 tp.TraceBufferUpdated();

@@ -2,11 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using EtraceAnalyzer.Types;
-using EtraceAnalyzer.Trace;
 
 using CanInterface;
-using EtraceAnalyzer;
 
 using etray_core.gui.screen;
 

@@ -1,9 +1,6 @@
 using etray_analyze;
 using etray_core.gui;
-using etray_core.gui.control;
 using etray_core.gui.screen;
-using etray_core.gui.screen.popup;
-using etray_core.measure;
 using System;
 using System.Drawing;
 using System.Threading;

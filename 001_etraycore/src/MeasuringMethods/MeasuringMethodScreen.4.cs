@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using etray_core.Capture;
-using etray_core.Dialogs;
 using etray_analyze;
 namespace etray_core.MeasuringMethods
 {

@@ -11,11 +11,7 @@ using Translator = etray_core.Language.Translator;
 using Calibration = etray_core.Calibration;
 using Capture = etray_core.Capture;
 using Const = etray_core.Const.Constants;
-using etray_core.Utility;
 using etray_core.Capture;
-using etray_core.Components;
-using etray_core.Language;
-using etray_core.Service;
 using etray_core.Screens;
 using etray_analyze;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using etray_core.Capture;
-using etray_core.Term;
 using etray_analyze;
 
 namespace etray_core.MeasuringMethods

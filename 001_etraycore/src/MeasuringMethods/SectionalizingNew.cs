@@ -1,7 +1,5 @@
 using etray_analyze;
 using etray_core.gui;
-using etray_core.gui.control;
-using etray_core.measure;
 using System;
 using System.Drawing;
 

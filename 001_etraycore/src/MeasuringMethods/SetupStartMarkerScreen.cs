@@ -2,14 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using etray_core.Base;
 using etray_analyze;
-using etray_core.Util;
-using etray_core.MessageSwitch;
-using etray_core.Undo;
+using static etray_core.Util;
 using etray_core.MeasuringMethods;
-using etray_core.Util.Lang;
-using etray_core.Config;
 using etray_core.Capture;
 
 namespace etray_core.MeasuringMethods
@@ -395,7 +390,7 @@ namespace etray_core.MeasuringMethods
                     CaptionLabel.Text = txtCaptionCursorOne(((stateEngine.CurrentState as CursorFunctionState).CurRes));
                     if (tp.ZoomInPossible)
                     {
-                        var zoomValues = Util.Util.getZoomValues();
+                        var zoomValues = Util.getZoomValues();
                         // The last entry of the zoom table is used as the strongest zoom.
                         tp.setZoomFactorWithoutChangeEvent(zoomValues[zoomValues.Length - 1]);
                     }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using etray_core.StateMachines.ItrFSM;
 
 namespace etray_core.MeasuringMethods
 {

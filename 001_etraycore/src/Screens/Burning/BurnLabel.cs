@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using etray_core.Settings;
+using static etray_core.Settings;
 
 namespace etray_core.Screens.Burning
 {

@@ -1,9 +1,7 @@
-using Const;
-using etray_core.gui.label;
+using static etray_core.Const;
 using System.Drawing;
-using etray_core.gui.panel;
 using etray_core.gui.screen;
-using Util;
+using static etray_core.Util;
 
 namespace etray_core.Screens.SheathPinpointing
 {

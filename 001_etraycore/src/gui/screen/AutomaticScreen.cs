@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using Const;
+using static etray_core.Const;
 using MonitorInterface;
 using etray_analyze;
 using etray_core.MeasuringMethods;

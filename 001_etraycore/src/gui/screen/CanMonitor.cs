@@ -6,8 +6,8 @@ using System.Diagnostics;
 
 namespace etray_core.gui.screen
 {
-    using Const;
-    using IOBoard;
+    using static etray_core.Const;
+    using static etray_core.IOBoard;
 
 
     /// <summary>

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using Util;
-using etray_measurement;
-using etrayCore;
+using static etray_core.Util;
 using Util.Charging;
-using etrayCommonTypes;
 
 namespace etray_core.gui.screen
 {
@@ -296,18 +293,18 @@ namespace etray_core.gui.screen
             // units. Small adjust mirrors it on the right. Cancel and OK share the start button's
             // centre spot, so only one of these three may be visible at a time.
             this.smallCancelLabel.Location = new Point(
-                        getSettings().DisplaySize.Width/2 - this.startLabel.Size.Width/2 - Util.Util.scaledWidth(10)- this.smallCancelLabel.Size.Width,
-                        getSettings().DisplaySize.Height - Util.Util.scaledHeight(50) - this.smallCancelLabel.Size.Height);
+                        getSettings().DisplaySize.Width/2 - this.startLabel.Size.Width/2 - Util.scaledWidth(10)- this.smallCancelLabel.Size.Width,
+                        getSettings().DisplaySize.Height - Util.scaledHeight(50) - this.smallCancelLabel.Size.Height);
 
             this.smallAdjustedLabel.Visible = false;
             this.smallAdjustedLabel.Location = new Point(
-                getSettings().DisplaySize.Width/2 + this.startLabel.Size.Width/2 +  Util.Util.scaledWidth(10), 
-                getSettings().DisplaySize.Height - Util.Util.scaledHeight(50) - this.smallAdjustedLabel.Size.Height);
+                getSettings().DisplaySize.Width/2 + this.startLabel.Size.Width/2 +  Util.scaledWidth(10), 
+                getSettings().DisplaySize.Height - Util.scaledHeight(50) - this.smallAdjustedLabel.Size.Height);
 
             this.startLabel.Visible = false;
             this.startLabel.Location = new Point(
                 getSettings().DisplaySize.Width / 2 - startLabel.Size.Width/2,
-                getSettings().DisplaySize.Height - Util.Util.scaledHeight(50) - this.startLabel.Size.Height);
+                getSettings().DisplaySize.Height - Util.scaledHeight(50) - this.startLabel.Size.Height);
             
             this.startLabel.Visible = false;
 
@@ -374,7 +371,7 @@ case Const.UnitType.UN_SmartThump_V2:
 
             // SELECTEDVOLTAGE must be present and boxed as a double. The cast throws otherwise.
             referenceVoltage = (double)values.Value(HipotSelectVoltageScreen.SELECTEDVOLTAGE);
-            expectedSecondsUntilShot = Util.Util.getMinimumThumpTime(referenceVoltage);
+            expectedSecondsUntilShot = Util.getMinimumThumpTime(referenceVoltage);
 
             this.vm = new VoltageMeter();
             this.vm.MaxKv = referenceVoltage;
@@ -391,7 +388,7 @@ case Const.UnitType.UN_SmartThump_V2:
             // jump as the value changes.
             this.tlActualVoltage.Size = this.tlActualVoltage.GetPreferedSize(String.Format("{0:00.0}{1}", 10, Screen.getMessage("Format.kV")));
             this.tlActualVoltage.Alignment = StringAlignment.Center;
-            this.tlActualVoltage.Location = new Point(getSettings().DisplaySize.Width / 2 - this.tlActualVoltage.Size.Width / 2, Util.Util.scaledHeight(260));
+            this.tlActualVoltage.Location = new Point(getSettings().DisplaySize.Width / 2 - this.tlActualVoltage.Size.Width / 2, Util.scaledHeight(260));
             this.tlActualVoltage.Visible = false;
             this.tlActualVoltage.Text = String.Format("{0:0.0}{1}", 0, Screen.getMessage("Format.kV"));
 
@@ -401,7 +398,7 @@ case Const.UnitType.UN_SmartThump_V2:
             this.tlCurrent.Alignment = StringAlignment.Near;
             this.tlCurrent.Text = String.Format("{0:0.00}{1}", 0, Screen.getMessage("Format.mA"));
             this.tlCurrent.Visible = false;
-            this.tlCurrent.Location = new Point(Util.Util.scaledWidth(60), Util.Util.scaledHeight(260));
+            this.tlCurrent.Location = new Point(Util.scaledWidth(60), Util.scaledHeight(260));
 
             this.tlEnergy = new TextLabel();
             this.tlEnergy.Font = getSettings().getSmallFont;
@@ -409,14 +406,14 @@ case Const.UnitType.UN_SmartThump_V2:
             this.tlEnergy.Size = this.tlActualVoltage.GetPreferedSize("########");
             this.tlEnergy.Alignment = StringAlignment.Far;
             this.tlEnergy.Visible = false;
-            this.tlEnergy.Location = new Point(getSettings().DisplaySize.Width - tlEnergy.Size.Width - Util.Util.scaledWidth(60), Util.Util.scaledHeight(260));
+            this.tlEnergy.Location = new Point(getSettings().DisplaySize.Width - tlEnergy.Size.Width - Util.scaledWidth(60), Util.scaledHeight(260));
 
             this.tlVMInformation = new FlashingLabel();
             this.tlVMInformation.Font = getSettings().getSmallFont;
             this.tlVMInformation.SolidBrush = new SolidBrush(Color.Red);
             this.tlVMInformation.Alignment = StringAlignment.Center;
             this.tlVMInformation.Size = new Size(getSettings().DisplaySize.Width, this.tlVMInformation.GetPreferedSize().Height);
-            this.tlVMInformation.Location = new Point(0, Util.Util.scaledHeight(260));
+            this.tlVMInformation.Location = new Point(0, Util.scaledHeight(260));
             this.tlVMInformation.Visible = false;
 
             this.etrayScreen.Controls.Add(this.vm);
@@ -533,7 +530,7 @@ case Const.UnitType.UN_SmartThump_V2:
             
             // Safety trips are acted on only in statesHVON. In the setup states the trip is picked
             // up through HVState in process().
-            if (Util.Util.contains(this.statesHVON, (int)state) && signal.SignalTyp == Const.Signal.SI_SAFETY_CIRCUIT
+            if (Util.contains(this.statesHVON, (int)state) && signal.SignalTyp == Const.Signal.SI_SAFETY_CIRCUIT
                         && ((IOBoard.SafetyCircit)signal).Safety != Const.Security.SC_NONE)
             {
                 this.chargingAbortedBy = ((IOBoard.SafetyCircit)signal).Safety;
@@ -605,7 +602,7 @@ case Const.UnitType.UN_SmartThump_V2:
                     default: { break; }
                 }
             }
-            else if (Util.Util.contains(statesHVON, (int)state))
+            else if (Util.contains(statesHVON, (int)state))
             {
                 switch (this.navigation[Navigation.CANCEL_SMALLADJUST].Current)
                 {
@@ -683,7 +680,7 @@ case Const.UnitType.UN_SmartThump_V2:
             if (this.hw.LVInfo.BattVoltage < SettingsSingleton.getInstance().UnitSettings.MinBattLevelForHV)
             {
                 
-               if(Util.Util.UnitDecoder.isSmartThump16() || Util.Util.UnitDecoder.isSmartThump25() || Util.Util.UnitDecoder.isSmartThump16_20V2())
+               if(Util.UnitDecoder.isSmartThump16() || Util.UnitDecoder.isSmartThump25() || Util.UnitDecoder.isSmartThump16_20V2())
                {
                    _sm.EventOccurred(HVCapabilityEvent.BatteryLow);
                    return;
@@ -738,7 +735,7 @@ case Const.UnitType.UN_SmartThump_V2:
                             Const.Action act = cmd == Const.CAN_CMD.CM_SwitchToARM ? Const.Action.AC_SwitchingToARM : Const.Action.AC_SwitchingToDirect;
 
                             hw.Connector.sendMessage(new CanMessage(cmd));
-                            this.InformationLabel.Text = Util.Util.getSwitchingToMsg(act);
+                            this.InformationLabel.Text = Util.getSwitchingToMsg(act);
                             this.changeState(State.INIT_ARMPOS);
                         }
                         else
@@ -748,7 +745,7 @@ case Const.UnitType.UN_SmartThump_V2:
                     }
                     else
                     {
-                        this.InformationLabel.Text = Util.Util.getSwitchingToMsg(hw.State.Action);
+                        this.InformationLabel.Text = Util.getSwitchingToMsg(hw.State.Action);
                     }
                 }
                 else if (this.state == State.INIT_ARMPOS)
@@ -756,7 +753,7 @@ case Const.UnitType.UN_SmartThump_V2:
                     Const.CAN_CMD cmd = this.getArmDirectPos() == 2 ? Const.CAN_CMD.CM_SwitchToDirect : Const.CAN_CMD.CM_SwitchToARM;
                     Const.Action act = cmd == Const.CAN_CMD.CM_SwitchToARM ? Const.Action.AC_SwitchingToARM : Const.Action.AC_SwitchingToDirect;
 
-                    this.InformationLabel.Text = Util.Util.getSwitchingToMsg(act);
+                    this.InformationLabel.Text = Util.getSwitchingToMsg(act);
 
                     if ((this.hw.Flags & this.getArmDirectPos()) == this.getArmDirectPos()
                         && (this.hw.State.Action == Const.Action.AC_Waiting || this.hw.State.Action == Const.Action.AC_WaitingForNominal))
@@ -767,7 +764,7 @@ case Const.UnitType.UN_SmartThump_V2:
                 else if (this.state == State.INIT_ARMPOS_POST)
                 {
                     bool controlSerial = getSettings().UnitSettings.HasSwitchSerialParallel
-                                        || Util.Util.UnitDecoder.isMThump5_SingleStage();  
+                                        || Util.UnitDecoder.isMThump5_SingleStage();  
                     int reqSwitchStatus = RequiredSwitchPosition.CapSwitch(referenceVoltage);
                     // The serial/parallel step runs only on units that have the switch (or the
                     // single-stage MThump5), only if the required flag is missing, and only when
@@ -793,24 +790,24 @@ case Const.UnitType.UN_SmartThump_V2:
                         if (Const.FLAG_HAS_SERIAL == requiredCapSwitch)
                         {
                             hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToSerial));
-                            this.InformationLabel.Text = Util.Util.getSwitchingToMsg(Const.Action.AC_SwitchingToSerial);
+                            this.InformationLabel.Text = Util.getSwitchingToMsg(Const.Action.AC_SwitchingToSerial);
                             this.changeState(State.INIT_CAPPOS);
                         }
                         else if (Const.FLAG_HAS_PARALLEL == requiredCapSwitch)
                         {
                             this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToParallel));
-                            this.InformationLabel.Text = Util.Util.getSwitchingToMsg(Const.Action.AC_SwitchingToPar);
+                            this.InformationLabel.Text = Util.getSwitchingToMsg(Const.Action.AC_SwitchingToPar);
                             this.changeState(State.INIT_CAPPOS);
                         }
                     }
                     else
                     {
-                        this.InformationLabel.Text = Util.Util.getSwitchingToMsg(hw.State.Action);
+                        this.InformationLabel.Text = Util.getSwitchingToMsg(hw.State.Action);
                     }
                 }
                 else if (this.state == State.INIT_CAPPOS)
                 {
-                    this.InformationLabel.Text = Util.Util.getSwitchingToMsg(hw.State.Action);
+                    this.InformationLabel.Text = Util.getSwitchingToMsg(hw.State.Action);
                     int requiredCapSwitch = RequiredSwitchPosition.CapSwitch(referenceVoltage);
 
                     if (Util.HW.flagsAreSet(requiredCapSwitch)
@@ -848,7 +845,7 @@ case Const.UnitType.UN_SmartThump_V2:
                             this.changeState(State.INIT_HVPS_MODE_POST);
                         }
                     }
-                    else if (Util.Util.UnitDecoder.isMThump5_SingleStage())
+                    else if (Util.UnitDecoder.isMThump5_SingleStage())
                     {
                         // Single-stage MThump5 always uses full range. If the flag is missing and
                         // the hardware is busy, this state is retried on the next pass.
@@ -908,7 +905,7 @@ case Const.UnitType.UN_SmartThump_V2:
                         default:
                             // Enable must be acknowledged within 2000 ms of the last state change.
                             // Otherwise handleTimeout throws.
-                            if (Util.Util.lastEventOlderThan(this.lastStageChange, 2000))
+                            if (Util.lastEventOlderThan(this.lastStageChange, 2000))
                                 handleTimeout();
 
                             break;
@@ -1003,7 +1000,7 @@ case Const.UnitType.UN_SmartThump_V2:
 
                     // This check runs every pass, so the hardware must report readiness within
                     // 2000 ms of entering this state.
-                    if (Util.Util.lastEventOlderThan(this.lastStageChange, 2000))
+                    if (Util.lastEventOlderThan(this.lastStageChange, 2000))
                         handleTimeout();
 
                     // Raw HV data is shown only to users ranked above RETAILER.
@@ -1057,7 +1054,7 @@ case Const.UnitType.UN_SmartThump_V2:
                         Const.Action act = cmd == Const.CAN_CMD.CM_SwitchToSerial ? Const.Action.AC_SwitchingToSerial : Const.Action.AC_SwitchingToPar;
 
                         this.hw.Connector.sendMessage(new CanMessage(cmd));
-                        this.showVMInformation(Util.Util.getSwitchingToMsg(act));
+                        this.showVMInformation(Util.getSwitchingToMsg(act));
                         this.changeState(State.CHARGING_UP_ARMPOS_SERPAR);
                     }
                     else
@@ -1071,7 +1068,7 @@ case Const.UnitType.UN_SmartThump_V2:
                     Const.Action act = cmd == Const.CAN_CMD.CM_SwitchToSerial ? Const.Action.AC_SwitchingToSerial : Const.Action.AC_SwitchingToPar;
                     this.updateChargingValue();
 
-                    this.showVMInformation(Util.Util.getSwitchingToMsg(act));
+                    this.showVMInformation(Util.getSwitchingToMsg(act));
 
 
                     if ((this.hw.Flags & RequiredSwitchPosition.CapSwitch(referenceVoltage)) == RequiredSwitchPosition.CapSwitch(referenceVoltage)
@@ -1172,7 +1169,7 @@ case Const.UnitType.UN_SmartThump_V2:
                 {
                     // Converts the kV target to the one-byte set-voltage value. Sending it starts
                     // the charge.
-                    Byte volt = Util.Util.calculateHVSetVoltage(referenceVoltage);
+                    Byte volt = Util.calculateHVSetVoltage(referenceVoltage);
                     this.hw.Connector.sendMessage(MessageUtil.CreateRefenceVoltageMessage(volt));
                     this.lm.startMeasurment();
                     this.changeState(State.CHARGING_UP);
@@ -1210,7 +1207,7 @@ case Const.UnitType.UN_SmartThump_V2:
                                 // Time left until the expected thump. When it reaches 0 for the
                                 // first time, a 3000 ms message window starts, and charging is
                                 // then declared complete.
-                                long timeWasteBeforeNextThump = Util.Util.timeInMsToNextThump(this.dtStartChargingTimestamp, this.expectedSecondsUntilShot);
+                                long timeWasteBeforeNextThump = Util.timeInMsToNextThump(this.dtStartChargingTimestamp, this.expectedSecondsUntilShot);
                                 if (timeWasteBeforeNextThump == 0 && !this.lastChargeNoShot)
                                 {
                                     this.lastChargeNoShot = true;
@@ -1218,7 +1215,7 @@ case Const.UnitType.UN_SmartThump_V2:
                                 }
 
                                 if (this.lastChargeNoShot
-                                        && Util.Util.lastEventOlderThan(this.msLongChargeMessageTimeBeforeShot, CHARGE_TIMEOUT_MESSAGE_DURATION_MS))
+                                        && Util.lastEventOlderThan(this.msLongChargeMessageTimeBeforeShot, CHARGE_TIMEOUT_MESSAGE_DURATION_MS))
                                 {
                                     this.lastChargeNoShot = false;
                                     this.changeState(State.CHARGING_UP_POST);
@@ -1245,7 +1242,7 @@ case Const.UnitType.UN_SmartThump_V2:
                             case Measurement.Event.REFVALUE_REACHED:
                                 // Even once the reference is reached, the state must have lasted
                                 // 3000 ms before completing.
-                                if (Util.Util.lastEventOlderThan(this.lastStageChange, CHARGE_TIMEOUT_MESSAGE_DURATION_MS))
+                                if (Util.lastEventOlderThan(this.lastStageChange, CHARGE_TIMEOUT_MESSAGE_DURATION_MS))
                                 {
                                     this.changeState(State.CHARGING_UP_POST);
                                 }
@@ -1264,7 +1261,7 @@ case Const.UnitType.UN_SmartThump_V2:
                 else if (this.state == State.CHARGING_UP_POST)
                 {
                     // 1500 ms after completion, the measurement is handed to the next screen.
-                    if (Util.Util.lastEventOlderThan(this.lastStageChange, 1500))
+                    if (Util.lastEventOlderThan(this.lastStageChange, 1500))
                         this.leaveScreenEvent(new ChargingScreen.ChargedUpEventArgs(this.lm));
                 }
                 else if (this.state == State.USER_LIKE_ADJUST_VALUE)
@@ -1301,7 +1298,7 @@ case Const.UnitType.UN_SmartThump_V2:
                             this.InformationSecondLabel.SolidBrush = new SolidBrush(Color.Red);
                         }
 
-                        this.InformationSecondLabel.Text = Util.Util.getSwitchingToMsg(act);
+                        this.InformationSecondLabel.Text = Util.getSwitchingToMsg(act);
                         this.descriptionLabel.Text = "";
                     }
                     else if (actState == Const.HVState.ST_HVOFF)
@@ -1313,7 +1310,7 @@ case Const.UnitType.UN_SmartThump_V2:
                             // Uses the stored cause unless it is the SC_RESERVE4 sentinel, in
                             // which case the hardware's cause is shown.
                             Const.Security abortedBy = this.chargingAbortedBy == Const.Security.SC_RESERVE4 ? this.hw.MeasurmentAbortedBy : this.chargingAbortedBy;
-                            this.InformationSecondLabel.Text = Screen.getMessage(Util.Util.getKeyForHvOpenSecurity(abortedBy));
+                            this.InformationSecondLabel.Text = Screen.getMessage(Util.getKeyForHvOpenSecurity(abortedBy));
                             if (DisableHVTests)
                             {
                                 InformationSecondLabel.Visible = false;
@@ -1445,7 +1442,7 @@ case Const.UnitType.UN_SmartThump_V2:
                     case Const.Security.SC_EXTKEYSW:
                     case Const.Security.SC_EXTEMERG:
                     case Const.Security.SC_CAPOVP:
-                        this.InformationLabel.Text = Screen.getMessage(Util.Util.getKeyForEnableHvSecurity(this.hw.SafetyCircit.Safety));
+                        this.InformationLabel.Text = Screen.getMessage(Util.getKeyForEnableHvSecurity(this.hw.SafetyCircit.Safety));
                         break;
                     default: break;
                 }
@@ -1750,7 +1747,7 @@ case Const.UnitType.UN_SmartThump_V2:
         public override void update()
         {
             if (this.stateChanged || state == State.CHARGING_UP
-                || state == State.CHARGING_UP_PRE || Util.Util.lastEventOlderThan(lastUpdateRun, 2000))
+                || state == State.CHARGING_UP_PRE || Util.lastEventOlderThan(lastUpdateRun, 2000))
             {
                 stateChanged = false;
                 this.process();

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using System.Drawing;
 
-using etray_core.processing;
 using etray_analyze;
 
 namespace etray_core.gui.screen

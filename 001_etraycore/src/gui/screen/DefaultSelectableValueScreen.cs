@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using System.Drawing;
 
-using etray_core.processing;
 using etray_analyze;
 
 namespace etray_core.gui.screen

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using etray_core.gui.control;
-using etray_core.logic;
 
 namespace etray_core.gui.screen
 {

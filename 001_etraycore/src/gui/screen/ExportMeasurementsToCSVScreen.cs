@@ -1,5 +1,3 @@
-using etray_core.gui.control;
-using etray_core.logic;
 using System;
 using System.Drawing;
 using System.IO;

@@ -5,8 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
-using etray_core.gui.control;
-using etray_core.logic;
 
 namespace etray_core.gui.screen
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using etray_core.controller;
 
 namespace etray_core.gui.screen
 {

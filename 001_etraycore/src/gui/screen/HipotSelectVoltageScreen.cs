@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Const;
+using static etray_core.Const;
 using System.Drawing;
-using etray_core.gui.label;
-using etray_core.gui.panel;
-using Util;
+using static etray_core.Util;
 using System.Linq.Expressions;
 
 namespace etray_core.gui.screen

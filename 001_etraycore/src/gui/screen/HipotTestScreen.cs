@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Drawing;
 using System.Windows.Forms;
-using etray_core.Measurement;
+using static etray_core.Measurement;
 using System.Diagnostics;
 using etray_core.hvps;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using Const;
+using static etray_core.Const;
 using System.Windows.Forms;
 using etray_core.MeasuringMethods;
 using MonitorInterface;

@@ -1,5 +1,4 @@
 using System.Drawing;
-using etray_core.scanScreen;
 
 namespace etray_core.gui.screen
 {

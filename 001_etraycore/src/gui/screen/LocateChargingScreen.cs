@@ -1,5 +1,5 @@
 using System.Drawing;
-using Const;
+using static etray_core.Const;
 using System.Windows.Forms;
 using etray_core.MeasuringMethods;
 using MonitorInterface;

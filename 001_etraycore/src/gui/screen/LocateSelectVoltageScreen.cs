@@ -1,4 +1,4 @@
-using etray_core.MeasuringMethods.MeasuringMethodScreen;
+using static etray_core.MeasuringMethods.MeasuringMethodScreen;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

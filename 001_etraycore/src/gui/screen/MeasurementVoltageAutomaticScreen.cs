@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using etray_core.gui;
-using etray_core.gui.navigation;
 using etray_core.gui.screen;
 using etray_core;
 

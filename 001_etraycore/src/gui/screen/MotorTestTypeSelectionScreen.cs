@@ -1,6 +1,5 @@
 using System.Drawing;
-using etray_core.scanScreen;
-using etray_core.Util;
+using static etray_core.Util;
 
 namespace etray_core.gui.screen
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
-using etray_core.gui.label;
-using etray_core.gui.panel;
-using Util;
+using static etray_core.Util;
 using System.Drawing;
 
 namespace etray_core.gui.screen

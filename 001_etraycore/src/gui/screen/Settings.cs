@@ -2,10 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using etray_core.constants;
-using etray_core.gui.resources.joystick;
-using etray_core.logic.communication;
-using etray_core.logic.dispatch;
 using System.Windows.Forms;
 
 #endregion

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using etray_core.control;
 
 namespace etray_core.gui.screen
 {

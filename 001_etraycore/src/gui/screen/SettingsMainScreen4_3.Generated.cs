@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 
-using etray_core.control;
 
 namespace etray_core.gui.screen
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
-using IOBoard;
+using static etray_core.IOBoard;
 
 using Measurement=etray_core.DC.Measurement;
 using HVState=etray_core.Const.HVState;

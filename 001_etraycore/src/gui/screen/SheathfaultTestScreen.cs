@@ -1,6 +1,5 @@
 using CanPort;
 using etray_analyze;
-using etray_analyze.signal;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

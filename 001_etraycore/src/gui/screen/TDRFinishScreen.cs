@@ -1,9 +1,7 @@
 using System.Drawing;
 using etray_analyze;
 using System.Windows.Forms;
-using etray_core.helper;
-using etray_core.Util;
-using etray_core.gui.screen.TestScreens;
+using static etray_core.Util;
 
 namespace etray_core.gui.screen
 {

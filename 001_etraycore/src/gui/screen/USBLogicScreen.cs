@@ -4,13 +4,10 @@ using System.Windows.Forms;
 using System.Threading;
 
 using etray_core.gui;
-using etray_core.gui.navigation;
-using etray_core.gui.messagebox;
 using etray_core.gui.screen;
 
 
 
-using etray_core.cc;
 
 namespace etray_core.gui.screen
 {

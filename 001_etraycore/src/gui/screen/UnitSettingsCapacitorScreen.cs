@@ -1,7 +1,6 @@
 #region USINGS
 using System.Collections.Generic;
 using System.Drawing;
-using etray_analyze.unitType;
 #endregion
 namespace etray_core.gui.screen
 {

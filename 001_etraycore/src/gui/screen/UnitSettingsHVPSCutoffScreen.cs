@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using Original.Drawing;
 
-using etray_core.cs;
 
 namespace etray_core.gui.screen
 {

@@ -1,7 +1,6 @@
 using etray_core.gui.screen;
 using etray_core.Hardware;
-using etray_core.Setting;
-using etray_core.Util;
+using static etray_core.Util;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -5,15 +5,12 @@ using System.Windows.Forms;
 using System.Threading;
 
 using etray_core.gui;
-using etray_core.gui.navigation;
-using etray_core.gui.messagebox;
 using etray_core.gui.screen;
 
 
 using System.Diagnostics;
 
 using System.IO;
-using etray_core.cc;
 
 namespace etray_core.gui.screen
 {
