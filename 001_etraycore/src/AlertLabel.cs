@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using static etray_core.Const;
 
 namespace etray_core
 {

@@ -1,4 +1,3 @@
-using etray_core.Hardware;
 
 namespace etray_core
 {

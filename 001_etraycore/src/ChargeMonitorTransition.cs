@@ -2,12 +2,6 @@ using Microsoft.Win32.SafeHandles;
 namespace etray_core 
 {
     /// <summary>
-    /// Parameterless callback used as a transition handler; a null handler means the transition
-    /// only changes state.
-    /// </summary>
-    public delegate void VoidDelegate();
-
-    /// <summary>
     /// One row of the charge state transition table: in CurrentState, Trigger moves to NextState
     /// and calls Handler.
     /// </summary>

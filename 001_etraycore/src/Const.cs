@@ -115,6 +115,66 @@ namespace etray_core
         /// </summary>
         public const int MASK_HVPS_RANGE = (STATE_HVPS_FR | STATE_HVPS_LR);
 
+        /// <summary>
+        /// Names for bits of the state word (HardwareController.Flags, bytes 3..5 of SI_STATE) as
+        /// the measuring screens use them. Each is one of the STATE_* bits above.
+        /// </summary>
+        public const int FLAG_ARMPOS_DIRECT = STATE_DIRECT_POS;
+        public const int FLAG_ARMPOS_PARA = STATE_PAR_POS;
+        public const int FLAG_ARMPOS_SER = STATE_SER_POS;
+        public const int FLAG_HAS_PARALLEL = STATE_PAR_POS;
+        public const int FLAG_HAS_SERIAL = STATE_SER_POS;
+        public const int FLAG_HVPS_MODE_LR = STATE_HVPS_LR;
+        public const int FLAG_HVPS_MODE_FR = STATE_HVPS_FR;
+        public const int FLAG_DISPLAY_LOW_RANGE = STATE_HVPS_LR;
+        public const int FLAG_DISPLAY_FULL_RANGE = STATE_HVPS_FR;
+
+        /// <summary>
+        /// State word bits as an enum; cast to int to test them against the flags.
+        /// </summary>
+        public enum Flag
+        {
+            ARM_DIRECT = STATE_DIRECT_POS,
+            PARALLEL = STATE_PAR_POS,
+            SERIAL = STATE_SER_POS,
+            LOW_RANGE = STATE_HVPS_LR,
+            FULL_RANGE = STATE_HVPS_FR,
+            OVERTEMP = STATE_HVPS_UREF_OVERTEMP
+        }
+
+        /// <summary>
+        /// State word bits the hipot test waits for after its switch commands: the arm in direct
+        /// position, the capacitor in series or bypassed, the HVPS in low or full range.
+        /// </summary>
+        public enum Flags
+        {
+            HAS_RELAY_ARM = STATE_DIRECT_POS,
+            HAS_CAP_SERIAL = STATE_SER_POS,
+            HAS_CAP_BYPASS = STATE_CAPBYPASS_POS,
+            IS_LOWSET = STATE_HVPS_LR,
+            IS_FULLRANGE = STATE_HVPS_FR
+        }
+
+        /// <summary>
+        /// HV side bits of the state word: the arm is direct (the board then waits for the nominal
+        /// voltage) and the forced HVPS range.
+        /// </summary>
+        public enum HVSTATEFLAG
+        {
+            HFLAG_WAIT4NOMINAL = STATE_DIRECT_POS,
+            HFLAG_FORCE_LOWRANGE = STATE_HVPS_LR,
+            HFLAG_FORCE_FULLRANGE = STATE_HVPS_FR
+        }
+
+        /// <summary>
+        /// Capacitor bits of the state word: parallel or series position.
+        /// </summary>
+        public enum LVSTATEFLAG
+        {
+            LFLAG_FORCE_PARALLEL = STATE_PAR_POS,
+            LFLAG_FORCE_SERIES = STATE_SER_POS
+        }
+
         /**
         * report changes to flags only during measurement
         */
@@ -185,7 +245,13 @@ namespace etray_core
             ST_DANGER = 9,              // SC safety circuit
             ST_DISCHARGING = 10,        // new
             ST_HVON_DISCHARGING = 11,   // Discharging, after HVON
-            ST_HVOFF_TDR = 12
+            ST_HVOFF_TDR = 12,
+
+            /// <summary>
+            /// Same value as ST_NONE: nothing reported yet. The backend simulator starts from it and
+            /// answers the first state request with ST_SELFTEST_DONE.
+            /// </summary>
+            ST_NOTHING = ST_NONE
         };
 
         public enum UnitType
@@ -199,7 +265,19 @@ namespace etray_core
             UN_EZThump_V2 = 6,
             UN_SmartThump_V2 = 7,
             UN_MThump = 8,
-            UN_EZThump_V3 = 9
+            UN_EZThump_V3 = 9,
+
+            /// <summary>
+            /// TDR-only units. They have no HV module of their own; each needs its own value,
+            /// because the type byte goes to the board in the settings message.
+            /// </summary>
+            UN_TDR100 = 10,
+            UN_TDR100MK2 = 11,
+            UN_TDR500 = 12,
+            UN_TDR500MK2 = 13,
+            UN_TDR10050 = 14,
+            UN_TDR2000_2009 = 15,
+            UN_TDR3050_2009 = 16
         }
 
         public enum Signal
@@ -281,7 +359,36 @@ namespace etray_core
 
             CM_MSCapture = 150,         // Not currently implemented for M3... use CM_TDR instead
             CM_MSCaptureAbort = 151,    // Not currently implemented for M3... use CM_CaptureAbort instead
-            CM_Burn = 152               // HVPS on, fully charged, ARM closed.
+            CM_Burn = 152,              // HVPS on, fully charged, ARM closed.
+
+            /// <summary>
+            /// Boot command (CM_Boot) under the names its callers use. Byte 1 of the payload is a
+            /// BOOT value: 1 hard reset, 3 enable bootloader, 4 skip bootloader.
+            /// </summary>
+            CM_CommandBlock = CM_Boot,
+            CAN_ID_BOOTSTATE = CM_Boot,
+
+            /// <summary>
+            /// Bootloader (ISP) frames under the names the download and verify steps use:
+            /// PROG_PAGE opens a page window like PROG_START, PROG_DATA_READ reads back like
+            /// DISPLAY_DATA, SELECT_MEMORY_PAGE switches the 64K bank like SELECT_MEM_PAGE.
+            /// </summary>
+            CAN_ID_PROG_PAGE = CAN_ID_PROG_START,
+            CAN_ID_PROG_DATA_READ = CAN_ID_DISPLAY_DATA,
+            CAN_ID_SELECT_MEMORY_PAGE = CAN_ID_SELECT_MEM_PAGE,
+
+            CM_HVOff = CM_HvOff,
+
+            /// <summary>
+            /// Sets the bus speed of the board: byte 1 is 1 for full speed, 0 for nominal speed.
+            /// </summary>
+            CM_SET_BAUDRATE = CM_CANAutoBaud,
+
+            /// <summary>
+            /// The state frame a board sends (SI_STATE, CAN_SI_OFFSET + 3). Byte 0 carries the
+            /// HVState, byte 1 the Action, bytes 3..5 the state flags.
+            /// </summary>
+            CM_Status = CAN_SI_OFFSET + 3
         };
 
         public enum CAN_MEM_PAGE_SELECTION : byte
@@ -334,7 +441,12 @@ namespace etray_core
             ER_SelfTestFailed = 15,
             ER_HVPS_Overtemp = 16,
             ER_PulseBoardFailedNoTrig = 17,
-            ER_Unknown = 99
+            ER_Unknown = 99,
+
+            /// <summary>
+            /// Same value as ER_NONE: an error log entry that reports normal operation.
+            /// </summary>
+            ER_NORMAL = ER_NONE
         };
 
         public enum BOOT
@@ -360,7 +472,19 @@ namespace etray_core
             SC_CAPOVP = 9,
             SC_RESERVE2 = 10,
             SC_RESERVE3 = 11,
-            SC_RESERVE4 = 12
+            SC_RESERVE4 = 12,
+
+            /// <summary>
+            /// Same value as SC_NONE: the safety circuit reports no event.
+            /// </summary>
+            Ok = SC_NONE,
+            SA_NONE = SC_NONE,
+            SC_IDLE = SC_NONE,
+
+            /// <summary>
+            /// Not a value the board sends: marks a safety circuit state that is not known.
+            /// </summary>
+            SC_UNKNOWN = 255
         }
 
         /// <summary>
@@ -383,6 +507,19 @@ namespace etray_core
             AC_Selftest,
             AC_SwitchingHVPS,
             AC_SwitchingToNoCap,
+
+            /// <summary>
+            /// Same value as AC_NONE: no action is running, so the board is idle and ready for the
+            /// next command.
+            /// </summary>
+            AC_None = AC_NONE,
+            AC_Idle = AC_NONE,
+            AC_NOTHING = AC_NONE,
+            AC_NotSwitched = AC_NONE,
+            AC_ReadyCommand = AC_NONE,
+            AC_ReadyForCommand = AC_NONE,
+            AC_WaitForStart = AC_NONE,
+            AC_Waiting = AC_NONE,
         }
 
         /// <summary>
@@ -488,14 +625,18 @@ namespace etray_core
         {
             NONE = 0,
             SIMPLE,
-            EXTENDED
+            EXTENDED,
+
+            ADVANCED = EXTENDED
         };
 
         public enum PowerSupplyType
         {
             UNKNOWN = 0,
             V12,
-            V24
+            V24,
+
+            Unknown = UNKNOWN
         }
 
         public static class Color
@@ -504,6 +645,7 @@ namespace etray_core
             public static readonly System.Drawing.Color SignalGreen = System.Drawing.Color.Green;
             public static readonly System.Drawing.Color Background = System.Drawing.Color.White;
             public static readonly System.Drawing.Color Transformer = System.Drawing.Color.Chocolate;
+            public static readonly System.Drawing.Color Black = System.Drawing.Color.Black;
 
             /// <summary>
             /// Maps a score to a shade between white and Transformer, with the score clamped to
@@ -532,7 +674,14 @@ namespace etray_core
         public enum LocateMode
         {
             SECTIONALIZING = 0,
-            LOCATE
+            LOCATE,
+
+            /// <summary>
+            /// SECTION is the sectionalizing mode; SINGLE and STANDARD are the plain locate mode.
+            /// </summary>
+            SECTION = SECTIONALIZING,
+            SINGLE = LOCATE,
+            STANDARD = LOCATE
         };
         public enum CANBaudRateLabel
         {
@@ -853,7 +1002,7 @@ namespace etray_core
         {
             get
             {
-                if (Settings.SettingsSingleton.getInstance().UnitSettings.UnitType == UnitType.UN_MThump)
+                if (SettingsSingleton.getInstance().UnitSettings.UnitType == UnitType.UN_MThump)
                 {
                     return MThumpCurrentCompensation;
                 }
@@ -930,6 +1079,72 @@ namespace etray_core
 
         public static readonly int UREF_STARTUP_TIMEOUT_MS = 2600;
         public static readonly int UREF_FAULT_TIMEOUT_MS = 1400;
+
+        /// <summary>
+        /// Battery levels with a name of their own.
+        /// </summary>
+        public static class BatteryCharge
+        {
+            /// <summary>
+            /// No usable battery voltage: the level cannot be told (below the lowest threshold, or
+            /// the supply type is not known yet).
+            /// </summary>
+            public const BatteryChargeLevel BAT_NO_BATTERY = BatteryChargeLevel.Unknown;
+        }
+
+        /// <summary>
+        /// Length units of Settings.MeasuringUnit under the names the callers use.
+        /// </summary>
+        public static class MeasuringUnitLength
+        {
+            public const Settings.MeasuringUnit FEET = Settings.MeasuringUnit.Feet;
+        }
+
+        /// <summary>
+        /// Run modes of Settings.RunMode with a single behaviour of their own.
+        /// </summary>
+        public static class SingleSelection
+        {
+            /// <summary>
+            /// The factory (development) run mode: surge rates are set directly instead of through
+            /// the user limits.
+            /// </summary>
+            public const Settings.RunMode FACTORY = Settings.RunMode.Development;
+        }
+
+        /// <summary>
+        /// TDR modes of Settings.TDRMode under the names the callers use.
+        /// </summary>
+        public static class TDRMode
+        {
+            /// <summary>
+            /// The normal mode is the automatic one; only manual mode leaves the pulse width to the
+            /// user.
+            /// </summary>
+            public const Settings.TDRMode NORMAL = Settings.TDRMode.Automatic;
+        }
+
+        /// <summary>
+        /// How the locate screens show a trace. The values are the keys of the choice on
+        /// LocateOptionTraceViewScreen and are stored in the settings.
+        /// </summary>
+        public enum TraceView
+        {
+            Graphic = 1,
+            Text = 2
+        }
+
+        /// <summary>
+        /// User levels, as values of Settings.LoggedInUserType, for features that are offered from
+        /// a given level up.
+        /// </summary>
+        public static class Users
+        {
+            /// <summary>
+            /// The customer's qualified electrician: the customer login.
+            /// </summary>
+            public const Settings.LoggedInUserType USER_LEVEL_ELECTRICIAN = Settings.LoggedInUserType.CUSTOMER;
+        }
 
         public static class SelectableTestTimeFactory
 		{

@@ -1212,11 +1212,11 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
             cableEndText = "Locate.TracePlotter.CaptionFlag.CableEnd.Unknown";
 	    orientation |= 72;
 	    break;
-	case etray_analyze.CableEnd.OPEN:
+	case etray_analyze.CableEnd.Open:
             cableEndText = "Locate.TracePlotter.CaptionFlag.CableEnd.Open";
 	    orientation |= 72;
             break;
-            case etray_analyze.CableEnd.SHORT:
+            case etray_analyze.CableEnd.Short:
                 cableEndText = "Locate.TracePlotter.CaptionFlag.CableEnd.Short";
 	    orientation |= 24;
                 break;
@@ -1363,7 +1363,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
                 if (this.TraceContainer.TraceList[i].Typ == Util.TraceData.TraceTyp.DEBUG_TRACE)
                 {
                     // Debug traces are drawn only for EXPERT users or higher.
-                    if (SettingsSingleton.getInstance().LoggedInUser >= Memory.Users.EXPERT)
+                    if (SettingsSingleton.getInstance().LoggedInUser >= Settings.LoggedInUserType.CUSTOMER_EXPERT)
                     {
                         this.drawTrace(
                             g,

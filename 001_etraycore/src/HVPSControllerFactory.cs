@@ -1,4 +1,5 @@
 using System;
+using etray_core.Capture;
 
 namespace etray_core
 {

@@ -102,6 +102,21 @@ namespace etray_core
                         sendHVOFF();
                         break;
                     }
+
+                // The unit identifies itself to the host that acquires it.
+                case (int)Const.CAN_CMD.CM_Aquire:
+                    sendBoardInfo();
+                    break;
+
+                // A reset restarts the unit; the next state request reports the self-test.
+                case (int)Const.CAN_CMD.CM_Boot:
+                    currentHVState = Const.HVState.ST_NOTHING;
+                    break;
+
+                // With the settings the unit leaves its start-up and reports HV off.
+                case (int)Const.CAN_CMD.CM_SetSettings:
+                    sendHVOFF();
+                    break;
             }
         }
 
@@ -139,14 +154,11 @@ namespace etray_core
 
         private void sendBoardInfo()
         {
-            int Command = (int)Const.CAN_CMD.CM_Status;
-            // Status frames are always 8 bytes long, and byte 0 carries the HV state.
+            int Command = (int)Const.Signal.SI_BOARDINFO;
+            // Board info frames are 8 bytes long; all zero reads as firmware 0.0 on an H1.x board.
             byte[] data = new byte[8];
             CanMessage message = new CanMessage(Command, data);
-            if (newCanMessageSend != null)
-            {
-                newCanMessageSend(this, new CanMessageSendEventArgs(message));
-            }
+            sendMessage(message);
         }
 
         /// <summary>

@@ -240,6 +240,14 @@ namespace etray_core
         }
 
         /// <summary>
+        /// The shared controller, as handed out by HardwareControllerSingleton.
+        /// </summary>
+        public static HardwareController getInstance()
+        {
+            return HardwareControllerSingleton.getInstance();
+        }
+
+        /// <summary>
         /// An error is reported once per caller object. Later calls with the same object get None,
         /// while a null caller always gets the error.
         /// </summary>
@@ -926,7 +934,7 @@ namespace etray_core
                         // Startup succeeds once the board reports HV off with no safety action.
                         // The reboot counter is cleared so that later emergency reboots get their
                         // full allowance again.
-                        if (lastSIState.HVState == Const.HVState.ST_HVOFF && lastSIState.Action == Const.Security.SA_NONE)
+                        if (lastSIState.HVState == Const.HVState.ST_HVOFF && lastSIState.Action == Const.Action.AC_NONE)
                         {
                             this.setRebootCnt( 0 );
                             this.initDataPipeline();
@@ -1455,8 +1463,17 @@ namespace etray_core
             }
         }
 
+        /// <summary>
+        /// The board does not answer: it is marked unavailable, so the views show the
+        /// no-connection message. The next message received marks it available again.
+        /// </summary>
         private void processErrorNoConnection()
         {
+            if (this.HardwareAvailable)
+            {
+                TraceMonitor.Write(string.Format("HardwareController: no connection to the board, state={0}", state));
+            }
+            this.HardwareAvailable = false;
         }
 
         /// <summary>

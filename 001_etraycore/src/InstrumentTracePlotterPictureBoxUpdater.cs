@@ -1,4 +1,3 @@
-using etray_core.device;
 
 namespace etray_core
 {

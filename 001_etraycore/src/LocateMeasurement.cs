@@ -1,4 +1,3 @@
-using Ethernet;
 
 namespace etray_core
 {

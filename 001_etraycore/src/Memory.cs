@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CaptureBoardType = etray_core.Const.CaptureBoardType;
 
 namespace etray_core
 {

@@ -1,4 +1,3 @@
-using etray_core.Hardware;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -79,11 +79,4 @@ namespace etray_core
             return _msBlockEventArgs;
         }
     }
-
-    public class MultishotLastBlockEventArgs : MultishotBlockEventArgs
-    {
-        public MultishotLastBlockEventArgs(MultishotBlock msBlock) : base(msBlock)
-        {
-        }
-    }
 }

@@ -85,7 +85,7 @@ namespace etray_core {
         /// </summary>
         protected void CopyMultishotBlock(MultishotBlock block) {
             for (int i = 0; i < block.Data.Length; i++) {
-                _tdList[_traceListIndex].TraceBuffer[_traceDataBufferIndex] = (Int16)block.Data[i];
+                _tdList[_traceListIndex].TraceBuffer[_traceDataBufferIndex] = (byte)block.Data[i];
                 _tdList[_traceListIndex].Count++;
                 _traceDataBufferIndex++;
             }

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing;
 using static etray_core.Const;
+using Color = System.Drawing.Color;
 
 namespace etray_core
 {

@@ -1,4 +1,5 @@
 using static etray_core.Const;
+using etray_core.Capture;
 
 namespace etray_core
 {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using SignalUtils;
 using static etray_core.Const;
 using Timer = System.Windows.Forms.Timer;
+using Color = System.Drawing.Color;
 
 namespace etray_core
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.IO;
 
 namespace etray_core
 {
@@ -15,6 +16,12 @@ namespace etray_core
             public object key;
             public Image icon;
             public string text;
+            /// <summary>
+            /// The icon in its encoded form (e.g. the bytes of a bitmap file), or null. When set,
+            /// icon may be dropped to save memory and is decoded again from these bytes when the
+            /// line is drawn.
+            /// </summary>
+            public byte[] iconAsByte;
         }
         protected IconText[] items;
         protected Pen iconBorder = new Pen(Color.Black, 1.0f);
@@ -52,6 +59,10 @@ namespace etray_core
             if (line >= items.Length)
             {
                 return;
+            }
+            if (items[line].icon == null && items[line].iconAsByte != null)
+            {
+                items[line].icon = new Bitmap(new MemoryStream(items[line].iconAsByte));
             }
             Image icon = items[line].icon;
 

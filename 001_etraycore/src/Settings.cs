@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using etray_core.SheathVoltage;
 using etray_core.gui.screen;
 
-using Util = etray_core.utility.Util;
-
 namespace etray_core
 {
     public class Settings : ISettings
@@ -126,7 +124,28 @@ namespace etray_core
             public enum HVPSRange
             {
                 Full = 0,
-                Low = 1
+                Low = 1,
+
+                FULL = Full,
+                LIMITED = Low
+            }
+
+            /// <summary>
+            /// Sectionalizing levels of the Sectionalizing value: 0 is off, 2 is the high level
+            /// that load() sets for an enabled sectionalizing.
+            /// </summary>
+            public enum EnumSectionalizing
+            {
+                HIGH = 2
+            }
+
+            /// <summary>
+            /// The current limit of the unit in mA, as a double for comparisons with measured
+            /// currents.
+            /// </summary>
+            public double Current
+            {
+                get { return this.MaxCurrentOutputMilliamps; }
             }
             
             /// <summary>
@@ -795,6 +814,7 @@ namespace etray_core
             multishotTDRMode,
             manualTDRRangeFeet,
             runmode,
+            simulateBackend,
             display_width,
             display_height,
             measuringunit_length,
@@ -1033,14 +1053,12 @@ namespace etray_core
             {
                 // uses relative paths on windows pc
                 string path = null;
-                // CodeBase is a URI such as "file:\C:\app" once GetDirectoryName has normalised
-                // it. Dropping the six characters of "file:\" leaves the plain directory. If
-                // anything throws, the working directory "." is used.
+                // The directory of the assembly's CodeBase URI. If anything throws, the working
+                // directory "." is used.
                 try
                 {
                     // normally this works:
-                    path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                    path = path.Substring("file:\\".Length);
+                    path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
                     // system TestDriver generally doesn't work (b.c. it's statically built) so we handle the exception here:
                 }
@@ -1624,7 +1642,11 @@ namespace etray_core
         {
             QuickStep   = 0,
             Expert      = 1,
-            Last        = 2
+            Last        = 2,
+
+            QUICK_MODE  = QuickStep,
+            EXPERT_MODE = Expert,
+            LAST        = Last
         }
 
         /*
@@ -1637,13 +1659,28 @@ namespace etray_core
             CUSTOMER = 1,
             TORTEDOR_SALE = 2,
             TORTEDOR_SERVICE = 3,
-            DEVELOPMENT = 4
+            DEVELOPMENT = 4,
+
+            /*
+             *  Role names used by single features. Each is one of the levels above, so the
+             *  ordering comparisons keep working: the operator has no login, the customer expert
+             *  is the customer, retailer and quality assurance are the sales level, the
+             *  laboratory and the developer are the development level.
+             */
+            OPERATOR = NONE,
+            CUSTOMER_EXPERT = CUSTOMER,
+            RETAILER = TORTEDOR_SALE,
+            QualityAssurance = TORTEDOR_SALE,
+            UT_LABORATORY = DEVELOPMENT,
+            DEVELOPER = DEVELOPMENT
         }
 
         public enum Loglevel
         {
             ERROR   = 0,
-            DEBUG   = 5
+            DEBUG   = 5,
+
+            Debug   = DEBUG
         }
         
         public enum MeasuringUnit
@@ -1672,13 +1709,64 @@ namespace etray_core
         public enum RateFactor
         {
             V2  = 0,
-            NVP = 1
+            NVP = 1,
+
+            /// <summary>
+            /// The velocity factor V/2 in length per microsecond, the same as V2; None is the rate
+            /// unit when no NVP is chosen, which again is V2.
+            /// </summary>
+            VF   = V2,
+            None = V2
+        }
+
+        /// <summary>
+        /// The length unit seen as a factor on the rate: Auto is time, where no rate factor
+        /// applies. The values match MeasuringUnit, so a MeasuringUnit can be cast to it.
+        /// </summary>
+        public enum MeasuringUnitFactor
+        {
+            Auto    = MeasuringUnit.Time,
+            Feet    = MeasuringUnit.Feet,
+            Meter   = MeasuringUnit.Meter
+        }
+
+        /// <summary>
+        /// Rate units of RateFactor under the names the callers use.
+        /// </summary>
+        public static class RateUnits
+        {
+            public const RateFactor NVP = RateFactor.NVP;
+        }
+
+        /// <summary>
+        /// User levels, as LoggedInUserType values, that single features compare with.
+        /// </summary>
+        public static class UserLevel
+        {
+            public const LoggedInUserType Customer = LoggedInUserType.CUSTOMER;
+        }
+
+        /// <summary>
+        /// User roles, as LoggedInUserType values, that single features compare with.
+        /// </summary>
+        public static class UserRole
+        {
+            /// <summary>
+            /// The inspection role: service users and above see internal values such as the gain
+            /// index.
+            /// </summary>
+            public const LoggedInUserType TUV = LoggedInUserType.TORTEDOR_SERVICE;
         }
 
         public enum RunMode
         {
             Production = 0,
-            Development = 1
+            Development = 1,
+
+            /// <summary>
+            /// The field user's mode, which is the production mode.
+            /// </summary>
+            User = Production
         }
 
         /// <summary>
@@ -1694,7 +1782,9 @@ namespace etray_core
             /// <summary>
             /// Enables the full access to all settings as the temp range. (This is needed as an upcoming feature.)
             /// </summary>
-            Manual = 1
+            Manual = 1,
+
+            Auto = Automatic
         }
 
         public enum UnitMode
@@ -1820,6 +1910,9 @@ namespace etray_core
                 this.DisplaySize = new Size(width, height);
             }
             // END display
+
+            if (configMap.ContainsKey(ConfigKeys.simulateBackend) && this.tryParse(configMap[ConfigKeys.simulateBackend], out truefalse))
+                this.SimulateBackend = truefalse;
 
             // BEGIN run mode
             if (configMap.ContainsKey(ConfigKeys.runmode))
@@ -2487,6 +2580,11 @@ namespace etray_core
             {
                 this.logoEnabled = truefalse;
             }
+            // A trace view outside the known views keeps the graphic default.
+            if (configMap.ContainsKey(ConfigKeys.locateoptions_traceview) && this.tryParse(configMap[ConfigKeys.locateoptions_traceview], out intvalue, (int)Const.TraceView.Graphic, (int)Const.TraceView.Text))
+            {
+                this.locateConfig.TraceView = (Const.TraceView)intvalue;
+            }
             
             // END Unit-ID
 
@@ -2784,6 +2882,78 @@ namespace etray_core
         }
 
         /// <summary>
+        /// The process-wide settings, the same instance as SettingsSingleton.getInstance().
+        /// </summary>
+        public static Settings getInstance()
+        {
+            return SettingsSingleton.getInstance();
+        }
+
+        /// <summary>
+        /// Time in microseconds that the whole trace buffer (TdrRangeSize samples) covers.
+        /// </summary>
+        public double MAX_TIME_FOR_BUF
+        {
+            get { return this.MAX_TRACE_TIME_USEC; }
+        }
+
+        /// <summary>
+        /// Settings of the locate screens that are not part of the option access configuration.
+        /// </summary>
+        public class LocateConfig
+        {
+            public LocateConfig()
+            {
+                this.TraceView = Const.TraceView.Graphic;
+            }
+
+            /// <summary>
+            /// Graphic or text view of the trace; stored with the other settings by store().
+            /// </summary>
+            public Const.TraceView TraceView { get; set; }
+        }
+
+        private LocateConfig locateConfig = new LocateConfig();
+
+        public LocateConfig LocateSettings
+        {
+            get { return this.locateConfig; }
+        }
+
+        /// <summary>
+        /// Message source for code that has no screen at hand: it looks texts up in the current
+        /// language, as Screen.getMessage does.
+        /// </summary>
+        public class ScreenMessages
+        {
+            private readonly Settings settings;
+
+            public ScreenMessages(Settings settings)
+            {
+                this.settings = settings;
+            }
+
+            public string getMessage(string key)
+            {
+                return this.settings.Translator.getTranslation(key);
+            }
+        }
+
+        private ScreenMessages screenMessages;
+
+        public ScreenMessages defaultScreen
+        {
+            get
+            {
+                if (this.screenMessages == null)
+                {
+                    this.screenMessages = new ScreenMessages(this);
+                }
+                return this.screenMessages;
+            }
+        }
+
+        /// <summary>
         /// Writes every setting back in the nested element layout that load() turns into ConfigKeys
         /// names. Every element is written with the "etray" prefix, because load() strips exactly
         /// six characters from each name.
@@ -2812,6 +2982,7 @@ namespace etray_core
                     this.BurnARMCooldownCompleteTicks.ToString());
                     
                 w.WriteElementString(Settings.PREFIX, "runmode", Settings.NAMESPACE, Convert.ToInt32(SettingsSingleton.getInstance().DefaultRunMode).ToString());
+                w.WriteElementString(Settings.PREFIX, "simulateBackend", Settings.NAMESPACE, this.simulateBackend.ToString().ToLower());
                 w.WriteElementString(Settings.PREFIX, "multishotTDRMode", Settings.NAMESPACE, Convert.ToInt32(SettingsSingleton.getInstance().MultishotTdrMode).ToString());
                 
                 //Bug fixed: during switch between m/ft, the manual range value will be converted, if we have forgotten it, it grows endless up
@@ -2942,6 +3113,10 @@ namespace etray_core
 
                 w.WriteElementString(Settings.PREFIX, "cp", Settings.NAMESPACE, customerPassword);
                 w.WriteElementString(Settings.PREFIX, "logoEnabled", Settings.NAMESPACE, logoEnabled.ToString());
+
+                w.WriteStartElement(Settings.PREFIX, "locateoptions", Settings.NAMESPACE);
+                w.WriteElementString(Settings.PREFIX, "traceview", Settings.NAMESPACE, ((int)this.locateConfig.TraceView).ToString());
+                w.WriteEndElement();
                 
                 w.WriteStartElement(Settings.PREFIX, "tdrtrace", Settings.NAMESPACE);
                 w.WriteStartElement(Settings.PREFIX, "zeroPoint", Settings.NAMESPACE);

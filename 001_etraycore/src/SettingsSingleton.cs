@@ -47,5 +47,30 @@ namespace etray_core
                 m_Instance = s;
             }
         }
+
+        /// <summary>
+        /// The unit configuration of the wrapped settings.
+        /// </summary>
+        public Settings.UnitConfig UnitSettings
+        {
+            get { return _settings.UnitSettings; }
+        }
+
+        /// <summary>
+        /// A Settings stands for its wrapper, so the instance from getInstance() can be held as a
+        /// SettingsSingleton.
+        /// </summary>
+        public static implicit operator SettingsSingleton(Settings settings)
+        {
+            return settings == null ? null : settings.SettingsSingleton;
+        }
+
+        /// <summary>
+        /// Length units of Settings.MeasuringUnit under the names the callers use.
+        /// </summary>
+        public static class enumMeasuringUnitLength
+        {
+            public const Settings.MeasuringUnit METER = Settings.MeasuringUnit.Meter;
+        }
     }
 }

@@ -4,9 +4,9 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using etray_analyze;
-using Settings = etray_core.Settings;
-using Util = EtrayAnalyze.Util;
-using Const = etray_core.gui.Const;
+using Settings = etray_core.SettingsSingleton;
+using Util = etray_core.Util;
+using Const = etray_core.Const;
 
 namespace etray_core {
     /// <summary>
@@ -300,10 +300,10 @@ namespace etray_core {
                         case etray_analyze.CableEnd.UNKNOWN:
                             key = "Locate.TracePlotter.CaptionFlag.CableEnd.Unknown";
                             break;
-                        case etray_analyze.CableEnd.OPEN:
+                        case etray_analyze.CableEnd.Open:
                             key = "Locate.TracePlotter.CaptionFlag.CableEnd.Open";
                             break;
-                        case etray_analyze.CableEnd.SHORT:
+                        case etray_analyze.CableEnd.Short:
                             key = "Locate.TracePlotter.CaptionFlag.CableEnd.Short";
                             break;
                     }
@@ -592,13 +592,49 @@ namespace etray_core {
             get;
             set;
         }
-        public bool TraceMoving {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+        // The text view draws no trace, so moving or offsetting it changes nothing on screen;
+        // the values are kept for callers that read them back.
+        public bool TraceMoving { get; set; }
+
+        public double TraceOffset { get; set; }
+
+        /// <summary>
+        /// The text view has no zoom limits, so the raw value is the zoom factor itself.
+        /// </summary>
+        public double ZoomFactorRaw {
+            get { return ZoomFactor; }
+            set { ZoomFactor = value; }
         }
-        public double TraceOffset {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+
+        /// <summary>
+        /// The text view maps times over the fixed full range, which a newly selected range does
+        /// not change.
+        /// </summary>
+        public double convertTimeInBufIdxNewRange(double time) {
+            return convertTimeInBufIdx(time);
+        }
+
+        /// <summary>
+        /// Like the graphic plotter: above 81.92 µs the same trace time is requested again
+        /// through a new range object, for the next capture.
+        /// </summary>
+        public void HandleVisibleRange() {
+            AbstractRange actualRange = Memory.getInstance().CurrentRange;
+            if (actualRange != null && actualRange.TraceTimeUSec > 81.92) {
+                AbstractRange newRange = RangeFactory.createRange(
+                    Settings.getInstance().UnitSettings.CaptureBoardType,
+                    Settings.getInstance().UnitSettings.ExtendedRange,
+                    Memory.getInstance().IsIceMode);
+                newRange.requestTraceTimeUSec(actualRange.TraceTimeUSec);
+                Memory.getInstance().RequestRange = newRange;
+            }
+        }
+
+        /// <summary>
+        /// The fault position is part of the text view, so a new fault trace redraws it.
+        /// </summary>
+        public void FaultTraceBufferUpdated(bool initializeLVTraces) {
+            changeEvent();
         }
     }
 }

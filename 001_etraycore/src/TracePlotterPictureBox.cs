@@ -19,12 +19,6 @@ namespace etray_core
         /// </summary>
         public enum Cursor { ZEROPOINT, CURSOR, CABLEEND }
 
-        /// <summary>
-        /// Key of the text view in the locate trace view setting (1 is the graphic view), see
-        /// LocateOptionTraceViewScreen.
-        /// </summary>
-        private const int TRACE_VIEW_TEXT = 2;
-
         private ITracePlotter plotter;
 
         /// <summary>
@@ -35,7 +29,7 @@ namespace etray_core
 
         public TracePlotterPictureBox()
         {
-            if ((int) SettingsSingleton.getInstance().LocateSettings.TraceView == TRACE_VIEW_TEXT)
+            if (SettingsSingleton.getInstance().LocateSettings.TraceView == Const.TraceView.Text)
             {
                 plotter = new TextTracePlotter();
             }

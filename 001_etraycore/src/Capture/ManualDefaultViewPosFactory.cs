@@ -1,10 +1,8 @@
 using System;
 using etray_core;
 using static etray_core.Const;
-using RS = Const.Languages.Resources;
 using etray_core.gui.screen;
 using System.Drawing.Drawing2D;
-using MonitorInterface;
 using etray_analyze;
 using System.Windows.Forms;
 

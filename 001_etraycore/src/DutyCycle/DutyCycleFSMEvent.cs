@@ -1,8 +1,9 @@
 namespace DutyCycle
 {
     /// <summary>
-    /// Events that drive DutyCycleFSM: Start begins the cycle, the timer expiries and the thump
-    /// completion move it on, Cancel ends it.
+    /// Triggers of the duty cycle state machine: Start begins the on time, the expiry events come
+    /// from the duty cycle timers, ThumpComplete ends the last thump of an on time, Cancel stops
+    /// the cycle.
     /// </summary>
     public enum DutyCycleFSMEvent
     {

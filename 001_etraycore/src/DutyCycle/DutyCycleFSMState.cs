@@ -1,7 +1,8 @@
 namespace DutyCycle
 {
     /// <summary>
-    /// State of the duty cycle; None means no cycle is running.
+    /// States of the duty cycle: None when not running, On while thumping is allowed,
+    /// WaitForThumpComplete after the on time until the running thump ends, Off during the pause.
     /// </summary>
     public enum DutyCycleFSMState
     {

@@ -1,3 +1,5 @@
+using etray_core;
+
 namespace DutyCycle
 {
     public class DutyCycleFSMTransition

@@ -1,7 +1,7 @@
 namespace DutyCycle
 {
     /// <summary>
-    /// Receiver of duty cycle events; implemented by the state machine.
+    /// Receiver of duty cycle events; the state machine takes them and moves to its next state.
     /// </summary>
     public interface IDutyCycleFSMEvent
     {

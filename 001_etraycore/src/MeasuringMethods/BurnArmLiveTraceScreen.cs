@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using etray_core.Hardware;
 using etray_core.Capture;
 using etray_analyze;
 using System.Windows;

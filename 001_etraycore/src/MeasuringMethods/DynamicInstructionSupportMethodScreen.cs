@@ -7,6 +7,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using etray_core.gui.screen;
+using static etray_core.gui.screen.DefaultStepByStepScreen;
 
 using structSendData = System.UInt64;
 using etray_core.gui;

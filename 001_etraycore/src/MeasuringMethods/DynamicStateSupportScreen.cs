@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 
-using CanInterface;
 
 using etray_core.gui.screen;
 

@@ -3,13 +3,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using etray_core.Capture;
 
-using etray_core.Communication;
-using etray_core.Communication.Can;
-using etray_core.Communication.CanOpen;
 
 using etray_analyze;
-using CanPort;
-using EvIO;
 using System.Diagnostics.CodeAnalysis;
 
 namespace etray_core.MeasuringMethods

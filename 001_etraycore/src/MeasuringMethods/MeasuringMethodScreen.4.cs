@@ -621,7 +621,7 @@ namespace etray_core.MeasuringMethods
         {
             // switch to ARM
             if ((this.hw.Flags & 2) != 2)
-                this.hw.Connector.sendMessage(new CanPort.CanMessage(Const.CAN_CMD.CM_SwitchToARM));
+                this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToARM));
             stateEngine.performTo(this.ARM_FINSIHED);
             return Transition.TransitionState.NEXT;
         }

@@ -6,9 +6,9 @@ using System.Windows.Forms;
 using System.Timers;
 using System.Threading;
 
-using CanPort;
 using etray_analyze;
 using etray_core.Capture;
+using UnitSettings = etray_core.Settings.UnitConfig;
 
 
 

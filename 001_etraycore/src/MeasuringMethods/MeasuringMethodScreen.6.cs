@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
 
-using canPort;
-using Calculator = etray_core.Components.Calculator;
 using Settings = etray_core.Settings;
-using Translator = etray_core.Language.Translator;
 using Calibration = etray_core.Calibration;
 using Capture = etray_core.Capture;
-using Const = etray_core.Const.Constants;
 using etray_core.Capture;
 using etray_core.Screens;
 using etray_analyze;
@@ -611,7 +607,7 @@ namespace etray_core.MeasuringMethods
         private void initOptionListChangeRateFactor()
         {
             // Determine which Icons should be shown
-            OptionConfig config = this.getOptionConfig();
+            OptionAccessConfig config = this.getOptionConfig();
             // The result of this call is not used below. Both options are always added.
             config.getAllowedOptions(Const.OptionType.SIMPLE, getLocateContext(Const.OptionType.SIMPLE));
 

@@ -9,11 +9,10 @@ using etray_analyze;
 using etray_core.Capture;
 using etray_core.gui.screen;
 using etray_core.Properties;
-using HardwareHelperLib;
-using LogAdapter;
 using static etray_core.Const;
 using Debugger = System.Diagnostics.Debugger;
 using Point = System.Drawing.Point;
+using Color = System.Drawing.Color;
 using static etray_core.Calibration;
 using Label = System.Windows.Forms.Label;
 

@@ -1,6 +1,5 @@
 using etray_analyze;
 using etray_core.gui.screen;
-using SerialPortCommunication;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

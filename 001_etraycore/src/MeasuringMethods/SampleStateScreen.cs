@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using etrayColor = etray_core.DisplayItems.Color;
 using System.Diagnostics;
 
 using etray_analyze;

@@ -1,7 +1,6 @@
 using System;
 using etray_core.Capture;
 
-using etrayColor = etray_core.DisplayItems.Color;
 using System.Windows.Forms;
 using System.Drawing;
 

@@ -10,7 +10,7 @@ namespace CanSimLib
 	/// <summary>
 	/// Simulator for the fault currents
 	/// </summary>
-	public class Simulator
+	public partial class Simulator
 	{
 		private Thread simThread;
 		private static Simulator instance;
@@ -42,6 +42,7 @@ namespace CanSimLib
 		private static XmlNode traceContainer;
 
 		static Simulator() {
+			initParts();
 		}
 
 		// i2c MCP3424 

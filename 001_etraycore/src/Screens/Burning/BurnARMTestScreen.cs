@@ -64,9 +64,9 @@ namespace etray_core.Screens.Burning {
         /// </summary>
         private RingBuffer<Button> burnARMMeasurementRunningStrategy() {
 
-            RingBuffer<Button> result = new RingBuffer<Button>(
+            RingBuffer<Button> result = new RingBuffer<Button>(new Button[] {
                 Button.CANCEL,
-                Button.TAKE_SHOT);
+                Button.TAKE_SHOT });
 
             result.Current = Button.CANCEL;
 
@@ -110,8 +110,8 @@ namespace etray_core.Screens.Burning {
         /// After the test only OK is offered; retry and cancel are hidden.
         /// </summary>
         private RingBuffer<Button> burnARMTestFinishStrategy() {
-            RingBuffer<Button> result = new RingBuffer<Button>(
-                Button.OK);
+            RingBuffer<Button> result = new RingBuffer<Button>(new Button[] {
+                Button.OK });
 
             #region eventHandler
             result.valueChanged += new EventHandler<EventArgs>((sender, ea) => {

@@ -100,7 +100,7 @@ namespace etray_core.Screens.Test
                 );
 
 
-            this.SWITCH_OPEN = new ShowListState("SWITCH_OPEN",
+            this.SWITCH_OPEN = new MeasuringMethodScreen.ShowListState("SWITCH_OPEN",
                 delegate(EnterStateArgs esa)
                 {
                     this.InformationLabel.Text = "Switch open";
@@ -123,7 +123,7 @@ namespace etray_core.Screens.Test
                 }
                 );
 
-            this.SWITCH_CLOSE = new ShowListState("SWITCH_CLOSE",
+            this.SWITCH_CLOSE = new MeasuringMethodScreen.ShowListState("SWITCH_CLOSE",
 
                 delegate(EnterStateArgs esa)
                 {

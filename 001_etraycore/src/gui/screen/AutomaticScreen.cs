@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using static etray_core.Const;
-using MonitorInterface;
 using etray_analyze;
 using etray_core.MeasuringMethods;
 

@@ -1,4 +1,3 @@
-using etray_core.sqlite_ext;
 using System;
 using System.Drawing;
 
@@ -27,7 +26,7 @@ namespace etray_core.gui.screen
 
 
             // Same chain as the other step screens, built from the actions of the burning mode.
-            Instruction.Mode mode = Instructions.getInstance().Instruction.getModeByKey("burning");
+            etray_core.Mode mode = Instructions.getInstance().Instruction.getModeByKey("burning");
             bool hasStepByStep = mode.containsStepByStepInstructions;
 
             // Removing the step-by-step branch leaves the action chain as the only path from
@@ -36,7 +35,7 @@ namespace etray_core.gui.screen
 
             State prevStep = START;
             State step;
-            foreach (Instruction.Action s in mode.Actions.Values)
+            foreach (etray_core.Action s in mode.Actions.Values)
             {
                 step = createStepState(s, true, prevStep, FINISH, withSteps);
 

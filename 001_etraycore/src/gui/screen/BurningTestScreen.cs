@@ -965,7 +965,7 @@ namespace etray_core.gui.screen
             bool hasCapBypassSwitch = Screen.getSettings().UnitSettings.HasCapBypassSwitch;
             Const.UnitType unitType = Screen.getSettings().UnitSettings.UnitType;
             short voltage = Screen.getSettings().UnitSettings.Voltage;
-            IStepVoltageStrategy stepVoltageStrategy = StepVoltageStrategyFactory.createStepVoltageStrategy(hasCapBypassSwitch, unitType, voltage);
+            IStepVoltageStrategy stepVoltageStrategy = Capture.StepVoltageStrategyFactory.createStepVoltageStrategy(hasCapBypassSwitch, unitType, voltage);
             // The ramp starts from the voltage currently read on the HV info. It steps towards the
             // reference by the increment given for this unit type and cap-bypass configuration.
             // hw.HVInfo must be non-null here.
@@ -1189,13 +1189,13 @@ namespace etray_core.gui.screen
         {
             // process runs on a state change, continuously while measuring, and otherwise at least
             // every 2 s (2000 ms) so that hardware changes are polled.
-            if (this.stateChanged || this.state == BurningTestScreen.State.MEASUREMENT_RUNNING || this.state == BurningTestScreen.State.MEASUREMENT_HOLD_VALUE || Util.lastEventOlderThan(Screen.lastUpdateRun, 2000L))
+            if (this.stateChanged || this.state == BurningTestScreen.State.MEASUREMENT_RUNNING || this.state == BurningTestScreen.State.MEASUREMENT_HOLD_VALUE || Util.lastEventOlderThan(this.lastUpdateRun, 2000L))
             {
                 // The flag is cleared before process runs, so a changeState inside process
                 // schedules another run on the next update.
                 this.stateChanged = false;
                 this.process();
-                Screen.lastUpdateRun = DateTime.Now.Ticks;
+                this.lastUpdateRun = DateTime.Now.Ticks;
             }
         }
     }

@@ -33,7 +33,7 @@ namespace etray_core.gui.screen
             // Asks for confirmation before deleting; focus starts on cancel so a stray OK press
             // does not delete a list.
             CONFIRM_DELETE = new State("CONFIRM_DELETE",
-                delegate(State.enterState.EnterStateArgs esa)
+                delegate(EnterStateArgs esa)
                 {
                     CaptionLabel.Text = getCaptionLabelMessage();
                     CaptionLabel.Visible = true;
@@ -43,7 +43,7 @@ namespace etray_core.gui.screen
                     navigation.Current = Button.SMALL_CANCEL;
                     return Transition.TransitionState.NEXT;
                 },
-                delegate(State.leaveState.LeaveStateArgs lsa)
+                delegate(LeaveStateArgs lsa)
                 {
                     InformationLabel.Visible = false;
                     InformationSecondLabel.Visible = false;
@@ -54,7 +54,7 @@ namespace etray_core.gui.screen
             // Shown instead of the selection list when fewer than two lists exist, so the last
             // list can never be deleted.
             ONLY_ONE_CABLELLIST = new State("ONLY_ONE_CABLELLIST",
-                delegate(State.enterState.EnterStateArgs esa)
+                delegate(EnterStateArgs esa)
                 {
                     CaptionLabel.Text = getCaptionLabelMessage();
                     InformationLabel.Text = getMessage("cablelist.delete.lastone.first");
@@ -63,7 +63,7 @@ namespace etray_core.gui.screen
                     navigation.Current = Button.OK;
                     return Transition.TransitionState.NEXT;
                 },
-                delegate(State.leaveState.LeaveStateArgs lsa)
+                delegate(LeaveStateArgs lsa)
                 {
                     InformationLabel.Visible = false;
                     InformationSecondLabel.Visible = false;
@@ -71,7 +71,7 @@ namespace etray_core.gui.screen
                 }
             );
 
-            INIT.In = delegate(State.inState.InStateArgs isa)
+            INIT.In = delegate(InStateArgs isa)
             {
                 // A null result is treated like an empty folder; with zero or one list the user
                 // only sees the message and leaves.
@@ -88,7 +88,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            SUCCESS.Enter = delegate(State.enterState.EnterStateArgs esa)
+            SUCCESS.Enter = delegate(EnterStateArgs esa)
             {
                 CaptionLabel.Text = getCaptionLabelMessage();
                 InformationLabel.Text = getMessage("cablelist.delete.success");
@@ -97,7 +97,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            PROCEED.In = delegate(State.inState.InStateArgs isa)
+            PROCEED.In = delegate(InStateArgs isa)
             {
                 try
                 {

@@ -162,7 +162,7 @@ namespace etray_core.gui.screen {
                     sil.LineRenderer = this;
                     sil.initialize();
                     (esa.EnteringState as MeasuringMethodScreen.ShowListState).ScrollingItemList = sil;
-                    EtrayScreen.Controls.Add(sil);
+                    etrayScreen.Controls.Add(sil);
 
                     sil.valueChanged += (sender, ea) => {
                         getNavigationLabel().EnableDownLabel = (esa.EnteringState as MeasuringMethodScreen.ShowListState).ScrollingItemList.hasNext;
@@ -183,7 +183,7 @@ namespace etray_core.gui.screen {
 
                     // The list is removed, disposed and cleared on leaving, so every entry into
                     // the state rebuilds it from the folder.
-                    EtrayScreen.Controls.Remove((lea.LeavingState as MeasuringMethodScreen.ShowListState).ScrollingItemList);
+                    etrayScreen.Controls.Remove((lea.LeavingState as MeasuringMethodScreen.ShowListState).ScrollingItemList);
                     (lea.LeavingState as MeasuringMethodScreen.ShowListState).ScrollingItemList.Dispose();
                     (lea.LeavingState as MeasuringMethodScreen.ShowListState).ScrollingItemList = null;
                     etrayScreen.turnNavigationLabelOff();
@@ -262,7 +262,7 @@ namespace etray_core.gui.screen {
                 apb.Text = Screen.getMessage("cablelist.usb.search.progress");
                 apb.Size = new Size(apb.GetPreferedSize().Width + Util.scaledWidth(50), 96);
                 apb.Location = new Point(Screen.getSettings().DisplaySize.Width / 2 - apb.Size.Width / 2, Screen.getSettings().DisplaySize.Height / 2 - apb.Size.Height / 2);
-                EtrayScreen.Controls.Add(apb);
+                etrayScreen.Controls.Add(apb);
                 apb.Visible = true;
                 apb.EnableTimer = true;
                 return Transition.TransitionState.NEXT;
@@ -284,7 +284,7 @@ namespace etray_core.gui.screen {
                 // later search creates a fresh one.
                 apb.Visible = false;
                 apb.EnableTimer = false;
-                EtrayScreen.Controls.Remove(apb);
+                etrayScreen.Controls.Remove(apb);
                 apb.Dispose();
                 apb = null;
                 return Transition.TransitionState.NEXT;

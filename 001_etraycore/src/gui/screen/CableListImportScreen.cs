@@ -24,7 +24,7 @@ namespace etray_core.gui.screen
             base.initStates();
 
             CANT_READ_FROM_USB = new State("CANT_READ_FROM_USB",
-                delegate(State.enterState.EnterStateArgs esa)
+                delegate(EnterStateArgs esa)
                 {
                     CaptionLabel.Text = getCaptionLabelMessage();
                     InformationLabel.Text = getMessage("cablelist.usb.cantread.first");
@@ -33,7 +33,7 @@ namespace etray_core.gui.screen
                     navigation.Current = Button.OK;
                     return Transition.TransitionState.NEXT;
                 },
-                delegate(State.leaveState.LeaveStateArgs lsa)
+                delegate(LeaveStateArgs lsa)
                 {
                     InformationLabel.Visible = false;
                     InformationSecondLabel.Visible = false;
@@ -42,7 +42,7 @@ namespace etray_core.gui.screen
             );
 
             NO_CABLE_LIST_AVAILABLE = new State("NO_CABLE_LIST_AVAILABLE", 
-                delegate(State.enterState.EnterStateArgs esa)
+                delegate(EnterStateArgs esa)
                 {
                     CaptionLabel.Text = getCaptionLabelMessage();
                     InformationLabel.Text = getMessage("cablelist.import.nocablelist.first");
@@ -51,7 +51,7 @@ namespace etray_core.gui.screen
                     navigation.Current = Button.OK;
                     return Transition.TransitionState.NEXT;
                 }, 
-                delegate(State.leaveState.LeaveStateArgs lsa)
+                delegate(LeaveStateArgs lsa)
                 {
                     InformationLabel.Visible = false;
                     InformationSecondLabel.Visible = false;
@@ -62,7 +62,7 @@ namespace etray_core.gui.screen
             // Checks the stick and its cable list folder before the selection list is shown, so
             // every failure leads to its own message state instead of an empty list.
             PREPARE_FOR_SELECT = new State("PREPARE_FOR_SELECT",
-                delegate(State.inState.InStateArgs isa)
+                delegate(InStateArgs isa)
                 {
                     if (!Util.isUsbAvailable())
                     {
@@ -97,7 +97,7 @@ namespace etray_core.gui.screen
 
             // Asks before an existing list of the same name is overwritten; focus starts on
             // cancel.
-            FILE_EXIST_CONFIRM_OVERRIDE.Enter = delegate(State.enterState.EnterStateArgs esa)
+            FILE_EXIST_CONFIRM_OVERRIDE.Enter = delegate(EnterStateArgs esa)
             {
                 CaptionLabel.Text = getCaptionLabelMessage();
                 CaptionLabel.Visible = true;
@@ -108,7 +108,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            PROCEED.In = delegate(State.inState.InStateArgs isa)
+            PROCEED.In = delegate(InStateArgs isa)
             {
                 try
                 {
@@ -127,7 +127,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            PREPARE_FOR_COPY.In = delegate(State.inState.InStateArgs isa)
+            PREPARE_FOR_COPY.In = delegate(InStateArgs isa)
             {
                 // The stick is checked again because it may have been removed while the user was
                 // choosing.

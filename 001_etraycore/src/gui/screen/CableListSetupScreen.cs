@@ -20,7 +20,7 @@ namespace etray_core.gui.screen
 
             // Replaces the delete wording with setup wording for the case of fewer than two lists,
             // where there is nothing else to choose.
-            ONLY_ONE_CABLELLIST.Enter = delegate(State.enterState.EnterStateArgs esa)
+            ONLY_ONE_CABLELLIST.Enter = delegate(EnterStateArgs esa)
             {
                 CaptionLabel.Text = getCaptionLabelMessage();
                 InformationLabel.Text = getMessage("cablelist.setup.lastone.first");
@@ -30,7 +30,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            INIT.In = delegate(State.inState.InStateArgs isa)
+            INIT.In = delegate(InStateArgs isa)
             {
                 List<Util.CableListInfo> cllist = Util.readAvailableCableLists(new DirectoryInfo(getSettings().CableListPath));
                 // With zero or one list there is no alternative to switch to, so the user only
@@ -47,7 +47,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            SUCCESS.Enter = delegate(State.enterState.EnterStateArgs esa)
+            SUCCESS.Enter = delegate(EnterStateArgs esa)
             {
                 CaptionLabel.Text = getCaptionLabelMessage();
                 // The caption may have been hidden by an earlier state, so it is shown again for
@@ -62,7 +62,7 @@ namespace etray_core.gui.screen
                 return Transition.TransitionState.NEXT;
             };
 
-            PROCEED.In = delegate(State.inState.InStateArgs isa)
+            PROCEED.In = delegate(InStateArgs isa)
             {
                 try
                 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using static etray_core.Util;
-using Util.Charging;
+using RequiredSwitchPosition = etray_core.Util.Pinpointing.RequiredSwitchPosition;
 
 namespace etray_core.gui.screen
 {
@@ -523,7 +523,7 @@ case Const.UnitType.UN_SmartThump_V2:
 
             // The overtemp flag in a state message stops charging in any state, not only in the
             // HV-on states.
-            if (signal.SignalTyp == Const.Signal.SI_STATE && (HardwareControllerSingleton.getInstance().Flags & (int)Const.State.ST_HVPS_OVERTEMP) == (int)Const.State.ST_HVPS_OVERTEMP)
+            if (signal.SignalTyp == Const.Signal.SI_STATE && (HardwareControllerSingleton.getInstance().Flags & Const.STATE_HVPS_UREF_OVERTEMP) == Const.STATE_HVPS_UREF_OVERTEMP)
             {
                 stopCharging(Screen.getMessage("HVPS.Overtemp.Warning.InfoLabel"), State.CHARGING_UP_HVPS_OVERTEMP);
             }

@@ -36,7 +36,7 @@ namespace etray_core.gui.screen
         public virtual void initStates()
         {
             INIT = new State("INIT", null,
-                delegate(State.inState.InStateArgs isa)
+                delegate(InStateArgs isa)
                 {
                     stateEngine.performNext();
                     return Transition.TransitionState.NEXT;
@@ -46,7 +46,7 @@ namespace etray_core.gui.screen
             // The table is rebuilt on each entry and disposed on leave, so the counters shown are
             // current each time.
             TABLE = new MeasuringMethodScreen.ShowListState("TABLE",
-                    delegate(State.enterState.EnterStateArgs esa)
+                    delegate(EnterStateArgs esa)
                     {
                         etrayScreen.turnNavigationLabelOn();
                         CaptionLabel.Visible = false;
@@ -85,7 +85,7 @@ namespace etray_core.gui.screen
                     },
                     null,
                     //Leave State der es der Screen wieder verläßt
-                    delegate(State.leaveState.LeaveStateArgs lea)
+                    delegate(LeaveStateArgs lea)
                     {
                         // Records the chosen row's key in the event args that FINISH passes to
                         // leaveScreenEvent.
@@ -108,7 +108,7 @@ namespace etray_core.gui.screen
             INIT.addNextState(TABLE);
 
             FINISH = new State("FINISH", null,
-                delegate(State.inState.InStateArgs isa)
+                delegate(InStateArgs isa)
                 {
                     leaveScreenEvent(etsea);
                     return Transition.TransitionState.NEXT;

@@ -4,6 +4,7 @@ using static etray_core.Const;
 using System.Drawing;
 using static etray_core.Util;
 using System.Linq.Expressions;
+using UnitSettings = etray_core.Settings.UnitConfig;
 
 namespace etray_core.gui.screen
 {

@@ -1,7 +1,5 @@
-using etray_core.sqlite_ext;
 using System;
 using System.Drawing;
-using CanPort;
 
 
 namespace etray_core.gui.screen
@@ -34,7 +32,7 @@ namespace etray_core.gui.screen
         {
             base.setupMeasuringMethod();
 
-            Instruction.Mode mode = Instructions.getInstance().Instruction.getModeByKey("hipot");
+            etray_core.Mode mode = Instructions.getInstance().Instruction.getModeByKey("hipot");
             bool hasStepByStep = mode.containsStepByStepInstructions;
             
 
@@ -46,7 +44,7 @@ namespace etray_core.gui.screen
             State step;
             // Actions are chained in the dictionary's enumeration order, each forwarding to the
             // next after its dialog.
-            foreach (Instruction.Action s in mode.Actions.Values)
+            foreach (etray_core.Action s in mode.Actions.Values)
             {
                 step = createStepState(s, true, prevStep, FINISH, withSteps);
 

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using static etray_core.Measurement;
 using System.Diagnostics;
-using etray_core.hvps;
 using System.Linq;
 
 
@@ -261,8 +260,8 @@ namespace etray_core.gui.screen
 			DisableHVTests = false;
 			CaptionLabel.Text = getMessage(createMessageKey("Caption"));
 
-			cancelLabel = createImageLabel(Screen.SelectImageLabelFactory.Key.CANCEL, (int)Button.CANCEL);
-			startLabel = createImageLabel(Screen.SelectImageLabelFactory.Key.START, (int)Button.START);
+			cancelLabel = createImageLabel(SelectImageLabelFactory.Key.CANCEL, (int)Button.CANCEL);
+			startLabel = createImageLabel(SelectImageLabelFactory.Key.START, (int)Button.START);
 
 			okLabel = createImageLabel(SelectImageLabelFactory.Key.OK, (int)Button.OK);
 

@@ -1,5 +1,3 @@
-using CanPort;
-using etray_core.sqlite_ext;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

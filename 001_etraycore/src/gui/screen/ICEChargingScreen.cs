@@ -3,7 +3,6 @@ using System.Drawing;
 using static etray_core.Const;
 using System.Windows.Forms;
 using etray_core.MeasuringMethods;
-using MonitorInterface;
 
 
 namespace etray_core.gui.screen
@@ -39,17 +38,18 @@ namespace etray_core.gui.screen
         }
 
         /// <summary>
-        /// While calibrating or earlier, OK is ignored. Up to ready-for-test, OK with the cancel
-        /// button shown aborts, turns HV off and leaves; otherwise the base handles it.
+        /// While the unit is still being set up (up to choosing the measurement method), OK is
+        /// ignored. Up to the end of charging, OK with the cancel button shown aborts, turns HV
+        /// off and leaves; otherwise the base handles it.
         /// </summary>
         public override void okReleaseEvent(Object sender, EventArgs ea)
         {
-            if (state <= State.CALIBRATE)
+            if (state <= State.CHOOSE_MEASUREMENT_METHOD)
             {
                 return;
             }
 
-            if (state <= State.READY_FOR_TEST)
+            if (state <= State.CHARGING_UP_POST)
             {
                 if (navigation[Navigation.CANCEL_SMALLADJUST].Current == Button.CANCEL)
                 {

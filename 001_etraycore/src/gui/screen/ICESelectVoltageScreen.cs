@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using etray_core.InputControlEmulator;
 
 namespace etray_core.gui.screen
 {

@@ -2,7 +2,6 @@ using System.Drawing;
 using static etray_core.Const;
 using System.Windows.Forms;
 using etray_core.MeasuringMethods;
-using MonitorInterface;
 
 namespace etray_core.gui.screen
 {

@@ -19,8 +19,8 @@ namespace etray_core.gui.screen {
 
         public override void okReleaseEvent(object sender, EventArgs ea) {
             base.okReleaseEvent(sender, ea);
-            // In CHECK state, cancel leaves without exporting.
-            if(state == State.CHECK && navigation[Navigation.OK_SMALL_CANCEL].Current == Button.SMALL_CANCEL) {
+            // Before the stick is searched (USB_UNKNOWN), cancel leaves without exporting.
+            if(state == State.USB_UNKNOWN && navigation[Navigation.OK_SMALL_CANCEL].Current == Button.SMALL_CANCEL) {
                 CancelScreenEventArgs e = new CancelScreenEventArgs();
                 leaveScreenEvent(e);
                 return;

@@ -21,7 +21,7 @@ namespace etray_core.gui.screen {
 
         public override void okReleaseEvent(object sender, EventArgs ea) {
             base.okReleaseEvent(sender, ea);
-            if(state == State.CHECK && navigation[Navigation.OK_SMALL_CANCEL].Current == Button.SMALL_CANCEL) {
+            if(state == State.USB_UNKNOWN && navigation[Navigation.OK_SMALL_CANCEL].Current == Button.SMALL_CANCEL) {
                 CancelScreenEventArgs e = new CancelScreenEventArgs();
                 leaveScreenEvent(e);
                 return;

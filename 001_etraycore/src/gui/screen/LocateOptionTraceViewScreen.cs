@@ -42,12 +42,12 @@ namespace etray_core.gui.screen {
         }
 
         public override void finishScreen() {
-            Const.TraceView tv = this.getSettings().LocateSettings.TraceView;
+            Const.TraceView tv = getSettings().LocateSettings.TraceView;
             Const.TraceView tempView = (Const.TraceView)this.rl.Current.Key;
             // Settings are only stored when the choice actually changed.
             if (tempView != tv) {
-                this.getSettings().LocateSettings.TraceView = tempView;
-                this.getSettings().store();
+                getSettings().LocateSettings.TraceView = tempView;
+                getSettings().store();
             }
             this.leaveScreenEvent(new ScreenEventArgs());
         }

@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using etray_core.MeasuringMethods;
-using etray_core.InputControlEmulator;
 
 namespace etray_core.gui.screen
 {
@@ -43,7 +42,7 @@ namespace etray_core.gui.screen
         {
             ScreenKeyValueMap _sea = (ScreenKeyValueMap)sea;
             // The state may be absent, in which case the plain locate caption is used.
-            LocateScreenState state = (LocateScreenState)_sea.Value(MeasuringMethodScreen.MeasuringMethodScreen.KEY_MEASURING_SETTINGS);
+            LocateScreenState state = (LocateScreenState)_sea.Value(MeasuringMethodScreen.KEY_MEASURING_SETTINGS);
             if (state != null && state.InSectionalizingMode)
                 captionText = Screen.getMessage("Locate.SelectVoltage.Sectionalizing.Caption");
             else

@@ -2,7 +2,6 @@ namespace etray_core.gui.screen {
     using System;
     using System.Collections.Generic;
     using System.Drawing;
-    using System.Windows.Forms;
     
     public class MotorTestScreen : DefaultScreen, ICapSwitchObserver, IModeSwitchObserver {
         public enum Button {
@@ -52,8 +51,8 @@ namespace etray_core.gui.screen {
         }
         
         public override void initializeScreen() {
-            Const.UnitType unit = this.Screen.getSettings().UnitSettings.UnitType;
-            short voltage = this.Screen.getSettings().UnitSettings.Voltage;
+            Const.UnitType unit = Screen.getSettings().UnitSettings.UnitType;
+            short voltage = Screen.getSettings().UnitSettings.Voltage;
             BackendConnector myconnector = HardwareControllerSingleton.getInstance().Connector;
             // Only one of the two state machines is built, chosen by the screen key; with any
             // other key both stay null and update would throw.

@@ -351,7 +351,7 @@ namespace etray_core.gui.screen
             Settings.RunMode runMode = SettingsSingleton.getInstance().DefaultRunMode;
             // The run mode picks the controller implementation. The FSM and both observers are
             // wired to this same controller.
-            chargeController = etray_core.Testing.Charging.ChargeMonitorControllerFactory.createChargeMonitorController(runMode);
+            chargeController = ChargeMonitorControllerFactory.createChargeMonitorController(runMode);
             chargeFSM = new ChargeMonitorFSM(chargeController);
             chargeFSMInterface = chargeFSM;
             chargeLimitObserver = new TimeoutObserver(chargeController, chargeFSM);
@@ -689,7 +689,7 @@ namespace etray_core.gui.screen
             this.DisableHVTests = true;
 
             measuermentAborted();
-            showInformation(etray_core.gui.screen.Screen.getMessage("Battery.TooLowForHVPS"));
+            showInformation(etray_core.Screen.getMessage("Battery.TooLowForHVPS"));
         }
 
         public override void processCanMessage(IOBoard.Signal signal)
@@ -917,7 +917,7 @@ namespace etray_core.gui.screen
                                     this.changeState(State.INIT_ARMPOS_DIRECT);
                                 else
                                 {
-                                    this.hw.Connector.sendMessage(new Messages.CanMessage(Const.CAN_CMD.CM_SwitchToDirect));
+                                    this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToDirect));
                                     this.changeState(State.INIT_ARMPOS_DIRECT);
                                 }
                             }
@@ -961,12 +961,12 @@ namespace etray_core.gui.screen
                             {
                                 if ((int)Const.Flag.PARALLEL == reqSwitch)
                                 {
-                                    this.hw.Connector.sendMessage(new Messages.CanMessage(Const.CAN_CMD.CM_SwitchToParallel));
+                                    this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToParallel));
                                     showInformation(Util.getSwitchingToMsg(Const.Action.AC_SwitchingToPar));
                                 }
                                 else if ((int)Const.Flag.SERIAL == reqSwitch)
                                 {
-                                    this.hw.Connector.sendMessage(new Messages.CanMessage(Const.CAN_CMD.CM_SwitchToSerial));
+                                    this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToSerial));
                                     showInformation(Util.getSwitchingToMsg(Const.Action.AC_SwitchingToSerial));
                                 }
                                 this.changeState(State.INIT_ARMPOS_SERPAR);
@@ -1191,12 +1191,12 @@ namespace etray_core.gui.screen
                             {
                                 if ((int)Const.Flag.PARALLEL == requiredSwitchPosition)
                                 {
-                                    this.hw.Connector.sendMessage(new Messages.CanMessage(Const.CAN_CMD.CM_SwitchToParallel));
+                                    this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToParallel));
                                     showVMInformation(Util.getSwitchingToMsg(Const.Action.AC_SwitchingToPar));
                                 }
                                 else if ((int)Const.Flag.SERIAL == requiredSwitchPosition)
                                 {
-                                    this.hw.Connector.sendMessage(new Messages.CanMessage(Const.CAN_CMD.CM_SwitchToSerial));
+                                    this.hw.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToSerial));
                                     showVMInformation(Util.getSwitchingToMsg(Const.Action.AC_SwitchingToSerial));
                                 }
 
@@ -1238,13 +1238,13 @@ namespace etray_core.gui.screen
                     {
                         if ((this.hw.Flags & (int)Const.Flag.SERIAL) == (int)Const.Flag.SERIAL)
                         {
-                            this.hw.Connector.sendMessage(etray_core.Messages.MessageUtil.CreateHpdMessage(false));
+                            this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(false));
 
                             this.changeState(State.MEASUREMENT_HVPS_FR);
                         }
                         else if ((this.hw.Flags & (int)Const.Flag.PARALLEL) == (int)Const.Flag.PARALLEL)
                         {
-                            this.hw.Connector.sendMessage(etray_core.Messages.MessageUtil.CreateHpdMessage(true));
+                            this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(true));
 
                             this.changeState(State.MEASUREMENT_HVPS_LR);
                         }

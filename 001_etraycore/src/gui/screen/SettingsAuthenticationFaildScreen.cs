@@ -1,6 +1,5 @@
 namespace etray_core.gui.screen {
     using System.Drawing;
-    using System.Windows.Forms;
     
     
     internal class SettingsAuthenticationFaildScreen : DefaultMessageScreen {

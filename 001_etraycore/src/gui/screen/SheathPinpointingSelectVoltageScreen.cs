@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using Ethernet;
 
 namespace etray_core.gui.screen
 {

@@ -5,17 +5,19 @@ using System.Windows.Forms;
 using System.Threading;
 using static etray_core.IOBoard;
 
-using Measurement=etray_core.DC.Measurement;
+using Measurement=etray_core.Measurement;
 using HVState=etray_core.Const.HVState;
 using UnitType=etray_core.Const.UnitType;
 using SafetyCircuit=etray_core.Const.Security;
-using Action=etray_core.Const.Action;
 using Util=etray_core.Util;
 using URefStatus=etray_core.Util.HVPS.URefStatus;
 using URefMonitorFactory=etray_core.Util.HVPS.URefMonitorFactory;
 
 namespace etray_core.gui.screen
 {
+	// Inside the namespace, so that it is found before the instruction class etray_core.Action.
+	using Action=etray_core.Const.Action;
+
 	public class SheathPinpointingTestScreen : Screen
 	{
 		/// <summary>

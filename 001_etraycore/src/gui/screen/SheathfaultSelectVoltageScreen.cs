@@ -26,7 +26,7 @@ namespace etray_core.gui.screen
 
             // In manual mode the configured value replaces the maximum default and is not clamped
             // here.
-            if(!Settings.getInstance().MeasurementVoltageAutomatic)
+            if(!SettingsSingleton.getInstance().MeasurementVoltageAutomatic)
             {
                 selectedVoltage = Util.Unit.MeasurementVoltageManual();
             }

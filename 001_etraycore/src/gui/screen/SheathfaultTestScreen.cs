@@ -1,4 +1,3 @@
-using CanPort;
 using etray_analyze;
 using System;
 using System.Collections.Generic;
@@ -68,7 +67,7 @@ namespace etray_core.gui.screen
         #endregion
 
         public SheathfaultTestScreen(Size size, EtrayScreen etrayScreen)
-            : base(ScreenKey.ShaethfaultTestScreen, size, etrayScreen)
+            : base(ScreenKey.SheathfaultTestScreen, size, etrayScreen)
         {
         }
 

@@ -1,4 +1,3 @@
-using etray_core.sqlite_ext;
 using System;
 using System.Drawing;
 
@@ -26,7 +25,7 @@ namespace etray_core.gui.screen
             base.setupMeasuringMethod();
 
             // Actions of the thumping mode are linked in enumeration order from START to FINISH.
-            Instruction.Mode mode = Instructions.getInstance().Instruction.getModeByKey("thumping");
+            etray_core.Mode mode = Instructions.getInstance().Instruction.getModeByKey("thumping");
             bool hasStepByStep = mode.containsStepByStepInstructions;
 
             // The step-by-step branch is dropped so only the chain built below is reachable.
@@ -34,7 +33,7 @@ namespace etray_core.gui.screen
 
             State prevStep = START;
             State step;
-            foreach (Instruction.Action s in mode.Actions.Values)
+            foreach (etray_core.Action s in mode.Actions.Values)
             {
                 step = createStepState(s, true, prevStep, FINISH, withSteps);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Original.Drawing;
 
 
 namespace etray_core.gui.screen {
@@ -47,7 +46,7 @@ namespace etray_core.gui.screen {
                 // The unit type label comes from the translator, using the key "UnitTyp." followed
                 // by the enum name.
                 this.descriptionLabel.Text = String.Format("{0} with {1} kV Hipot",
-                    this.Screen.getSettings().Translator.getTranslation("UnitTyp." + (Screen.getSettings().ChangedUnitSettings != null
+                    Screen.getSettings().Translator.getTranslation("UnitTyp." + (Screen.getSettings().ChangedUnitSettings != null
                                                                                         ? Screen.getSettings().ChangedUnitSettings
 
                                                                                         : Screen.getSettings().UnitSettings).UnitType.ToString()),

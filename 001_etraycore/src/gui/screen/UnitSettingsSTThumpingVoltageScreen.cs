@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Original.Drawing;
 
 
 namespace etray_core.gui.screen {
@@ -44,7 +43,7 @@ namespace etray_core.gui.screen {
         public override void focus() {
             this.rl.DataSource.valueChanged += delegate(object sender, System.EventArgs ea) {
                 this.descriptionLabel.Text = String.Format("{0} with {1} kV Thumping",
-                    this.Screen.getSettings().Translator.getTranslation("UnitTyp." + (Screen.getSettings().ChangedUnitSettings != null
+                    Screen.getSettings().Translator.getTranslation("UnitTyp." + (Screen.getSettings().ChangedUnitSettings != null
                                                                                         ? Screen.getSettings().ChangedUnitSettings
 
                                                                                         : Screen.getSettings().UnitSettings).UnitType.ToString()),

@@ -1,5 +1,4 @@
 using etray_core.gui.screen;
-using etray_core.Hardware;
 using static etray_core.Util;
 using System;
 using System.Collections.Generic;

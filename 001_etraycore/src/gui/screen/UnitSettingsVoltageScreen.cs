@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Original.Drawing;
 
 
 namespace etray_core.gui.screen {

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using etray_core.Capture;
+using static etray_core.Util;
+
+namespace etray_core
+{
+    /// <summary>
+    /// One stage of the trace data pipeline. A segment listens to the stage before it, takes a
+    /// copy of its traces and signal, works on the copy in OperateOnTraceData, and then notifies
+    /// its own listeners, which read the result through CloneTraceDataList and GetSignal.
+    /// </summary>
+    public abstract class AbstractPipelineSegment : ITraceDataListener, ITraceDataNotifier
+    {
+        protected event EventHandler TraceDataAvailable;
+
+        /// <summary>
+        /// The traces of the last update, owned by this segment.
+        /// </summary>
+        protected List<TraceData> _traceDataList = new List<TraceData>();
+
+        /// <summary>
+        /// The signal that came with the last update; null if the sender had none.
+        /// </summary>
+        protected IOBoard.Signal _signal;
+
+        /// <summary>
+        /// Works on _traceDataList in place before the listeners are notified.
+        /// </summary>
+        protected abstract void OperateOnTraceData();
+
+        /// <summary>
+        /// The sender must be a trace data collection source; a sender that is no signal source
+        /// passes on no signal.
+        /// </summary>
+        public void HandleTraceDataUpdated(object sender, EventArgs ea)
+        {
+            ITraceDataCollectionSource traceSource = sender as ITraceDataCollectionSource;
+            IHardwareSignalSource signalSource = sender as IHardwareSignalSource;
+
+            _traceDataList = (traceSource != null) ? traceSource.CloneTraceDataList() : new List<TraceData>();
+            _signal = (signalSource != null) ? signalSource.GetSignal() : null;
+
+            OperateOnTraceData();
+            OnTraceDataUpdated();
+        }
+
+        /// <summary>
+        /// Deep copy, so listeners cannot change this segment's traces.
+        /// </summary>
+        public List<TraceData> CloneTraceDataList()
+        {
+            List<TraceData> traceDataList = new List<TraceData>(_traceDataList.Count);
+            foreach (TraceData traceData in _traceDataList)
+            {
+                traceDataList.Add(traceData.clone());
+            }
+            return traceDataList;
+        }
+
+        public IOBoard.Signal GetSignal()
+        {
+            return _signal;
+        }
+
+        public void OnTraceDataUpdated()
+        {
+            EventHandler handler = TraceDataAvailable;
+            if (handler != null)
+            {
+                handler(this, new EventArgs());
+            }
+        }
+
+        public void addTraceDataListener(ITraceDataListener tdl)
+        {
+            TraceDataAvailable += new EventHandler(tdl.HandleTraceDataUpdated);
+        }
+
+        public void removeTraceDataListener(ITraceDataListener tdl)
+        {
+            TraceDataAvailable -= new EventHandler(tdl.HandleTraceDataUpdated);
+        }
+    }
+}
