@@ -4,10 +4,10 @@ using static etray_core.Util;
 namespace etray_core
 {
     /// <summary>
-    /// A digital filter run over the samples of a trace. Only the samples the last capture
-    /// filled are touched: from StartFilled up to Count, every StepWidth-th buffer position.
-    /// Samples are unsigned bytes around the zero line 128; subclasses filter them as signed
-    /// values around zero, and the results are rounded and clipped back to 0..255.
+    /// A digital filter run over the samples of a trace. Only the Count samples the trace holds
+    /// are touched: every StepWidth-th buffer position from StartFilled on. Samples are unsigned
+    /// bytes around the zero line 128; subclasses filter them as signed values around zero, and
+    /// the results are rounded and clipped back to 0..255.
     /// </summary>
     public abstract class AbstractFilter
     {
@@ -35,14 +35,14 @@ namespace etray_core
         public void apply(TraceData td)
         {
             int step = Math.Max(1, (int)td.StepWidth);
-            int start = Math.Max(0, (int)td.StartFilled);
-            int end = Math.Min(td.Count, td.TraceBuffer.Length);
-            if (end <= start)
+            int start = Math.Max(0, td.StartFilled);
+            if (td.Count <= 0 || start >= td.TraceBuffer.Length)
             {
                 return;
             }
 
-            int numberOfSamples = (end - start + step - 1) / step;
+            // Samples that would lie past the end of the buffer do not exist.
+            int numberOfSamples = Math.Min(td.Count, (td.TraceBuffer.Length - start + step - 1) / step);
             double[] samples = new double[numberOfSamples];
             for (int k = 0; k < numberOfSamples; k++)
             {

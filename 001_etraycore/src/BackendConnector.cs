@@ -48,9 +48,9 @@ namespace etray_core
         private readonly BridgeConnector bridge;
         private long lastMessageSend;
 
-        // legacy TDR transfer in progress
+        // legacy TDR transfer: frames announced by the last TDR start, samples of the trace
         private int tdrFramesExpected = MAX_TDR_FRAMES;
-        private IOBoard.TDRBlock tdrBlock;
+        private readonly byte[] tdrSamples = new byte[MAX_TDR_FRAMES * Const.TdrBytePerFrame];
 
         // multishot transfer in progress
         private MultishotBlockBuilder msBlockBuilder;
@@ -164,18 +164,20 @@ namespace etray_core
         #region legacy TDR transfer
 
         /// <summary>
-        /// A TDR start announces how many 8-byte frames of samples follow.
+        /// A TDR start announces how many 8-byte frames of samples follow. A live capture may send
+        /// only the frames from the first changed one on.
         /// </summary>
         private void startTdrTransfer(IOBoard.TDRStart tdrStart)
         {
-            tdrFramesExpected = tdrStart.Frames;
-            tdrBlock = null;
+            tdrFramesExpected = Math.Min(tdrStart.Frames, MAX_TDR_FRAMES);
         }
 
         /// <summary>
-        /// Collects the frames into blocks of Const.TdrFramesPerBlock frames. A block is raised
-        /// when it is full or when the last announced frame has arrived; BlockAddress is the
-        /// offset of its first sample in the trace.
+        /// Stores the frame in the trace and raises the block of Const.TdrFramesPerBlock frames it
+        /// belongs to when that block is complete, or when the last announced frame has arrived.
+        /// The trace is kept between transfers, so a block of a partly resent trace carries the
+        /// earlier samples of the frames that were not resent. BlockAddress is the offset of the
+        /// block's first sample in the trace, Length the number of samples in it.
         /// </summary>
         private void addTdrFrame(int frameIndex, byte[] data)
         {
@@ -183,30 +185,25 @@ namespace etray_core
             {
                 return;
             }
-            int blockIndex = frameIndex / Const.TdrFramesPerBlock;
-            int blockAddress = blockIndex * Const.TdrBufferBlockSize;
-            if (tdrBlock == null || tdrBlock.BlockAddress != blockAddress)
-            {
-                tdrBlock = new IOBoard.TDRBlock();
-                tdrBlock.BlockAddress = blockAddress;
-            }
-            int offset = (frameIndex % Const.TdrFramesPerBlock) * Const.TdrBytePerFrame;
-            int count = Math.Min(Const.TdrBytePerFrame, data.Length);
-            Array.Copy(data, 0, tdrBlock.Buffer, offset, count);
-            tdrBlock.Length = Math.Max(tdrBlock.Length, offset + count);
+            Array.Copy(data, 0, tdrSamples, frameIndex * Const.TdrBytePerFrame, Math.Min(Const.TdrBytePerFrame, data.Length));
 
             bool lastFrame = frameIndex == tdrFramesExpected - 1;
-            if (lastFrame || (frameIndex % Const.TdrFramesPerBlock) == Const.TdrFramesPerBlock - 1)
+            if (!lastFrame && (frameIndex % Const.TdrFramesPerBlock) != Const.TdrFramesPerBlock - 1)
             {
-                tdrBlock.LastBlock = lastFrame;
-                TDRTraceEventArgs ttea = new TDRTraceEventArgs();
-                ttea.TDRTrace = tdrBlock;
-                tdrBlock = null;
-                EventHandler<TDRTraceEventArgs> handler = receivedTdrTrace;
-                if (handler != null)
-                {
-                    handler(this, ttea);
-                }
+                return;
+            }
+            IOBoard.TDRBlock tdrBlock = new IOBoard.TDRBlock();
+            tdrBlock.BlockAddress = (frameIndex / Const.TdrFramesPerBlock) * Const.TdrBufferBlockSize;
+            tdrBlock.Length = (frameIndex + 1) * Const.TdrBytePerFrame - tdrBlock.BlockAddress;
+            tdrBlock.LastBlock = lastFrame;
+            Array.Copy(tdrSamples, tdrBlock.BlockAddress, tdrBlock.Buffer, 0, tdrBlock.Length);
+
+            TDRTraceEventArgs ttea = new TDRTraceEventArgs();
+            ttea.TDRTrace = tdrBlock;
+            EventHandler<TDRTraceEventArgs> handler = receivedTdrTrace;
+            if (handler != null)
+            {
+                handler(this, ttea);
             }
         }
 

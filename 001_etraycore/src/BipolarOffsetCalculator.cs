@@ -19,17 +19,24 @@ namespace etray_core
 
         public int calculateOffset(TraceData tdrTraceData)
         {
-            if (tdrTraceData.Count <= 0)
+            int step = Math.Max(1, (int)tdrTraceData.StepWidth);
+            long total = 0;
+            int samples = 0;
+            for (int k = 0; k < tdrTraceData.Count; k++)
+            {
+                int position = tdrTraceData.StartFilled + k * step;
+                if (position < 0 || position >= tdrTraceData.TraceBuffer.Length)
+                {
+                    break;
+                }
+                total += tdrTraceData.TraceBuffer[position];
+                samples++;
+            }
+            if (samples == 0)
             {
                 return NOMINAL_ZERO_LINE_SAMPLE_VALUE;
             }
-
-            long total = 0;
-            for (int i = 0; i < tdrTraceData.Count; i++)
-            {
-                total += tdrTraceData.TraceBuffer[i];
-            }
-            return Convert.ToInt32(Math.Round(((double)total) / tdrTraceData.Count));
+            return Convert.ToInt32(Math.Round(((double)total) / samples));
         }
     }
 }

@@ -866,7 +866,7 @@ namespace etray_core
                         yPos *= rVisitor.Step;
                         // A cable end not found on a trace with Step above 1 means shrink and
                         // retry. At Step 1 an unknown end is accepted and the loop ends.
-                        flag = (result.CableEnd== CableEnd.UNKNOWN) && (rVisitor.Step > 1);
+                        flag = (result.CableEnd== CableEnd.NoCable) && (rVisitor.Step > 1);
                         if (confirmEverySingleStep)
                         {
                             cursor = sigRange;
@@ -910,7 +910,7 @@ namespace etray_core
                 }
 
                 //fine calibration for scaling
-                if (result.CableEnd != CableEnd.UNKNOWN)
+                if (result.CableEnd != CableEnd.NoCable)
                 {
                     _range.requestTraceTimeUSec(Convert.ToDouble(xPos * _range.MIN_SAMPLE_PERIOD_USEC));
                     med = new PulsewidthRangeMediator(pulsewidth, _range, cbType);
@@ -961,7 +961,7 @@ namespace etray_core
                 TraceMonitor.LogException(ex);
                 CalibrationResult result = new CalibrationResult();
                 result.ErrorNr = CALIBRATION_ERROR_UNKNOWN;
-                result.CableEnd = CableEnd.UNKNOWN;
+                result.CableEnd = CableEnd.NoCable;
                 result.CableEndPos = 0;
                 this.CalResult = result;
             }
@@ -1002,12 +1002,12 @@ namespace etray_core
                 byte indexIncreament = (byte)(_gain.Count / 2);
                 byte indexStep = (byte)(_gain.Count / 4);
 
-                etray_analyze.GainCheck result = GainCheck.OK;
+                etray_analyze.GainCheck result = GainCheck.Ok;
                 // Narrowing gain search. With _gain.Count 32 the index starts at 16 and steps down
                 // by 8, 4, 2 and 1. After each step down the trace is checked, and while it is
                 // overmodulated the index climbs by the current increment (8, 4, 2, 1). The loop
                 // ends only once the step is 0 and the last check was not overmodulation.
-                while (indexStep > 0 || result == GainCheck.OVERMODULATION)
+                while (indexStep > 0 || result == GainCheck.ToHigh)
                 {
                     this._gain.Index -= indexStep;
                     indexStep /= 2;
@@ -1019,8 +1019,8 @@ namespace etray_core
                         // Start and trace length are converted to indices divided by Step.
                         result = analyze.CheckGain(start / rangeVisitor.Step, range.SamplesPerTrace / rangeVisitor.Step, finalForDisplay);
 
-                        if (result == GainCheck.OVERMODULATION) this._gain.Index += indexIncreament;
-                    } while (result == GainCheck.OVERMODULATION);
+                        if (result == GainCheck.ToHigh) this._gain.Index += indexIncreament;
+                    } while (result == GainCheck.ToHigh);
                 }
             }
         }
@@ -1203,7 +1203,7 @@ namespace etray_core
                 etray_analyze.GainCheck result = analyze.CheckGain(start, end, finalForDisplay);
 
                 TraceMonitor.Debug(string.Format("CheckGain: {0}, gain: {1}", result.ToString(), _gain.Value));
-                if (result == etray_analyze.GainCheck.OVERMODULATION)
+                if (result == etray_analyze.GainCheck.ToHigh)
                 {
                     b = this._gain.Index;
                 }

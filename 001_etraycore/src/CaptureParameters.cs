@@ -31,7 +31,7 @@ namespace etray_core
             AbstractGain gain,
             AbstractPulsewidth pulsewidth,
             byte delaytime,
-            etray_core.Capture.CaptureConfig captureConfig, bool resetBuffer)
+            etray_core.Capture.CaptureConfig captureConfig, bool resetBuffer = true)
         {
             _stepWidth = stepWidth;
             _startFrom = startFrom;

@@ -5,7 +5,7 @@ namespace etray_core
 {
     /// <summary>
     /// Dual-stage units switch their capacitor bank between series and parallel only; they have
-    /// no bypass position.
+    /// no bypass position, so burning uses the series position.
     /// </summary>
     public class DualStageCapSwitchController : ICapSwitchController, ICapSwitchSubject
     {
@@ -34,11 +34,13 @@ namespace etray_core
         }
 
         /// <summary>
-        /// Without a bypass switch there is no burn position; the request is ignored and no
-        /// command is sent.
+        /// Without a bypass switch these units burn with the capacitors in series, so the burn
+        /// position is the series position; observers are not told, as the cycle is counted on
+        /// the series switch only.
         /// </summary>
         public void handle_switchToBurn()
         {
+            _connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_SwitchToSerial));
         }
 
         #region ICapSwitchSubject implementation

@@ -141,7 +141,7 @@ namespace etray_core
             max = trace.Length;
 
             ok = analyzer.CheckGain(thrs_t2den,max,false);
-            if (ok == etray_analyze.GainCheck.OVERMODULATED)
+            if (ok == etray_analyze.GainCheck.ToHigh)
             {
                 // Byte arithmetic, so the gain wraps rather than clamps if a step leaves the
                 // 0..255 range.

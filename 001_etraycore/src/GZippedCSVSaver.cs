@@ -32,7 +32,7 @@ namespace etray_core
 
             using (FileStream file = new FileStream(fileName, FileMode.Create, FileAccess.Write))
             using (GZipStream zip = new GZipStream(file, CompressionMode.Compress))
-            using (TextWriter csv = new StreamWriter(zip, Encoding.UTF8))
+            using (TextWriter csv = new StreamWriter(zip, new UTF8Encoding(false)))
             {
                 StringBuilder sb = new StringBuilder();
                 if (!TDRTraceIsNullOrEmpty(tc))

@@ -1208,7 +1208,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 
 	switch (CableEndTyp)
 	{
-	case etray_analyze.CableEnd.UNKNOWN:
+	case etray_analyze.CableEnd.NoCable:
             cableEndText = "Locate.TracePlotter.CaptionFlag.CableEnd.Unknown";
 	    orientation |= 72;
 	    break;

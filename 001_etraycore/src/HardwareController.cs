@@ -1303,7 +1303,7 @@ namespace etray_core
                                     // words with the high byte first. For p = {a,b,c,d,...} the
                                     // message carries {b,a,d,c,...}. The Verify step rebuilds the
                                     // same order to compare the read-back data.
-                                    CanMessage msg = new CanMessage(Const.CAN_CMD.CAN_ID_PROG_DATA, new byte[]
+                                    CanMessage dataMsg = new CanMessage(Const.CAN_CMD.CAN_ID_PROG_DATA, new byte[]
                                 { 
                                     p[frame+1],
                                     p[frame],
@@ -1314,7 +1314,7 @@ namespace etray_core
                                     p[frame+7],
                                     p[frame+6]
                                 } );
-                                    backendConnector.sendMessage(msg);
+                                    backendConnector.sendMessage(dataMsg);
                                     ispResponse = null;
                                     timeToDoNextStep = System.DateTime.Now.AddSeconds(3);
                                     frame += 8;

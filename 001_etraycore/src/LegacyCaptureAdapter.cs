@@ -15,8 +15,6 @@ namespace etray_core
     /// </summary>
     public class LegacyCaptureAdapter : AbstractCaptureAdapter
     {
-        protected const int BYTES_PER_FRAME = 8;
-
         /// <summary>
         /// The trace being filled by the current capture; null before the first capture.
         /// </summary>
@@ -55,7 +53,7 @@ namespace etray_core
             // One capture transfers at most one TDR buffer: 2000 samples at step 1, or 8000
             // samples of range at step 4.
             int samplesToCapture = Math.Min((rangeSamples + step - 1) / step, Const.TdrBufferSize);
-            int frames = Math.Max(1, (samplesToCapture + BYTES_PER_FRAME - 1) / BYTES_PER_FRAME);
+            int frames = Math.Max(1, (samplesToCapture + Const.TdrBytePerFrame - 1) / Const.TdrBytePerFrame);
 
             lock (_captureLock)
             {
@@ -64,34 +62,16 @@ namespace etray_core
                 _captureStep = step;
                 _captureTrace.StartFilled = start;
                 _captureTrace.StepWidth = (byte)step;
-                _captureTrace.Count = start;
+                _captureTrace.Count = 0;
                 _captureTrace.Filled = false;
                 _captureTrace.GainIndex = captureParams.Gain.Index;
                 _captureTrace.PulseWidthIndex = captureParams.Pulsewidth.Index;
             }
 
+            // The payload has the layout the board echoes in its TDR start signal (see Util.tdr).
             _tdrTransceiver.sendMessage(new CanMessage(Const.CAN_CMD.CM_Capture,
-                buildCaptureData(captureParams.Gain.Code, captureParams.Pulsewidth.Code, captureParams.Delaytime,
-                                 start, (byte)step, frames, flagBuilder.TDRFlags)));
-        }
-
-        /// <summary>
-        /// The capture command has the layout the board echoes in its TDR start signal: byte 1
-        /// gain, byte 2 delay time (high nibble) and pulse width (low nibble), bytes 3-4 start
-        /// (big-endian), byte 5 step, byte 6 number of 8-byte frames minus one, byte 7 flags.
-        /// </summary>
-        protected static byte[] buildCaptureData(byte gainCode, byte pulsewidthCode, byte delaytime,
-                                                 int start, byte step, int frames, byte flags)
-        {
-            byte[] data = new byte[8];
-            data[1] = gainCode;
-            data[2] = (byte)(((delaytime & 0x0F) << 4) | (pulsewidthCode & 0x0F));
-            data[3] = (byte)((start >> 8) & 0xFF);
-            data[4] = (byte)(start & 0xFF);
-            data[5] = step;
-            data[6] = (byte)(Math.Min(frames, 256) - 1);
-            data[7] = flags;
-            return data;
+                Util.tdr(captureParams.Gain.Code, captureParams.Pulsewidth.Code, step, start,
+                         captureParams.Delaytime, frames, flagBuilder.TDRFlags)));
         }
 
         /// <summary>
@@ -138,15 +118,18 @@ namespace etray_core
                 }
                 for (int i = 0; i < block.Length; i++)
                 {
-                    int position = _captureStart + (block.BlockAddress + i) * _captureStep;
+                    // The block address counts samples of this capture; Count is the number of
+                    // samples held from StartFilled on.
+                    int sampleIndex = block.BlockAddress + i;
+                    int position = _captureStart + sampleIndex * _captureStep;
                     if (position < 0 || position >= _captureTrace.TraceBuffer.Length)
                     {
                         continue;
                     }
                     _captureTrace.TraceBuffer[position] = block.Buffer[i];
-                    if (position + 1 > _captureTrace.Count)
+                    if (sampleIndex + 1 > _captureTrace.Count)
                     {
-                        _captureTrace.Count = position + 1;
+                        _captureTrace.Count = sampleIndex + 1;
                     }
                 }
                 if (block.LastBlock)

@@ -319,7 +319,7 @@ namespace etray_core
                 case Const.Option.CHANGE_RATE_FACTOR:
                     // Rate factor is never offered when imperial length units are selected,
                     // whatever the mask says.
-                    if (CheetahAPI.IMPERIAL == SettingsSingleton.getInstance().MeasuringUnitLength)
+                    if (Settings.MeasuringUnit.Feet == SettingsSingleton.getInstance().MeasuringUnitLength)
                     {
                         return false;
                     }

@@ -997,7 +997,7 @@ namespace etray_core
 
                     Settings settings = SettingsSingleton.getInstance();
                     Settings.LoggedInUserType loggedInUser = settings.LoggedInUser;
-                    bool sectConf = settings.UnitSettings.Sectionalizing;
+                    bool sectConf = settings.UnitSettings.Sectionalizing > 0;
 
                     if (loggedInUser == LoggedInUserType.TORTEDOR_SERVICE)
                     {

@@ -24,6 +24,7 @@ namespace etray_core
 
             EtrayScreen etrayScreen = new EtrayScreen();
             ViewController viewController = new ViewController(etrayScreen, hw);
+            viewController.closeApplication += delegate { etrayScreen.Close(); };
 
             Application.Run(etrayScreen);
 

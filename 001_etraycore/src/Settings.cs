@@ -441,7 +441,7 @@ namespace etray_core
                                 return (short)( 40 /scalingFactor);
                             }
                             
-                            ushort shwflags = HardwareControllerSingleton.getInstance().Flags;
+                            int shwflags = HardwareControllerSingleton.getInstance().Flags;
                             if ( hiVoltage == 15 /** 15kV */) 
                             {
                                 return (short)(46 / scalingFactor);
@@ -1918,7 +1918,7 @@ namespace etray_core
             if (configMap.ContainsKey(ConfigKeys.runmode))
             {
                 // The range check uses the numeric values of the two run modes.
-                if (this.tryParse(configMap[ConfigKeys.runmode], out intvalue, Convert.ToInt32(RunMode.Development), Convert.ToInt32(RunMode.Production )))
+                if (this.tryParse(configMap[ConfigKeys.runmode], out intvalue, Convert.ToInt32(RunMode.Production), Convert.ToInt32(RunMode.Development)))
                 {
                     this.DefaultRunMode = (RunMode)intvalue;
                 }

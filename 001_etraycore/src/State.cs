@@ -87,7 +87,7 @@ namespace etray_core
         /// A second transition to the same destination object throws instead of replacing the
         /// first.
         /// </summary>
-        public void addNextState(State state, Transition.startTransition transitionStart, Transition.executeTransition transitionExecute, Transition.endTransition transitionEnd = null)
+        public void addNextState(State state, Transition.startTransition transitionStart, Transition.executeTransition transitionExecute = null, Transition.endTransition transitionEnd = null)
         {
             if (transitionMap.ContainsKey(state))
             {

@@ -297,7 +297,7 @@ namespace etray_core {
                 case ElementTyp.CABLEEND:
                     string key = null;
                     switch (this.CableEndTyp) {
-                        case etray_analyze.CableEnd.UNKNOWN:
+                        case etray_analyze.CableEnd.NoCable:
                             key = "Locate.TracePlotter.CaptionFlag.CableEnd.Unknown";
                             break;
                         case etray_analyze.CableEnd.Open:

@@ -192,6 +192,20 @@ namespace etray_core
                 return result;
             }
 
+            /// <summary>
+            /// Shifts the held samples by amount byte levels (limited to 0..255), e.g. to lay a
+            /// fault trace onto the well trace by the baseline difference the analyzer found.
+            /// </summary>
+            public void offset(int amount)
+            {
+                int step = effectiveStep();
+                int end = EndFilled;
+                for (int i = Math.Max(0, StartFilled); i < end; i += step)
+                {
+                    TraceBuffer[i] = (byte)Math.Max(byte.MinValue, Math.Min(byte.MaxValue, TraceBuffer[i] + amount));
+                }
+            }
+
             private int effectiveStep()
             {
                 return StepWidth < 1 ? 1 : StepWidth;

@@ -155,7 +155,7 @@ namespace CanSimExample
                     text = String.Format("SI_HVINFO         URef {0} UMon {1} ({2:0}% of URef)", uref, umon, uref == 0 ? 0 : 100.0 * umon / uref);
                     break;
                 case 263:
-                    text = String.Format("SI_SAFETY_CIRCUIT {0}/{1} open: {2}", Name(hvStates, d[0]), Name(actions, d[1]), Name(safety, d[3]));
+                    text = String.Format("SI_SAFETY_CIRCUIT {0}/{1} cause: {2}", Name(hvStates, d[0]), Name(actions, d[1]), Name(safety, d[3]));
                     break;
                 case 265:
                     text = "SI_SWITCHOFF";

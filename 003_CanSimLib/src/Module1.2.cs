@@ -60,6 +60,7 @@ internal partial class Module1 {
     internal static uint lastReportedFlags;
     internal static action_t lastMotorAction;
     internal static byte onOffPressed;
+    internal static ushort waitSendTdr;
 
     // ---------------------------------------------------------------- start and main loop
 
@@ -104,7 +105,7 @@ internal partial class Module1 {
         waitForAck = 0;
         waitForAckTdr = 0;
         waitSend = 0;
-        waitForTxComplete = 0;
+        waitSendTdr = 0;
         switchOffState = switchOffState_t.SO_NONE;
         switchOffConfirmationTimeout = 0;
         onOffPressed = 0;
@@ -200,7 +201,7 @@ internal partial class Module1 {
         readConverters(ticks);
         adjustWiper();
         checkSafetyCircuit();
-        checkOnOffKey(ticks);
+        checkOnOffKey();
         checkBackfeed();
         if (settingReceived != 0 && initState != initState_t.INIT_DONE) {
             motorctrl_init(bModeSwitchAvailable, bCapSwitchAvailable);
@@ -280,8 +281,8 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// A transmit object CanSim has taken is released and its signal goes to sendCompleted. One
-    /// nobody takes within SEND_TIMEOUT passes is withdrawn and counts as done, so the reports
+    /// A transmit object CanSim has taken is removed from its list and its signal goes to
+    /// sendCompleted. One nobody takes within SEND_TIMEOUT passes is withdrawn and counts as done, so the reports
     /// behind it are not blocked.
     /// </summary>
     internal static void can_poll(ref st_cmd_t m, ref ushort waited) {
@@ -289,6 +290,7 @@ internal partial class Module1 {
             return;
         }
         if (m.mob.status == st_cmd_t.STATUS_COMPLETED) {
+            CanSim.cmdObjects.Remove(m.mob);
             ushort id = m.id;
             m.mob = null;
             waited = 0;
@@ -306,18 +308,8 @@ internal partial class Module1 {
     }
 
     internal static void can_pollSent() {
-        ushort waitedTdr = waitForTxComplete;
         can_poll(ref message_out, ref waitSend);
-        can_poll(ref message_out_tdr, ref waitedTdr);
-        waitForTxComplete = (byte) Math.Min(waitedTdr, (ushort) 255);
-        if (waitForTxComplete == 255 && message_out_tdr.mob != null) {
-            // the TDR object has its own, shorter limit
-            CanSim.cmdObjects.Remove(message_out_tdr.mob);
-            ushort id = message_out_tdr.id;
-            message_out_tdr.mob = null;
-            waitForTxComplete = 0;
-            sendCompleted(id);
-        }
+        can_poll(ref message_out_tdr, ref waitSendTdr);
     }
 
     /// <summary>
@@ -341,6 +333,23 @@ internal partial class Module1 {
     }
 
     // ---------------------------------------------------------------- reports
+
+    /// <summary>
+    /// 1 while a motor or HVPS range move runs; the HV sequence does not take the action from it.
+    /// </summary>
+    internal static byte state_actionBusy() {
+        switch (action) {
+            case action_t.ACTIONMCSWITCHTOARM:
+            case action_t.ACTIONMCSWITCHTODIRECT:
+            case action_t.ACTIONMCSWITCHTOPARALLEL:
+            case action_t.ACTIONMCSWITCHTOSERIAL:
+            case action_t.ACTIONMCSWITCHTOGROUND:
+            case action_t.ACTIONMCSWITCHTONOCAP:
+            case action_t.ACTIONHVPSSWITCHRANGE:
+                return 1;
+        }
+        return 0;
+    }
 
     /// <summary>
     /// The state as the host numbers it: the three steps of starting the HV supply all read as
@@ -869,6 +878,9 @@ internal partial class Module1 {
         if (hvstate != hvstate_t.HVON_DISCHARGED && hvstate != hvstate_t.HVON) {
             return 0;
         }
+        if (state_actionBusy() != 0) {
+            return 0;
+        }
         HVcommand = mode;
         nominalValue = 0;
         setWiperValue(0, 1);
@@ -1117,6 +1129,10 @@ internal partial class Module1 {
     /// HV-on key, the URef check, charging to the nominal value, the shot and the discharges.
     /// </summary>
     internal static void hvSequence(byte ticks) {
+        if (state_actionBusy() != 0) {
+            // a motor or HVPS range move finishes first
+            return;
+        }
         switch (hvstate) {
             case hvstate_t.HVSTARTING:
                 chargingTimer = (ushort) (chargingTimer + ticks);
@@ -1191,7 +1207,7 @@ internal partial class Module1 {
                 io_setHVExt(0);
                 io_setDischargeStriker(0);
                 io_setHVStriker(0);
-                state_setState(hvstate_t.HVOFF, action_t.NONE);
+                state_setState(hvstate_t.HVOFF, state_actionBusy() != 0 ? action : action_t.NONE);
                 break;
             case hvstate_t.DISCHARGING_TO_ON:
                 state_setState(hvstate_t.DISCHARGING_TO_OFF, action);
@@ -1272,7 +1288,7 @@ internal partial class Module1 {
     /// <summary>
     /// The on/off key asks the host to shut down (SI_SWITCHOFF) and waits for its CM_SwitchOff.
     /// </summary>
-    internal static void checkOnOffKey(byte ticks) {
+    internal static void checkOnOffKey() {
         byte pressed = (byte) (io_getSignal_READONOFF() != 0 ? 1 : 0);
         if (pressed != 0 && onOffPressed == 0 && switchOffState == switchOffState_t.SO_NONE) {
             switchOffState = switchOffState_t.SO_WAIT_CONFIRMATION;
@@ -1644,9 +1660,11 @@ internal partial class Module1 {
                 if (firstChange == 65535) {
                     tdrState = tdr_state_t.TS_Done;
                 }
+                else if (firstChange < tdrFrame_t.FRAME_BYTES) {
+                    // a change in the first frame sends the whole trace again
+                    tdrState = tdr_state_t.TS_NewTrace;
+                }
                 else {
-                    // a change in the first frame reads as a new trace
-                    firstChange = (ushort) Math.Max((int) firstChange, tdrFrame_t.FRAME_BYTES);
                     tdrState = tdr_state_t.TS_ChangedTrace;
                 }
                 break;

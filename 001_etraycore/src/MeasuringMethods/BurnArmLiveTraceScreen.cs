@@ -394,7 +394,7 @@ namespace etray_core.MeasuringMethods
                 }
             };
 
-            WAIT_FOR_TRACE_PROCESS_END = new State("WAIT_FOR_TRACE_PROCESS_END", (isa) => 
+            WAIT_FOR_TRACE_PROCESS_END = new State("WAIT_FOR_TRACE_PROCESS_END", (InStateArgs isa) => 
             {
                 
                 return Transition.TransitionState.AGAIN;

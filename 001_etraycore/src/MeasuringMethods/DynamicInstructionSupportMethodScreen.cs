@@ -23,6 +23,29 @@ namespace etray_core.MeasuringMethods
             StepByStep
         }
 
+        /// <summary>
+        /// Navigation flags of the instruction screens, one bit per step-by-step button; the
+        /// values are those of ActionStepState.Button, so a button can be added to the flags
+        /// directly. setupCurrentNavigation(long, ActionStepState.Button) turns them into
+        /// screen buttons.
+        /// </summary>
+        protected static class NAVIGATION
+        {
+            public const long CANCEL = (long)ActionStepState.Button.CANCEL;
+            public const long NEXT = (long)ActionStepState.Button.NEXT;
+            public const long STEP_BY_STEP = (long)ActionStepState.Button.NEXTSTEP;
+            public const long PREVIOUS = (long)ActionStepState.Button.BACK;
+            public const long CANCEL_SHOOT = (long)ActionStepState.Button.CANCEL_SHOOT;
+            /// <summary>
+            /// Quick step mode goes on with next.
+            /// </summary>
+            public const long BASE = NEXT;
+            /// <summary>
+            /// Step-by-step mode goes on with next step.
+            /// </summary>
+            public const long BASE_STEPBYSTEP = STEP_BY_STEP;
+        }
+
         //STATES
         protected State STEP_STATE_FUNC_ZOOM_IN_OUT;
         protected State STEP_STATE_FUNC_HOLD_TRACE;
@@ -496,7 +519,7 @@ namespace etray_core.MeasuringMethods
                                                    return Transition.TransitionState.NEXT;
                                                };
 
-                                Transition t = fs;
+                                State t = fs;
 
                                 if (state == STEP_STATE_FUNC_HOLD_TRACE)
                                 {
@@ -830,12 +853,12 @@ namespace etray_core.MeasuringMethods
 
             if ((flags & NAVIGATION.CANCEL) == NAVIGATION.CANCEL)
             {
-                key |= (long)DynamicStateSupportScreen.Button.CANCEL;
+                key |= (long)DynamicStateSupportScreen.Button.STEPBYSTEP_CANCEL;
             }
 
             if ((flags & NAVIGATION.NEXT) == NAVIGATION.NEXT)
             {
-                key |= (long)DynamicStateSupportScreen.Button.NEXT;
+                key |= (long)DynamicStateSupportScreen.Button.STEPBYSTEP_NEXT;
             }
 
             if ((flags & NAVIGATION.STEP_BY_STEP) == NAVIGATION.STEP_BY_STEP)

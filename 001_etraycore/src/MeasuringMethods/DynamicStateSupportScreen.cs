@@ -72,7 +72,53 @@ namespace etray_core.MeasuringMethods
 			BUTTON_VAR_02 = (Int64)1 << 45,
 			FAULT_TRACE_SELECTION = (Int64)1 << 46,
 			BUTTON_VAR_04 = (Int64)1 << 47,
-			BUTTON_VAR_05 = (Int64)1 << 48
+			BUTTON_VAR_05 = (Int64)1 << 48,
+			/// <summary>
+			/// No button; the empty flag word.
+			/// </summary>
+			NONE = 0,
+			/// <summary>
+			/// The step-by-step buttons under the names the instruction screens use.
+			/// </summary>
+			BACK = STEPBYSTEP_BACK,
+			NEXTSTEP = STEPBYSTEP_NEXTSTEP,
+			CANCEL_SHOOT = STEPBYSTEP_CANCEL_SHOT,
+			CANCEL_CHARGED_UP_MEASUREMENT = (Int64)1 << 49,
+			CHARGED_UP_RETRY = (Int64)1 << 50,
+			SMALL_DIRECT1 = (Int64)1 << 51,
+			SMALL_OK1 = (Int64)1 << 52,
+			SMALL_OK2 = (Int64)1 << 53,
+			/// <summary>
+			/// The small button that opens more options: the simple option button.
+			/// </summary>
+			SMALL_MORE = OPTION_SIMPLE,
+			/// <summary>
+			/// The set of small repeat buttons: retry with the same values and automatic
+			/// adjustment.
+			/// </summary>
+			SMALL_SET_RETRY = SMALL_RETRY | SMALL_AUTOMATIC
+		}
+
+		/// <summary>
+		/// Style bits that travel in the same flag word as the buttons, above all button bits. A
+		/// screen that shows a style replaces it by buttons in setupCurrentNavigation.
+		/// </summary>
+		public enum Style : long
+		{
+			CABLE_END_DETECTION_ON = (Int64)1 << 57,
+			PULSEGENNOTINSTALLED = (Int64)1 << 58,
+			/// <summary>
+			/// The pair of buttons that cancels or confirms: small cancel and OK.
+			/// </summary>
+			CANCEL_AND_CONFIRM_BUTTONS = (long)(Button.SMALL_CANCEL | Button.OK)
+		}
+
+		/// <summary>
+		/// Ready-made flag words for setupCurrentNavigation.
+		/// </summary>
+		public static class NavigationButtons
+		{
+			public const long BUTTON_OK = (long)Button.OK;
 		}
 
 		protected LinearBuffer<Button> navigation = new RingBuffer<Button>();
@@ -125,6 +171,17 @@ namespace etray_core.MeasuringMethods
             etrayScreen.Controls.Add(sbsBackLabel);
             etrayScreen.Controls.Add(sbsCancelShotLabel);
 			CaptionLabel.Text = getCaptionLabelMessage();
+		}
+
+		/// <summary>
+		/// Same as the flag-word forms, for flags written as a combination of buttons.
+		/// </summary>
+		protected void setupCurrentNavigation(Button flags, Button button) {
+			setupCurrentNavigation((Int64)flags, button);
+		}
+
+		protected void setupCurrentNavigation(Button flags) {
+			setupCurrentNavigation((Int64)flags);
 		}
 
 		/// <summary>

@@ -18,6 +18,10 @@ namespace etray_core.MeasuringMethods
         public static string KEY_CALLED_FROM_STATE = "ice.calledfromstate";
         protected State CHARGING_ABORTED, CHARGING_ABORTED_DISCHARGED;
         protected State FUNC_TRACE_MOVE;
+        /// <summary>
+        /// Zoom factor saved when cursor one is entered and restored when it is left.
+        /// </summary>
+        private double OriginalZoomFactor;
         protected State FUNC_AUTOMATIC_GAIN_RANGE;
         protected State RESTART_WITH_DIFFRENT_PARAMS;
         protected State CHARGING_ABORTED_BY_HVPS_DISCHARGED;
@@ -81,7 +85,7 @@ namespace etray_core.MeasuringMethods
                         isa => { stateEngine.performNext(); return Transition.TransitionState.NEXT; }
                         );
             CHARGING_ABORTED_BY_HVPS_DISCHARGED = new State("CHARGING_ABORTED_BY_HVPS_DISCHARGED",
-                esa =>
+                (EnterStateArgs esa) =>
                 {
                     InformationLabel.SolidBrush = new SolidBrush(Color.Red);
                     InformationSecondLabel.SolidBrush = new SolidBrush(Color.Red);
@@ -99,7 +103,7 @@ namespace etray_core.MeasuringMethods
 
                     return Transition.TransitionState.NEXT;
                 },
-                lsa => { return Transition.TransitionState.NEXT; }
+                (LeaveStateArgs lsa) => { return Transition.TransitionState.NEXT; }
                 );
              
              CHARGING_ABORTED_BY_HVPS.addNextState(CHARGING_ABORTED_BY_HVPS_DISCHARGED,
@@ -122,7 +126,7 @@ namespace etray_core.MeasuringMethods
                
 
             CHARGING_ABORTED_DISCHARGED = new State("CHARGING_ABORTED_DISCHARGED",
-                            esa =>
+                            (EnterStateArgs esa) =>
                             {
                                 // SC_HVOFF and SC_HVON share one message. Any AbortedBy value not
                                 // listed falls back to the plain cancel message.
@@ -366,7 +370,7 @@ namespace etray_core.MeasuringMethods
             };
 
             RESTART_WITH_DIFFRENT_PARAMS = new State("RESTART_WITH_DIFFRENT_PARAMS",
-                    esa =>
+                    (EnterStateArgs esa) =>
                     {
                         var keyValues = new ScreenKeyValueMap();
                         keyValues.Add(KEY_MEASURING_SETTINGS, getScreenState());

@@ -1862,7 +1862,7 @@ namespace etray_core.MeasuringMethods
                     this.apb.Invoke(new Screen.UpdateTextCallback(apb.setText), new object[] { text });
                 };
 
-                uint lNextTraceId = Screen.getSettings().NextTraceId;
+                int lNextTraceId = Screen.getSettings().NextTraceId;
 
                 FullTraceArgs lFullTraceArgs = new FullTraceArgs();
                 lFullTraceArgs.Gain = this._gain.Index;
@@ -1993,7 +1993,7 @@ namespace etray_core.MeasuringMethods
                     this.apb.Invoke(new Screen.UpdateTextCallback(apb.setText), new object[] { text });
                 };
 
-                uint lNextTraceId = Screen.getSettings().NextTraceId;
+                int lNextTraceId = Screen.getSettings().NextTraceId;
 
                 FullTraceArgs lFullTraceArgs = new FullTraceArgs();
                 lFullTraceArgs.Mode = FullTraceArgs.CaptureMode.FULL_GAIN_PULSE;

@@ -659,7 +659,7 @@ namespace etray_core.MeasuringMethods
 					// Special rule: when cursor one sits in a view that starts exactly at the zero
 					// point and fewer than 8 touches have been counted, the edge margin drops to 0
 					// so the view does not scroll, and the cursor stops at the zero point.
-					if (tpWrapper.getCursorTyp() == GraphicalTracePlotter.Cursor.CURSOR &&
+					if (tpWrapper.getCursorTyp() == TracePlotterPictureBox.Cursor.CURSOR &&
 						tp.ViewPos.Start == zeroPointTimeOnView)
 						
 						if ((touched < 8))

@@ -487,7 +487,7 @@ namespace etray_core.MeasuringMethods
 
         public class CursorFunctionState : State
         {
-            public enum Resolution { Large, Fine }
+            public enum Resolution { Large, Fine, None, Coarse = Large }
 
             public CursorFunctionState()
                 : base()

@@ -294,7 +294,7 @@ namespace etray_core.MeasuringMethods
             }
         }
 
-        protected void disableCapturing(Boolean keepPowerOn)
+        protected void disableCapturing(Boolean keepPowerOn = true)
         {
             // The flag is passed unchanged to the hardware and decides whether the device stays
             // powered after stopping.

@@ -118,7 +118,7 @@ namespace etray_core.MeasuringMethods
 
                 InformationLabel.Visible = false;
                 InformationSecondLabel.Visible = false;
-                setupCurrentNavigation();
+                setupCurrentNavigation(BUTTON_DISABLE_ALL);
                 return Transition.TransitionState.NEXT;
             }
             );
@@ -142,7 +142,7 @@ namespace etray_core.MeasuringMethods
                     InformationBox.Visible = false;
                     InformationLabel.Visible = false;
                     InformationSecondLabel.Visible = false;
-                    setupCurrentNavigation();
+                    setupCurrentNavigation(BUTTON_DISABLE_ALL);
 
                     apb.Text = Screen.getMessage("General.Processing");
                     apb.Visible = true;
@@ -196,7 +196,7 @@ namespace etray_core.MeasuringMethods
             delegate(LeaveStateArgs lsa) {
                 InformationLabel.Visible = false;
                 InformationSecondLabel.Visible = false;
-                setupCurrentNavigation();
+                setupCurrentNavigation(BUTTON_DISABLE_ALL);
                 return Transition.TransitionState.NEXT;
             }
             );
@@ -224,7 +224,7 @@ namespace etray_core.MeasuringMethods
                 InformationSecondLabel.Visible = false;
                 apb.Visible = false;
                 apb.EnableTimer = false;
-                setupCurrentNavigation();
+                setupCurrentNavigation(BUTTON_DISABLE_ALL);
                 return Transition.TransitionState.NEXT;
             }
             );

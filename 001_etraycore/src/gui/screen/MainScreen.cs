@@ -89,6 +89,7 @@ namespace etray_core.gui.screen
             base.initializeScreen();
             // The list starts below the caption.
             sil.Location = new Point(getSettings().DisplaySize.Width / 2 - sil.Size.Width / 2, Util.scaledHeight(110));
+            CaptionLabel.SolidBrush = new SolidBrush(Color.Black);
             CaptionLabel.Text = (currentGroup == mainNavigation.getRoot())
                 ? Screen.getMessage("MainScreen.Caption")
                 : Screen.getMessage(currentGroup.getTranslationKey());
@@ -153,14 +154,13 @@ namespace etray_core.gui.screen
                 return;
             }
 
-            // Checked once per start: the first known state decides.
+            // Checked once per start: the first known state decides. The warning takes the
+            // caption's place until the user opens another menu level.
             checkFOhm = false;
             if (hw.SafetyCircit.Safety == Const.Security.SC_FOHM)
             {
-                InformationLabel.SolidBrush = new SolidBrush(Color.Red);
-                InformationLabel.Text = Screen.getMessage("Warning.FOhm.Fail.First");
-                InformationLabel.Visible = true;
-                InformationLabel.BringToFront();
+                CaptionLabel.SolidBrush = new SolidBrush(Color.Red);
+                CaptionLabel.Text = Screen.getMessage("Warning.FOhm.Fail.First");
             }
         }
 
@@ -235,7 +235,6 @@ namespace etray_core.gui.screen
         {
             List<Control> labels = new List<Control>();
             labels.Add(CaptionLabel);
-            labels.Add(InformationLabel);
             labels.Add(getLowBatterySymbol());
             // The ViewController writes the service readout into this label on every tick.
             if (getSettings().LoggedInUser == Settings.LoggedInUserType.TORTEDOR_SERVICE)
