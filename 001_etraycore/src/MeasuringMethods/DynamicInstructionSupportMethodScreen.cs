@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using etray_core.gui.screen;
 using static etray_core.gui.screen.DefaultStepByStepScreen;
 
-using structSendData = System.UInt64;
+using structSendData = etray_core.Capture.CaptureConfig;
 using etray_core.gui;
 using static etray_core.Util;
 

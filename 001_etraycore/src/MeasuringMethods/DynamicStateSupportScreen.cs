@@ -174,14 +174,10 @@ namespace etray_core.MeasuringMethods
 		}
 
 		/// <summary>
-		/// Same as the flag-word forms, for flags written as a combination of buttons.
+		/// Same as the flag-word form, for flags written as a combination of buttons.
 		/// </summary>
 		protected void setupCurrentNavigation(Button flags, Button button) {
 			setupCurrentNavigation((Int64)flags, button);
-		}
-
-		protected void setupCurrentNavigation(Button flags) {
-			setupCurrentNavigation((Int64)flags);
 		}
 
 		/// <summary>

@@ -68,10 +68,10 @@ namespace etray_core.MeasuringMethods
                             CaptionLabel.Text = getCaptionLabelMessage();
                             InformationLabel.SolidBrush = new SolidBrush(Color.Red);
                             InformationLabel.Text = Screen.getMessage("General.TestStopped");
-                            setupCurrentNavigation(Button.NONE);
+                            setupCurrentNavigation((long)Button.NONE);
                             return Transition.TransitionState.NEXT;
                         },
-                        isa => { stateEngine.performNext(); return Transition.TransitionState.NEXT; }
+                        (InStateArgs isa) => { stateEngine.performNext(); return Transition.TransitionState.NEXT; }
                         );
             CHARGING_ABORTED_BY_HVPS = new State("CHARGING_ABORTED_BY_HVPS",
                         esa =>
@@ -79,10 +79,10 @@ namespace etray_core.MeasuringMethods
                             CaptionLabel.Text = getCaptionLabelMessage();
                             InformationLabel.SolidBrush = new SolidBrush(Color.Red);
                             InformationLabel.Text = Screen.getMessage("General.TestStopped");
-                            setupCurrentNavigation(Button.NONE);
+                            setupCurrentNavigation((long)Button.NONE);
                             return Transition.TransitionState.NEXT;
                         },
-                        isa => { stateEngine.performNext(); return Transition.TransitionState.NEXT; }
+                        (InStateArgs isa) => { stateEngine.performNext(); return Transition.TransitionState.NEXT; }
                         );
             CHARGING_ABORTED_BY_HVPS_DISCHARGED = new State("CHARGING_ABORTED_BY_HVPS_DISCHARGED",
                 (EnterStateArgs esa) =>
@@ -246,7 +246,7 @@ namespace etray_core.MeasuringMethods
 
             MEASUREMENT_HV_RELEASE_BY_USER.Enter = esa =>
             {
-                setupCurrentNavigation(Button.SMALL_CANCEL | Button.START);
+                setupCurrentNavigation((long)(Button.SMALL_CANCEL | Button.START));
 
                 // START is preselected so a single OK press releases the shot.
                 navigation.Current = Button.START;
@@ -408,7 +408,7 @@ namespace etray_core.MeasuringMethods
                                     tp.TraceBufferUpdated();
                                     tp.TraceContainer.PrimaryWellTrace.Filled = true;
                                     tp.TraceContainer.FaultTrace.Filled = true;
-                                    setupCurrentNavigation(Button.NONE);
+                                    setupCurrentNavigation((long)Button.NONE);
 
                                     etrayScreen.turnNavigationLabelOn();
                                     getNavigationLabel().EnableOkLabel = true;
@@ -448,7 +448,7 @@ namespace etray_core.MeasuringMethods
             FUNC_AUTOMATIC_GAIN_RANGE = new State("FUNC_AUTOMATIC_GAIN_RANGE",
                         esa =>
                         {
-                            setupCurrentNavigation(Button.NONE);
+                            setupCurrentNavigation((long)Button.NONE);
                             tp.Visible = false;
                             apb.Visible = true;
                             apb.EnableTimer = true;

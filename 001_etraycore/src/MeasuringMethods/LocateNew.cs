@@ -311,7 +311,7 @@ namespace etray_core.MeasuringMethods
 					// The result rules are applied only when the last fault was located in the
 					// cable. The hipotResult null test repeats the check above and cannot fail
 					// here.
-					if (this.lastFaultPosition != FaultPosition.Cable || this.hipotResult == null)
+					if (this.lastFaultPosition != FaultPosition.Ok || this.hipotResult == null)
 					{
 						base.okReleaseEvent(sender, ea);
 						return;

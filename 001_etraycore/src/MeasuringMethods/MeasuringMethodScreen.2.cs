@@ -217,18 +217,18 @@ namespace etray_core.MeasuringMethods
                     this.stateEngine.performTo(this.TDR_TRACE_CALIBRATION_RESULT);
                     return Transition.TransitionState.NEXT;
                 }
-                else if (this.calibrationResult.CableEnd == CableEnd.OPEN_CABLE)
+                else if (this.calibrationResult.CableEnd == CableEnd.NoCable)
                 {
                     this.stateEngine.performTo(this.TDR_TRACE_CALIBRATION_RESULT);
                     return Transition.TransitionState.NEXT;
                 }
-                else if (this.calibrationResult.CableEnd == CableEnd.SHORT_CABLE)
+                else if (this.calibrationResult.CableEnd == CableEnd.OnGround)
                 {
                     this.stateEngine.performTo(this.TDR_TRACE_CALIBRATION_RESULT);
                     return Transition.TransitionState.NEXT;
                 }
-                else if (this.calibrationResult.CableEnd == CableEnd.UNKNOWN_CABLE
-                        || this.calibrationResult.CableEnd == CableEnd.OK)
+                else if (this.calibrationResult.CableEnd == CableEnd.Open
+                        || this.calibrationResult.CableEnd == CableEnd.Short)
                 {
                     // Forcing sets the cable end position even if plotter limits would normally
                     // reject the move.
@@ -773,7 +773,7 @@ namespace etray_core.MeasuringMethods
                     // AFTER_MEASUREMENT forward state.
                     switch (lastFaultPosition)
                     {
-                        case FaultPosition.NO_BREAKDOWN:
+                        case FaultPosition.NoBreakdown:
                             tp.FaultEnabled = false;
 
                             tp.BackgroundMsg = Screen.getMessage("Locate.Message.FaultPosition.AdjustManually");
@@ -781,15 +781,15 @@ namespace etray_core.MeasuringMethods
 
                             stateEngine.performTo("AFTER_MEASUREMENT");
                             return Transition.TransitionState.NONE;
-                        case FaultPosition.UNKNOWN:
-                        case FaultPosition.NO_MATCH:
+                        case FaultPosition.Unknown:
+                        case FaultPosition.NoMatch:
                             tp.BackgroundMsg = Screen.getMessage("Locate.Message.FaultPosition.NoMatch") + " : " + Screen.getMessage("Locate.Message.FaultPosition.NoMatch.Description");
 
                             this.startSaveTraceAutomatically();
                             stateEngine.performTo("AFTER_MEASUREMENT");
                             return Transition.TransitionState.NONE;
-                        case FaultPosition.FAULT_FOUND:
-                        case FaultPosition.PFF:
+                        case FaultPosition.Ok:
+                        case FaultPosition.ProbableFailureFound:
                             // The stored last fault distance is replaced rather than added.
                             // Dictionary.Add would throw on a duplicate key.
                             if (Memory.getInstance().getKeyValueMap().ContainsKey("LastFaultDistance"))
@@ -811,7 +811,7 @@ namespace etray_core.MeasuringMethods
 
                             tp.TraceBufferUpdated(true);
                             this.startSaveTraceAutomatically();
-                            if (lastFaultPosition == FaultPosition.PFF)
+                            if (lastFaultPosition == FaultPosition.ProbableFailureFound)
                             {
                                 stateEngine.performTo(MEASUREMENT_SHOOTING_RESULT);
                             }
@@ -939,28 +939,28 @@ namespace etray_core.MeasuringMethods
                 shootingLabel.Visible = false;
                 switch (lastFaultPosition)
                 {
-                    case FaultPosition.NO_BREAKDOWN:
+                    case FaultPosition.NoBreakdown:
                         InformationLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.NoBreakdown");
                         InformationSecondLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.NoBreakdown.Descripti");
 
                         tp.FaultEnabled = false;
                         tp.BackgroundMsg = Screen.getMessage("Locate.Message.FaultPosition.NoBreakdown");
                         break;
-                    case FaultPosition.UNKNOWN:
+                    case FaultPosition.Unknown:
                         InformationLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.Unknown");
                         InformationSecondLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.Unknown.Description");
 
                         tp.FaultEnabled = false;
                         tp.BackgroundMsg = Screen.getMessage("Locate.Message.FaultPosition.Unknown");
                         break;
-                    case FaultPosition.NO_MATCH:
+                    case FaultPosition.NoMatch:
                         InformationLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.NoMatch");
                         InformationSecondLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.NoMatch.Description");
 
                         tp.BackgroundMsg = Screen.getMessage("Locate.Message.FaultPosition.NoMatch");
                         tp.FaultEnabled = false;
                         break;
-                    case FaultPosition.PFF:
+                    case FaultPosition.ProbableFailureFound:
                         InformationLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.PFF");
                         InformationSecondLabel.Text = Screen.getMessage("Locate.Message.FaultPosition.PFF.Description");
 
@@ -970,7 +970,7 @@ namespace etray_core.MeasuringMethods
                 }
 
                 return Transition.TransitionState.NEXT;
-            }, null);
+            }, (State.leaveState)null);
 
             MEASUREMENT_TRIGGER_RECEIVED.addNextState(MEASUREMENT_SHOOTING_RESULT);
 
@@ -2131,8 +2131,8 @@ namespace etray_core.MeasuringMethods
                 // OK is added to the buttons only when calibration found a usable cable end or the
                 // user moved it. Otherwise the options button is preselected.
                 if ((calibrationResult != null
-                        && (calibrationResult.CableEnd == CableEnd.UNKNOWN_CABLE
-                            || calibrationResult.CableEnd == CableEnd.OK))
+                        && (calibrationResult.CableEnd == CableEnd.Open
+                            || calibrationResult.CableEnd == CableEnd.Short))
                     || cableEndMoved)
                 {
                     lButtons |= 64L;
@@ -2277,7 +2277,7 @@ namespace etray_core.MeasuringMethods
             {
                 // After a NO_BREAKDOWN result without a cursor, the user is sent to place cursor
                 // one manually.
-                if (lastFaultPosition == FaultPosition.NO_BREAKDOWN
+                if (lastFaultPosition == FaultPosition.NoBreakdown
                     && tp.CursorOneEnabled == false)
                 {
                     this.stateEngine.performTo(FUNC_CURSOR_ONE);

@@ -788,13 +788,13 @@ namespace etray_core.MeasuringMethods
                 return Transition.TransitionState.NEXT;
             }
 
-            if (calibrationResult.CableEnd == CableEnd.OPEN_CABLE_END) {
+            if (calibrationResult.CableEnd == CableEnd.NoCable) {
                 stateEngine.performTo(TDR_TRACE_CALIBRATION_RESULT);
                 return Transition.TransitionState.NEXT;
-            } else if (calibrationResult.CableEnd == CableEnd.SHORT_CABLE_END) {
+            } else if (calibrationResult.CableEnd == CableEnd.OnGround) {
                 stateEngine.performTo(TDR_TRACE_CALIBRATION_RESULT);
                 return Transition.TransitionState.NEXT;
-            } else if (calibrationResult.CableEnd == CableEnd.SHORT_CABLE_END_MOVED || calibrationResult.CableEnd == CableEnd.OPEN_CABLE_END_MOVED) {
+            } else if (calibrationResult.CableEnd == CableEnd.Short || calibrationResult.CableEnd == CableEnd.Open) {
                 tp.CableEndPosForce = tp.ConvertBufIdxInTime(calibrationResult.CableEndPos);
                 tp.CableEndEnabled = true;
                 stateEngine.performTo(TDR_TRACE_CALIBRATION_RESULT);

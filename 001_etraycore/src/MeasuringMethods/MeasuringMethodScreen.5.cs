@@ -577,23 +577,23 @@ namespace etray_core.MeasuringMethods
                 FaultPosition fp = lastFaultPosition;
                 switch (fp)
                 {
-                    case FaultPosition.NO_BREAKDOWN:
+                    case FaultPosition.NoBreakdown:
                         tp.FaultEnabled = false;
                         tp.BackgroundMsg = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.AdjustManually");
                         this.startSaveTraceAutomatically();
                         stateEngine.performTo("AFTER_MEASUREMENT");
                         return Transition.TransitionState.NONE;
 
-                    case FaultPosition.PFF_NO_BREAKDOWN:
-                    case FaultPosition.NOMATCH:
+                    case FaultPosition.Unknown:
+                    case FaultPosition.NoMatch:
                         tp.BackgroundMsg = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoMatch") + " : " +
                                            (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoMatch.Description");
                         this.startSaveTraceAutomatically();
                         stateEngine.performTo("AFTER_MEASUREMENT");
                         return Transition.TransitionState.NONE;
 
-                    case FaultPosition.BREAKDOWN:
-                    case FaultPosition.PFF_BREAKDOWN:
+                    case FaultPosition.Ok:
+                    case FaultPosition.ProbableFailureFound:
                         // The stored last fault distance is replaced, not appended. The old key is
                         // removed first because Add throws on a duplicate key.
                         if (Memory.getInstance().getKeyValueMap().ContainsKey("LastFaultDistance") == true)
@@ -616,7 +616,7 @@ namespace etray_core.MeasuringMethods
                         this.startSaveTraceAutomatically();
                         // A PFF breakdown shows the shooting result first. A plain breakdown
                         // clears the background message and goes to the after-measurement screen.
-                        if (FaultPosition.PFF_BREAKDOWN == fp)
+                        if (FaultPosition.ProbableFailureFound == fp)
                         {
                             stateEngine.performTo(MEASUREMENT_SHOOTING_RESULT);
                         }
@@ -754,25 +754,25 @@ namespace etray_core.MeasuringMethods
             // BREAKDOWN has no case here. Its labels keep their earlier text.
             switch (this.lastFaultPosition)
             {
-                case FaultPosition.PFF_NO_BREAKDOWN:
+                case FaultPosition.Unknown:
                     InformationLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.Unknown");
                     InformationSecondLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.Unknown.Description");
                     tp.FaultEnabled = false;
                     tp.BackgroundMsg = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.Unknown");
                     break;
-                case FaultPosition.NO_BREAKDOWN:
+                case FaultPosition.NoBreakdown:
                     InformationLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoBreakdown");
                     InformationSecondLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoBreakdown.Descripti");
                     tp.FaultEnabled = false;
                     tp.BackgroundMsg = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoBreakdown");
                     break;
-                case FaultPosition.NOMATCH:
+                case FaultPosition.NoMatch:
                     InformationLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoMatch");
                     InformationSecondLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoMatch.Description");
                     tp.BackgroundMsg = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.NoMatch");
                     tp.FaultEnabled = false;
                     break;
-                case FaultPosition.PFF_BREAKDOWN:
+                case FaultPosition.ProbableFailureFound:
                     InformationLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.PFF");
                     InformationSecondLabel.Text = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.PFF.Description");
                     tp.BackgroundMsg = (string)SettingsSingleton.getInstance().defaultScreen.getMessage("Locate.Message.FaultPosition.PFF");

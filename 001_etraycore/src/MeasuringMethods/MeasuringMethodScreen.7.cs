@@ -433,14 +433,14 @@ namespace etray_core.MeasuringMethods
             CaptionLabel.Font = Screen.getSettings().getDefaultFont;
 			CaptionLabel.Text = getCaptionLabelMessage();
 
-			// For an invalid or medium cable end, or after the cable end was moved, bit 64 is
+			// For a cable end found open or short, or after the cable end was moved, bit 64 is
 			// added to the map and focus goes to OK. Otherwise the simple option button takes
 			// focus.
-			if (calibrationResult.CableEnd == CableEnd.InvalidEnd ||
-				calibrationResult.CableEnd == CableEnd.MediumEnd ||
+			if (calibrationResult.CableEnd == CableEnd.Open ||
+				calibrationResult.CableEnd == CableEnd.Short ||
 				cableEndMoved)
 			{
-				// invalid or medium cable end, or cable end moved => OK
+				// cable end found (open or short), or cable end moved => OK
 				navMap |= 64L;
 				setupCurrentNavigation(navMap, Button.OK);
 			}
@@ -579,8 +579,8 @@ namespace etray_core.MeasuringMethods
 
         private Transition.TransitionState InTdrTrace(InStateArgs isa)
         {
-            // An invalid end with cursor one hidden sends the user straight to placing cursor one.
-            if (lastFaultPosition == FaultPosition.INVALID_END && !tp.CursorOneEnabled)
+            // No breakdown with cursor one hidden sends the user straight to placing cursor one.
+            if (lastFaultPosition == FaultPosition.NoBreakdown && !tp.CursorOneEnabled)
             {
                 stateEngine.performTo(FUNC_CURSOR_ONE);
             }

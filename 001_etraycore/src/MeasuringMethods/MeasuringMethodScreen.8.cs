@@ -183,12 +183,12 @@ namespace etray_core.MeasuringMethods
             }
 
             /// <summary>
-            /// Marks the cable end as USER_MOVED before setting the position, so every move made
-            /// through this wrapper is recorded as a manual placement.
+            /// Marks the cable end type as NoCable (not found by the analysis) before setting the
+            /// position, so every move made through this wrapper counts as a manual placement.
             /// </summary>
             public override void SetPos(double value)
             {
-                tp.CableEndTyp = CableEnd.USER_MOVED;
+                tp.CableEndTyp = CableEnd.NoCable;
                 tp.CableEndPos = value;
             }
 

@@ -18,9 +18,10 @@ namespace etray_core.MeasuringMethods
         #region initialisation
         /// <summary>
         /// Takes the measurement handed over by the previous screen (KEY_MEASURING_SETTINGS), the
-        /// hipot result and the sectionalizing mode, builds the screen and, when the screen is
-        /// entered again, resumes at the chosen option (KEY_SELECTED_OPTION) or at
-        /// STATE_ON_REENTRY.
+        /// hipot result and the sectionalizing mode and builds the screen. Coming back from an
+        /// option choice (KEY_SELECTED_OPTION) the measurement resumes at the chosen option's
+        /// function, or at STATE_ON_REENTRY when none was chosen. Coming back charged up or after
+        /// an aborted charge, the subclasses choose the way on, so the engine stays at START.
         /// </summary>
         public override void initializeScreen(ScreenStatePersistenz sea)
         {
@@ -43,15 +44,18 @@ namespace etray_core.MeasuringMethods
                 }
             }
 
-            // A restored measurement is resumed; a fresh one runs from START.
-            bool reentry = locateScreenState != null;
+            bool reentry = locateScreenState != null
+                && map.ContainsKey(KEY_SELECTED_OPTION)
+                && !map.ContainsKey(KEY_CHARGED_UP)
+                && !map.ContainsKey(KEY_CHARGED_UP_ABORTED)
+                && !map.ContainsKey(KEY_HVPS_ABORTED);
 
             initializeScreen();
 
             if (reentry)
             {
                 State resumeAt = STATE_ON_REENTRY;
-                if (map.ContainsKey(KEY_SELECTED_OPTION) && map.Value(KEY_SELECTED_OPTION) is Const.Option)
+                if (map.Value(KEY_SELECTED_OPTION) is Const.Option)
                 {
                     State optionState = func2State((Const.Option)map.Value(KEY_SELECTED_OPTION));
                     if (optionState != null)
@@ -63,6 +67,8 @@ namespace etray_core.MeasuringMethods
                 {
                     stateEngine.setStartState(resumeAt);
                 }
+                // The choice is used once; a later initialisation starts normally again.
+                map.Remove(KEY_SELECTED_OPTION);
             }
         }
 

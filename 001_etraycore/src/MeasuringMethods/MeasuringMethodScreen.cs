@@ -35,7 +35,7 @@ namespace etray_core.MeasuringMethods
                 // The cable end counts as found automatically only for the ambiguous and
                 // more-likely results. Every other result, and a missing calibration result,
                 // leaves it false.
-                if (calibrationResult.CableEnd == CableEnd.CABLE_END_AMBIGUOUS || calibrationResult.CableEnd == CableEnd.CABLE_END_MORE_LIKELY)
+                if (calibrationResult.CableEnd == CableEnd.Open || calibrationResult.CableEnd == CableEnd.Short)
                 {
                     context.CableEndFoundAutomatically = true;
                 }
@@ -258,8 +258,8 @@ namespace etray_core.MeasuringMethods
                 {
                     // Without a manual move, the caption reports a position only for the ambiguous
                     // or more-likely results. Every other result is shown as not clearly visible.
-                    if (this.calibrationResult.CableEnd == CableEnd.CABLE_END_AMBIGUOUS ||
-                        this.calibrationResult.CableEnd == CableEnd.CABLE_END_MORE_LIKELY)
+                    if (this.calibrationResult.CableEnd == CableEnd.Open ||
+                        this.calibrationResult.CableEnd == CableEnd.Short)
                     {
                         return String.Format(Screen.getMessage("Locate.CableEndMostLikely"), lengthConverter.valueToString(this.tp.CableEndPos - this.tp.ZeroPointPos));
                     }

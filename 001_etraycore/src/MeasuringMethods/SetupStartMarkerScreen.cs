@@ -204,7 +204,7 @@ namespace etray_core.MeasuringMethods
                      // Only a detected short gives a usable position; any other cause leaves the
                      // cursor in the middle of the visible window so the user can still move it by
                      // hand.
-                     if (cause == SplicePosition.SHORT)
+                     if (cause == SplicePosition.Ok)
                      {
                          tp.CursorOnePosForce = tp.ConvertBufIdxInTime(startOfFault);
                      }

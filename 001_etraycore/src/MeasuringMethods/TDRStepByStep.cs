@@ -369,12 +369,12 @@ namespace etray_core.MeasuringMethods
 				    firstMeasurementRun = false;
 				    State target;
 				    switch (this.lastFaultPosition) {
-				    case FaultPosition.UNDEFINED:
-				    case FaultPosition.ENDING_ZONE:
-				    case FaultPosition.BLIND_ZONE:
+				    case FaultPosition.Unknown:
+				    case FaultPosition.NoMatch:
+				    case FaultPosition.NoBreakdown:
 					    target = resultFailedActionState;
 					    break;
-				    case FaultPosition.NORMAL:
+				    case FaultPosition.Ok:
 					    // The flag is removed before Add, because adding a key that already exists
 					    // would throw.
 					    if (Memory.getInstance ().getKeyValueMap ().ContainsKey ("FAILER_FOUND")) {
