@@ -6,7 +6,9 @@
 // (CanSim.getNextMessageOutId/getNextMessageOutData) is read back from the port as received
 // frames. The simulated tray lives for the whole process: closing and reopening a port (as a
 // bit-rate change does) does not reset it, as the real unit is not reset either. The bit rate
-// is checked but not modelled: the simulated bus carries frames at any standard rate.
+// is checked but not modelled: the simulated bus carries frames at any standard rate. Nobody
+// stands at the simulated tray's panel, so a simulated operator presses its HV ON key once the
+// tray is ready, as the program's HardwareBackendSimulator does.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -49,11 +51,30 @@ namespace FS.NetDCU.CanPort
 
         private const int MAX_DATA_BYTES = 8;
 
+        /// <summary>
+        /// The tray's state report (Const.Signal.SI_STATE; byte 0 the HV state) and the HV states
+        /// the simulated operator watches: HV enabled and HV ready (Const.HVState).
+        /// </summary>
+        private const uint SI_STATE = 259;
+        private const byte ST_HVENABLED = 4;
+        private const byte ST_HVREADY = 5;
+
+        /// <summary>
+        /// The simulated operator presses HV ON this long after the tray reported HV enabled,
+        /// once it is ready, and lets go when the tray reports the next state.
+        /// </summary>
+        private const int HV_ON_PRESS_MS = 1000;
+
         // the simulated tray behind every port, its frames still to be handed in, and the open ports
         private static readonly object trayLock = new object();
         private static CanSim tray;
         private static readonly Queue<CanMsg> toTray = new Queue<CanMsg>();
         private static readonly List<CanPort> openPorts = new List<CanPort>();
+
+        // the simulated operator: the tray's last reported HV state, when HV ON is due, key held
+        private static byte trayState;
+        private static DateTime hvOnDue = DateTime.MaxValue;
+        private static bool hvOnHeld;
 
         private readonly string portName;
         private readonly Queue<CanEvent> received = new Queue<CanEvent>();
@@ -254,12 +275,55 @@ namespace FS.NetDCU.CanPort
                     }
                     foreach (CanEvent canEvent in sent)
                     {
+                        operatorWatches(canEvent.data);
                         foreach (CanPort port in openPorts)
                         {
                             port.deliver(canEvent);
                         }
                     }
+                    operatorAtPanel();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The simulated operator reads the tray's state reports: HV enabled starts the wait for
+        /// HV ON; any state past HV ready ends it and lets go of the key.
+        /// </summary>
+        private static void operatorWatches(CanMsg frame)
+        {
+            if (frame.id != SI_STATE)
+            {
+                return;
+            }
+            trayState = frame.msg[0];
+            if (trayState == ST_HVENABLED)
+            {
+                if (hvOnDue == DateTime.MaxValue)
+                {
+                    hvOnDue = DateTime.Now.AddMilliseconds(HV_ON_PRESS_MS);
+                }
+            }
+            else if (trayState != ST_HVREADY)
+            {
+                hvOnDue = DateTime.MaxValue;
+                if (hvOnHeld)
+                {
+                    Simulator.getInstance().setHVOn(0);
+                    hvOnHeld = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Presses the panel's HV ON key when it is due and the tray is ready.
+        /// </summary>
+        private static void operatorAtPanel()
+        {
+            if (trayState == ST_HVREADY && !hvOnHeld && DateTime.Now >= hvOnDue)
+            {
+                Simulator.getInstance().setHVOn(1);
+                hvOnHeld = true;
             }
         }
 

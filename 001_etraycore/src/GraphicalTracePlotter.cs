@@ -93,6 +93,12 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
     protected long lastEvent;
     bool win32 = false;
 
+    /// <summary>
+    /// Pixel format of the drawing layers: 16 bit like the unit's display on Windows CE. Mono's
+    /// libgdiplus cannot draw on 16-bit bitmaps (OutOfMemory), so elsewhere the layers are 32 bit.
+    /// </summary>
+    static readonly PixelFormat LAYER_FORMAT = Util.isWinCEDevice() ? PixelFormat.Format16bppRgb565 : PixelFormat.Format32bppRgb;
+
     Bitmap layerOne;
     Bitmap layerTwo;
     Bitmap lowVoltageLayer;
@@ -868,7 +874,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 	{
 	    cfc.reset(2);
 	    if (layerOne == null){
-		layerOne = new Bitmap(Size.Width, Size.Height, PixelFormat.Format16bppRgb565);
+		layerOne = new Bitmap(Size.Width, Size.Height, LAYER_FORMAT);
 		gLayerOne = Graphics.FromImage(layerOne);
 		this.drawFlags |= GraphicalTracePlotter.DRAW_REDRAW_BACKGROUND | GraphicalTracePlotter.DRAW_REDRAW_FOREGROUND;
 	    }
@@ -911,7 +917,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
                 if (this.layerOne == null)
                 {
                     this.layerOne = new Bitmap(this.Size.Width, this.Size.Height,
-                        System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                        LAYER_FORMAT);
                     this.gLayerOne = Graphics.FromImage(this.layerOne);
                     this.drawFlags |= GraphicalTracePlotter.DRAW_REDRAW_BACKGROUND |
 			GraphicalTracePlotter.DRAW_REDRAW_FOREGROUND;
@@ -941,7 +947,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 			if (this.lowVoltageLayer == null)
 			{
 			    this.lowVoltageLayer = new Bitmap(this.Size.Width, this.Size.Height,
-                                PixelFormat.Format16bppRgb565);
+                                LAYER_FORMAT);
 			    this.gLowVoltageLayer = System.Drawing.Graphics.FromImage(this.lowVoltageLayer);
 			}
 			this.drawBackground(gLowVoltageLayer);
@@ -983,7 +989,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
                 if (this.layerTwo == null)
                 {
                     this.layerTwo = new Bitmap(this.Size.Width, this.Size.Height,
-                        System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                        LAYER_FORMAT);
                     this.gLayerTwo = Graphics.FromImage(this.layerTwo);
                 }
                 this.drawBackground(gLayerTwo);
@@ -991,7 +997,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 
 		if (this.layerOne == null)
 		{
-                    this.layerOne = new Bitmap(this.Size.Width, this.Size.Height, PixelFormat.Format16bppRgb565);
+                    this.layerOne = new Bitmap(this.Size.Width, this.Size.Height, LAYER_FORMAT);
 		    this.gLayerOne = Graphics.FromImage(this.layerOne);
 		}
 		// Two-layer mode: layerTwo holds background and static traces, and is copied into layerOne
@@ -1314,7 +1320,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
     {
         if (this.layerTwo == null)
         {
-            this.layerTwo = new Bitmap(this.Size.Width, this.Size.Height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+            this.layerTwo = new Bitmap(this.Size.Width, this.Size.Height, LAYER_FORMAT);
             this.gLayerTwo = Graphics.FromImage(this.layerTwo);
         }
     }

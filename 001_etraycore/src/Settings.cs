@@ -798,7 +798,7 @@ namespace etray_core
         {
             public SpecialCharacterCode()
             {
-                this.Ohm = 0x212A;  // 8486 dec
+                this.Ohm = 0x2126;  // 8486 dec
                 this.Micro = 0xB5;  // 181 dec
             }
 

@@ -897,8 +897,8 @@ namespace etray_core
         }
 
         /// <summary>
-        /// Setting (0..255) of the HVPS reference for a voltage, linear over the unit's maximum
-        /// voltage without calibration.
+        /// Setting (0..127, the wiper of the HVPS reference potentiometer) for a voltage, linear
+        /// over the unit's maximum voltage without calibration.
         /// </summary>
         public static byte calcHVSetting(double voltageKV)
         {
@@ -907,9 +907,9 @@ namespace etray_core
             {
                 return 0;
             }
-            double setting = Math.Round(voltageKV / maxKV * 255.0);
+            double setting = Math.Round(voltageKV / maxKV * 127.0);
             if (setting < 0) setting = 0;
-            if (setting > 255) setting = 255;
+            if (setting > 127) setting = 127;
             return (byte)setting;
         }
 

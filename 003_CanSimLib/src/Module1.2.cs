@@ -207,10 +207,10 @@ internal partial class Module1 {
             motorctrl_init(bModeSwitchAvailable, bCapSwitchAvailable);
         }
         else {
-            motorctrl_getMotorDone(action_t.NONE);
+            motorctrl_getMotorDone(state_idleAction());
         }
         motorNoCapDone();
-        hvpsctrl_getHvpsDone(action_t.NONE);
+        hvpsctrl_getHvpsDone(state_idleAction());
         hvSequence(ticks);
         selftestStep();
         tdr_run(ticks);
@@ -349,6 +349,14 @@ internal partial class Module1 {
                 return 1;
         }
         return 0;
+    }
+
+    /// <summary>
+    /// The action a finished motor or HVPS range move returns to: waiting for the nominal value
+    /// while a measuring mode is taken, else none.
+    /// </summary>
+    internal static action_t state_idleAction() {
+        return (HVcommand != command_t.CMD_NONE) ? action_t.ACTIONWAITFORNOMINAL : action_t.NONE;
     }
 
     /// <summary>
@@ -839,9 +847,9 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// Starts the HV supply from HV off; refused without settings or with the emergency stop
-    /// pressed. Byte 1 = 1 asks for the long discharge. While HV is on, it leaves the measuring
-    /// mode and discharges back to HV on (discharged).
+    /// Starts the HV supply from HV off and reports the safety circuit; refused without settings
+    /// or with the emergency stop pressed. Byte 1 = 1 asks for the long discharge. While HV is on,
+    /// it leaves the measuring mode and discharges back to HV on (discharged).
     /// </summary>
     internal static byte cmd_enableHv(byte arg) {
         switch (hvstate) {
@@ -856,6 +864,8 @@ internal partial class Module1 {
                 io_setInhibit(1);
                 chargingTimer = 0;
                 state_setState(hvstate_t.HVSTARTING, action_t.NONE);
+                // the host shows what still has to be done before HV ON (closed: nothing)
+                state_reportSafety(safetyCircuit);
                 return 1;
             case hvstate_t.HVSTARTING:
             case hvstate_t.HVCHARGING:
@@ -871,34 +881,44 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// A measuring mode, taken while HV is on: the strikers open so that the capacitor can charge,
-    /// and the tray waits for the nominal value.
+    /// A measuring mode, taken while HV is on. From HV on (discharged) the strikers open and the
+    /// tray waits for the nominal value, still discharged; CM_Nominal then charges it. From HV
+    /// on, charged, the capacitor is discharged first, which ends the mode (the host sends it
+    /// again once HV on (discharged) is reported).
     /// </summary>
     internal static byte cmd_mode(command_t mode) {
-        if (hvstate != hvstate_t.HVON_DISCHARGED && hvstate != hvstate_t.HVON) {
-            return 0;
-        }
         if (state_actionBusy() != 0) {
             return 0;
         }
-        HVcommand = mode;
-        nominalValue = 0;
-        setWiperValue(0, 1);
-        io_setInhibit(1);
-        if (hasBackfeedOption != 0) {
-            setBackfeedSwitch(0);
+        switch (hvstate) {
+            case hvstate_t.HVON_DISCHARGED:
+                HVcommand = mode;
+                nominalValue = 0;
+                setWiperValue(0, 1);
+                io_setInhibit(1);
+                if (hasBackfeedOption != 0) {
+                    setBackfeedSwitch(0);
+                }
+                io_setDischargeStriker(1);
+                io_setHVStriker(1);
+                state_setState(hvstate_t.HVON_DISCHARGED, action_t.ACTIONWAITFORNOMINAL);
+                return 1;
+            case hvstate_t.HVON:
+                goToHVOn_Discharged();
+                return 1;
         }
-        io_setDischargeStriker(1);
-        io_setHVStriker(1);
-        state_setState(hvstate_t.HVON, action_t.ACTIONWAITFORNOMINAL);
-        return 1;
+        return 0;
     }
 
     /// <summary>
-    /// The nominal value (DS3501 wiper, 0..127) the capacitor charges to; 0 stops charging.
+    /// The nominal value (DS3501 wiper, 0..127) the capacitor charges to, once a measuring mode
+    /// is taken: charging makes it HV on; 0 stops charging. Not while a switch moves.
     /// </summary>
     internal static byte cmd_nominal(byte value) {
-        if (hvstate != hvstate_t.HVON) {
+        if (hvstate != hvstate_t.HVON && (hvstate != hvstate_t.HVON_DISCHARGED || HVcommand == command_t.CMD_NONE)) {
+            return 0;
+        }
+        if (state_actionBusy() != 0) {
             return 0;
         }
         if (value > DS3501_t.WIPER_MAX) {
@@ -908,7 +928,7 @@ internal partial class Module1 {
         setWiperValue(value, 0);
         if (value == 0) {
             io_setInhibit(1);
-            state_setState(hvstate_t.HVON, action_t.ACTIONWAITFORNOMINAL);
+            state_setState(hvstate, action_t.ACTIONWAITFORNOMINAL);
         }
         else {
             io_setInhibit(0);
@@ -996,7 +1016,9 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// Motor moves are refused while the capacitor may be charged or another action runs.
+    /// Motor moves are refused while the capacitor may be charged or another action runs; while
+    /// the tray waits for the nominal value (the host sets the switches for its voltage then) a
+    /// move is taken and the tray waits again once it is done.
     /// </summary>
     internal static byte cmd_motor(action_t move) {
         switch (hvstate) {
@@ -1011,7 +1033,7 @@ internal partial class Module1 {
             default:
                 return 0;
         }
-        if (action != action_t.NONE) {
+        if (action != action_t.NONE && action != action_t.ACTIONWAITFORNOMINAL) {
             return 0;
         }
         lastMotorAction = move;
@@ -1048,7 +1070,7 @@ internal partial class Module1 {
             motorOnTime = (byte) (motorOnTime + 1u);
             if (motorOnTime >= MOTOR_NOCAP_PASSES) {
                 capBypass = 1;
-                state_setStateAndFlags(state_hvState(), action_t.NONE, 512, 0);
+                state_setStateAndFlags(state_hvState(), state_idleAction(), 512, 0);
             }
         }
         if (lastMotorAction != action_t.NONE && action == action_t.NONE) {
@@ -1073,11 +1095,16 @@ internal partial class Module1 {
         }
     }
 
+    /// <summary>
+    /// The HVPS range (1: the lower range); only while the capacitor is not charged, and like a
+    /// motor move also while the tray waits for the nominal value.
+    /// </summary>
     internal static byte cmd_hpdMode(byte lowerRange) {
-        if (hvstate != hvstate_t.HVOFF && hvstate != hvstate_t.HVSTARTING && hvstate != hvstate_t.HVCHARGING && hvstate != hvstate_t.HVREADY) {
+        if (hvstate != hvstate_t.HVOFF && hvstate != hvstate_t.HVSTARTING && hvstate != hvstate_t.HVCHARGING && hvstate != hvstate_t.HVREADY
+            && hvstate != hvstate_t.HVON_DISCHARGED) {
             return 0;
         }
-        if (action != action_t.NONE) {
+        if (action != action_t.NONE && action != action_t.ACTIONWAITFORNOMINAL) {
             return 0;
         }
         if (lowerRange != 0) {

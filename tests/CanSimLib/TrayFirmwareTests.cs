@@ -35,17 +35,37 @@ namespace etray.tests.CanSimLib
 
             tray.SwitchHvOn();
             tray.Send(53);                                      // CM_ARM
-            var armed = tray.RunUntilState(SimulatedTray.ST_HVON);
+            tray.Send(55, 0, 0, 0, 0, 0, 0, 0, 20);             // CM_Nominal, wiper 20
+            var charging = tray.RunUntilState(SimulatedTray.ST_HVON);
+            var charged = tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE && m.Data[0] == SimulatedTray.ST_HVON && m.Data[1] == 5);
             tray.Send(56);                                      // CM_HvOff
             var discharging = tray.RunUntilState(SimulatedTray.ST_DISCHARGING);
             var off = tray.RunUntilState(SimulatedTray.ST_HVOFF);
 
-            Assert.NotNull(armed);
-            Assert.Equal(5, armed.Data[1]);                     // waiting for the nominal value
+            Assert.Equal(6, charging.Data[1]);                  // charging up
+            Assert.NotNull(charged);                            // at the nominal value
             Assert.NotNull(discharging);
             Assert.NotNull(off);
             Assert.Equal(0, tray.Panel.hvStrikerOpen());
             Assert.Equal(0, tray.Panel.dischargeStrikerOpen());
+        }
+
+        [Fact]
+        public void AModeCommandLeavesTheUnitDischargedWaitingForTheNominalValue()
+        {
+            SimulatedTray tray = new SimulatedTray();
+            tray.StartUnit();
+            tray.SwitchHvOn();
+
+            tray.Send(53);                                      // CM_ARM
+            var waiting = tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE && m.Data[1] == 5);
+            tray.Send(24);                                      // CM_SwitchToSerial while waiting
+            var switched = tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE && m.Data[1] == 5 && (m.Data[3] & 32) != 0);
+
+            Assert.Equal(SimulatedTray.ST_HVON_DISCHARGED, waiting.Data[0]);
+            Assert.Equal(0xC0, waiting.Data[3] & 0xC0);         // HV and discharge strikers open
+            Assert.NotNull(switched);                           // serial, and waiting again
+            Assert.Equal(SimulatedTray.ST_HVON_DISCHARGED, switched.Data[0]);
         }
 
         [Fact]

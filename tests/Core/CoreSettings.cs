@@ -15,8 +15,7 @@ namespace etray.tests.Core
         public const string Name = "etray_core singletons";
 
         /// <summary>
-        /// Fresh default settings (not loaded from the settings file) as the program's instance,
-        /// with the unit configured as given; texts are read from the shipped lang files.
+        /// Fresh default settings (the settings file is not loaded) with the unit given.
         /// </summary>
         public static Settings Fresh(Const.UnitType unitType = Const.UnitType.UN_NONE, short voltage = 0,
             short hiVoltage = 0, short thVoltage = 0, bool dualStage = false)

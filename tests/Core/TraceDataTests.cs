@@ -6,9 +6,7 @@ namespace etray.tests.Core
 {
     public class TraceDataTests
     {
-        /// <summary>
-        /// Samples 130, 140, 150 held at buffer positions 2, 4 and 6 (step 2) of a 10-byte buffer.
-        /// </summary>
+        // samples 130, 140, 150 held at buffer positions 2, 4 and 6 (step 2) of a 10-byte buffer
         private static Util.TraceData Stepped()
         {
             Util.TraceData td = new Util.TraceData(10);

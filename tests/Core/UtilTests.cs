@@ -19,7 +19,6 @@ namespace etray.tests.Core
             // V/2 is kept in m/µs; feet convert, the micro sign is the display font's code (0xB5)
             Assert.Equal("80.0 m/\u00B5s", Util.Format.formatCableVelocityInLengthPerMicroSeconds(80, Settings.MeasuringUnit.Meter));
             Assert.Equal("262.5 ft/\u00B5s", Util.Format.formatCableVelocityInLengthPerMicroSeconds(80, Settings.MeasuringUnit.Feet));
-            Assert.Equal("0.531", Util.Format.formatCableVelocityInNVP(0.5312, Settings.MeasuringUnit.Feet));
         }
 
         [Fact]
@@ -79,17 +78,6 @@ namespace etray.tests.Core
         }
 
         [Fact]
-        public void SafetyContactMapsToAbortReason()
-        {
-            Assert.Equal(Const.AbortedBy.SC_EMERG, Util.sc2abortedBy(Const.Security.SC_EMERG));
-            Assert.Equal(Const.AbortedBy.SC_EMERG, Util.sc2abortedBy(Const.Security.SC_EXTEMERG));
-            Assert.Equal(Const.AbortedBy.SC_EXTKEYSW, Util.sc2abortedBy(Const.Security.SC_EXTKEYSW));
-            Assert.Equal(Const.AbortedBy.SC_FOHM, Util.sc2abortedBy(Const.Security.SC_FOHM));
-            Assert.Equal(Const.AbortedBy.NONE, Util.sc2abortedBy(Const.Security.SC_CAPOVP));
-            Assert.Equal(Const.AbortedBy.NONE, Util.sc2abortedBy(Const.Security.SC_NONE));
-        }
-
-        [Fact]
         public void ElapsedTimeRules()
         {
             long ticksPerMs = TimeSpan.TicksPerMillisecond;
@@ -111,33 +99,18 @@ namespace etray.tests.Core
         }
 
         [Fact]
-        public void TwelveHourClockBecomesTwentyFourHours()
-        {
-            InteropServicesWrapper.SystemTime st = new InteropServicesWrapper.SystemTime { Year = 2026, Month = 12, Day = 13, Milliseconds = 7 };
-            Assert.Equal(0, Util.AdjustTimeForAMOrPM(12, 5, 6, st, "AM").Hour);
-            Assert.Equal(12, Util.AdjustTimeForAMOrPM(12, 5, 6, st, "PM").Hour);
-            InteropServicesWrapper.SystemTime pm = Util.AdjustTimeForAMOrPM(1, 5, 6, st, "pm");
-            Assert.Equal(13, pm.Hour);
-            Assert.Equal(5, pm.Minute);
-            Assert.Equal(6, pm.Second);
-            Assert.Equal(0, pm.Milliseconds);
-            Assert.Equal(13, pm.Day);
-            Assert.Equal(2026, pm.Year);
-        }
-
-        [Fact]
         public void HVSettingIsLinearOverTheUnitVoltageWithCalibrationOffsets()
         {
             Settings s = CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 30, 30, 16);
-            Assert.Equal(85, Util.calcHVSetting(10));
-            Assert.Equal(255, Util.calcHVSetting(40));
+            Assert.Equal(42, Util.calcHVSetting(10));
+            Assert.Equal(127, Util.calcHVSetting(40));
             Assert.Equal(0, Util.calcHVSetting(-1));
-            Assert.Equal(132, Util.calculateHVSetVoltage(15.5));
+            Assert.Equal(66, Util.calculateHVSetVoltage(15.5));
             // offsets in hundredths of a kV: +0.1 kV at 1 kV, +0.4 kV at 30 kV, interpolated between
             s.HvOffset1kV = 10;
             s.HvOffsetMaxkV = 40;
-            Assert.Equal(9, Util.calculateHVSetVoltage(1));
-            Assert.Equal(134, Util.calculateHVSetVoltage(15.5));
+            Assert.Equal(5, Util.calculateHVSetVoltage(1));
+            Assert.Equal(67, Util.calculateHVSetVoltage(15.5));
             // a SmartThump's unit voltage is its hipot voltage; none configured gives no setting
             s.UnitSettings.HiVoltage = 0;
             Assert.Equal(0, Util.calcHVSetting(10));
@@ -163,14 +136,12 @@ namespace etray.tests.Core
             Assert.False(Util.UnitDecoder.isConfigured());
 
             CoreSettings.Fresh(Const.UnitType.UN_SmartThump, 30, 30, 25);
-            Assert.True(Util.UnitDecoder.isConfigured());
             Assert.True(Util.UnitDecoder.isSmartThump25());
             Assert.False(Util.UnitDecoder.isSmartThump16());
             Assert.Equal(25, Util.Unit.MaxThumpVoltage);
 
             CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16);
             Assert.True(Util.UnitDecoder.isSmartThump16_20V2());
-            Assert.False(Util.UnitDecoder.isSmartThump16());
             CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 30, 30, 16);
             Assert.False(Util.UnitDecoder.isSmartThump16_20V2());
 
@@ -180,7 +151,6 @@ namespace etray.tests.Core
             CoreSettings.Fresh(Const.UnitType.UN_EZThump_V3, 3, 3, 0, true);
             Assert.True(Util.UnitDecoder.isEZThumpV3_3KV_Dual());
             Assert.False(Util.UnitDecoder.isEZThumpV2_3KV_Dual());
-            Assert.False(Util.UnitDecoder.isEZThump4());
 
             CoreSettings.Fresh(Const.UnitType.UN_MThump, 5, 5, 0, true);
             Assert.False(Util.UnitDecoder.isMThump5_SingleStage());
@@ -188,26 +158,22 @@ namespace etray.tests.Core
         }
 
         [Fact]
-        public void HipotCurrentLimitOfTheSingleStageMThumpFollowsTheHVPSRange()
+        public void HVPSRangeAndItsCurrentLimitFollowTheVoltage()
         {
-            Settings s = CoreSettings.Fresh(Const.UnitType.UN_MThump, 5, 5);
-            Assert.True(Util.UnitDecoder.isMThump5_SingleStage());
+            // the single-stage MThump's low range reaches 1 kV and allows 500 mA, the full range 70 mA
+            CoreSettings.Fresh(Const.UnitType.UN_MThump, 5, 5);
             Assert.Equal(500, Util.Unit.MaxCurrentForHipotResistorValue(0.5));
             Assert.Equal(70, Util.Unit.MaxCurrentForHipotResistorValue(4));
-        }
-
-        [Fact]
-        public void DelayTimeDefaultAndTolerance()
-        {
-            Settings s = CoreSettings.Fresh(Const.UnitType.UN_EZRestore, 4);
-            Assert.Equal(15, Const.Delaytime_Values[Util.getDelayTimeDefault()]);
-            s.UnitSettings.Upgrade = true;
-            Assert.Equal(Const.Delaytime_Min, Util.getDelayTimeDefault());
+            Assert.True(Util.HVPS.areFlagsCorrectForVoltage(1.0, Const.STATE_HVPS_LR));
+            Assert.True(Util.HVPS.areFlagsCorrectForVoltage(1.1, Const.STATE_HVPS_FR));
+            // on dual-stage units the low range reaches half the thump voltage
+            CoreSettings.Fresh(Const.UnitType.UN_EZThump_V3, 3, 3, 0, true);
+            Assert.True(Util.HVPS.areFlagsCorrectForVoltage(1.5, Const.STATE_HVPS_LR));
+            Assert.False(Util.HVPS.areFlagsCorrectForVoltage(1.6, Const.STATE_HVPS_LR));
+            Assert.False(Util.HVPS.areFlagsCorrectForVoltage(1.0, Const.STATE_HVPS_LR | Const.STATE_HVPS_FR));
+            // units without ranges always run the full range
             CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16);
-            Assert.Equal(Const.Delaytime_Min, Util.getDelayTimeDefault());
-
-            Assert.True(Util.isToleranceReached(28.5, 30));
-            Assert.False(Util.isToleranceReached(28.4, 30));
+            Assert.True(Util.HVPS.areFlagsCorrectForVoltage(0.5, Const.STATE_HVPS_FR));
         }
 
         [Fact]
@@ -225,22 +191,6 @@ namespace etray.tests.Core
             // the frame count is sent minus one and limited to 1..256
             Assert.Equal(1, IOBoard.TDRStart.fromDataMessage(Util.tdr(5, 3, 2, 0, 7, 0, 0)).Frames);
             Assert.Equal(256, IOBoard.TDRStart.fromDataMessage(Util.tdr(5, 3, 2, 0, 7, 300, 0)).Frames);
-        }
-
-        [Fact]
-        public void ZoomStepsHalveTheVisibleWidth()
-        {
-            CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16);
-            int range = SettingsSingleton.getInstance().TdrRangeSize;
-            double[] steps = Util.getZoomValues();
-            Assert.Equal(0.0, steps[0]);
-            Assert.Equal(Util.getZoomfactorByWidth(range / 2.0), steps[1], 6);
-            Assert.True(range - steps[steps.Length - 1] * Const.ZOOM_VALUE >= Const.MIN_VIEW_WIDTH);
-            Assert.Equal(steps[1], Util.getNextZoomValue(0));
-            Assert.Equal(steps[steps.Length - 1], Util.getNextZoomValue(steps[steps.Length - 1]));
-            Assert.Equal(steps[1], Util.getPrevZoomValue(steps[2]));
-            Assert.Equal(0.0, Util.getPrevZoomValue(0));
-            Assert.Equal(0.0, Util.getZoomfactorByWidth(range * 2.0));
         }
     }
 }

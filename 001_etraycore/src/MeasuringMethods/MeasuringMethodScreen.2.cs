@@ -206,8 +206,8 @@ namespace etray_core.MeasuringMethods
 
             CALIBRATED = new State("CALIBRATED", null, delegate(InStateArgs isa)
             {
-                // Every branch goes to TDR_TRACE_CALIBRATION_RESULT. Only UNKNOWN_CABLE and OK
-                // additionally set the cable end cursor from the result.
+                // Every branch goes to TDR_TRACE_CALIBRATION_RESULT. Only a cable end found open
+                // or short additionally sets the cable end cursor from the result.
                 this.calibrationResult = Calibration.getInstance().CalResult;
                 // A new calibration clears any earlier manual cable end move, so the result screen
                 // decides its buttons from the fresh result.

@@ -46,8 +46,8 @@ namespace etray_core.MeasuringMethods
 
             bool reentry = locateScreenState != null
                 && map.ContainsKey(KEY_SELECTED_OPTION)
-                && !map.ContainsKey(KEY_CHARGED_UP)
-                && !map.ContainsKey(KEY_CHARGED_UP_ABORTED)
+                && !isFlagSet(map, KEY_CHARGED_UP)
+                && !isFlagSet(map, KEY_CHARGED_UP_ABORTED)
                 && !map.ContainsKey(KEY_HVPS_ABORTED);
 
             initializeScreen();
@@ -65,11 +65,18 @@ namespace etray_core.MeasuringMethods
                 }
                 if (resumeAt != null)
                 {
-                    stateEngine.setStartState(resumeAt);
+                    // Leaves START straight for the target, so the target's enter handler sets up
+                    // its navigation and capture as on a normal visit.
+                    stateEngine.performToByEmptyTransition(resumeAt);
                 }
                 // The choice is used once; a later initialisation starts normally again.
                 map.Remove(KEY_SELECTED_OPTION);
             }
+        }
+
+        private static bool isFlagSet(ScreenKeyValueMap map, string key)
+        {
+            return map.ContainsKey(key) && map.Value(key) is bool && (bool)map.Value(key);
         }
 
         /// <summary>
@@ -93,14 +100,18 @@ namespace etray_core.MeasuringMethods
             apb.Visible = false;
             apb.EnableTimer = false;
 
+            // The label shows the surge while the HV is released and the discharge afterwards; it
+            // is sized for the longer of the two texts.
             shootingLabel = new TextLabel();
             shootingLabel.Font = Screen.getSettings().getSmallFont;
-            shootingLabel.Text = Screen.getMessage("Locate.Message.Discharging");
             shootingLabel.SolidBrush = new SolidBrush(Color.Red);
+            shootingLabel.Text = Screen.getMessage("Locate.Message.Discharging");
             Size preferred = shootingLabel.GetPreferedSize();
-            shootingLabel.Size = new Size(preferred.Width + Util.scaledWidth(20), preferred.Height + Util.scaledHeight(20));
+            shootingLabel.Text = Screen.getMessage("Locate.Message.Shooting");
+            Size preferredShooting = shootingLabel.GetPreferedSize();
+            shootingLabel.Size = new Size(Math.Max(preferred.Width, preferredShooting.Width) + Util.scaledWidth(20),
+                Math.Max(preferred.Height, preferredShooting.Height) + Util.scaledHeight(20));
             shootingLabel.Location = new Point(Screen.getSettings().DisplaySize.Width / 2 - shootingLabel.Size.Width / 2, okLabel.Location.Y);
-            shootingLabel.Text = "";
             shootingLabel.Visible = false;
 
             // The status lines belong to the controls cleared above; they are made again when a

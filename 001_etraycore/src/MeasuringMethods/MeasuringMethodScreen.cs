@@ -32,8 +32,8 @@ namespace etray_core.MeasuringMethods
             context.CableEndFoundAutomatically = false;
             if (calibrationResult != null)
             {
-                // The cable end counts as found automatically only for the ambiguous and
-                // more-likely results. Every other result, and a missing calibration result,
+                // The cable end counts as found automatically only when the calibration found an
+                // open or short cable end. Every other result, and a missing calibration result,
                 // leaves it false.
                 if (calibrationResult.CableEnd == CableEnd.Open || calibrationResult.CableEnd == CableEnd.Short)
                 {
@@ -256,8 +256,8 @@ namespace etray_core.MeasuringMethods
                 }
                 else
                 {
-                    // Without a manual move, the caption reports a position only for the ambiguous
-                    // or more-likely results. Every other result is shown as not clearly visible.
+                    // Without a manual move, the caption reports a position only for a cable end
+                    // found open or short. Every other result is shown as not clearly visible.
                     if (this.calibrationResult.CableEnd == CableEnd.Open ||
                         this.calibrationResult.CableEnd == CableEnd.Short)
                     {

@@ -53,10 +53,15 @@ namespace CanSimLib
 		/// Loads the trace of the trace file (getFileName) for a capture: from an .xtrc file the
 		/// trace with this gain and pulse width (rules of loadXtrcTrace), from any other file the
 		/// values of an XML list (<values><value>..</value>...</values>). A missing or unreadable
-		/// file leaves the trace empty, so the capture reads zeros.
+		/// file leaves the trace empty, so the capture reads zeros. The default file, when the
+		/// working directory does not hold it, is taken from beside the program, where the
+		/// build puts it.
 		/// </summary>
 		internal static void loadTrace(int gain, int pulseWidth) {
 			string path = getFileName();
+			if(fileName == null && !File.Exists(path)) {
+				path = AppDomain.CurrentDomain.BaseDirectory + "\\Teststrecke\\TrfsEZT.xtrc";
+			}
 			trace.Clear();
 			if(!File.Exists(path))
 				return;

@@ -761,7 +761,7 @@ namespace CanSimLib
 			} else {
 				// Past index 1800, reading beyond the trace repeats its last sample instead of
 				// giving 0.
-				if(index > 1800 && index >= trace.Count)	// 30ms pretrigger
+				if(index > 1800 && index >= trace.Count && trace.Count > 0)	// 30ms pretrigger
 					index = trace.Count - 1;
 
 				if(index < trace.Count) {

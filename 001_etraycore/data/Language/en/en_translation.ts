@@ -132,6 +132,22 @@
   <pair><key>ErrorMSG.Usb.NoUsbStick.Information</key><value>No USB stick found</value></pair>
   <pair><key>ErrorMSG.Usb.NoUsbStick.InformationSecond</key><value>Insert a USB stick</value></pair>
   <pair><key>ErrorMSG.Warning</key><value>Warning</value></pair>
+  <pair><key>ErrorWarningScreen.Login</key><value>Log in</value></pair>
+  <pair><key>ErrorWarningScreen.Login.Description</key><value>Enter the PIN to open the settings</value></pair>
+  <pair><key>ErrorWarningScreen.MainScreen</key><value>Main menu</value></pair>
+  <pair><key>ErrorWarningScreen.MainScreen.Description</key><value>Go on to the main menu despite the error</value></pair>
+  <pair><key>ErrorWarningScreen.Settings</key><value>Settings</value></pair>
+  <pair><key>ErrorWarningScreen.Settings.Description</key><value>Open the settings of the unit</value></pair>
+  <pair><key>ExceptionScreen.Caption</key><value>Error</value></pair>
+  <pair><key>ExceptionScreen.Description</key><value>Press the knob to continue</value></pair>
+  <pair><key>ExceptionScreen.Information.Exception</key><value>The program met an unexpected error</value></pair>
+  <pair><key>ExceptionScreen.Information.HardwareError</key><value>The unit reported a hardware error</value></pair>
+  <pair><key>ExceptionScreen.Information.NoConnection</key><value>No connection to the unit</value></pair>
+  <pair><key>ExceptionScreen.Information.Unknown</key><value>An unknown error occurred</value></pair>
+  <pair><key>ExceptionScreen.InformationSecond.NoConnection</key><value>Check the unit and switch it on again</value></pair>
+  <pair><key>ExitScreen.Caption</key><value>Program end</value></pair>
+  <pair><key>ExitScreen.Information</key><value>The program has ended</value></pair>
+  <pair><key>ExitScreen.InformationSecond</key><value>The unit can be switched off now</value></pair>
   <pair><key>ExportMeasurements2CSV.Caption</key><value>Export measurements</value></pair>
   <pair><key>ExportMeasurements2CSV.ContinueNoExport</key><value>Continue without export</value></pair>
   <pair><key>ExportMeasurements2CSV.Export</key><value>Export as CSV</value></pair>
@@ -610,6 +626,7 @@
   <pair><key>SettingsAuthenticationFaildScreen.Information</key><value>Wrong PIN</value></pair>
   <pair><key>SettingsAuthenticationFaildScreen.InformationSecon</key><value>Access to the settings denied</value></pair>
   <pair><key>SettingsAuthenticationScreen.Caption</key><value>Enter PIN</value></pair>
+  <pair><key>SettingsAuthenticationScreen.Description</key><value>Turn the knob to choose each digit, press it to confirm</value></pair>
   <pair><key>SetupDate.Caption</key><value>Date</value></pair>
   <pair><key>SetupDate.Day.Description</key><value>Day</value></pair>
   <pair><key>SetupDate.Month.Description</key><value>Month</value></pair>
@@ -656,6 +673,10 @@
   <pair><key>Sheathtest.SelectVoltage.Description</key><value>Select the test voltage</value></pair>
   <pair><key>Sheathtest.SelectVoltage.Identifier</key><value>Voltage</value></pair>
   <pair><key>SheathVoltageLimit.Identifier</key><value>Voltage limit</value></pair>
+  <pair><key>ShutdownScreen.Caption</key><value>Switching off</value></pair>
+  <pair><key>ShutdownScreen.Description</key><value>Press the knob to keep working</value></pair>
+  <pair><key>ShutdownScreen.Information.BatteryLow</key><value>The battery is empty</value></pair>
+  <pair><key>ShutdownScreen.InformationSecond</key><value>Switching off in {0} s</value></pair>
   <pair><key>ShutdownTimeoutSetting.Caption</key><value>Automatic shutdown</value></pair>
   <pair><key>ShutdownTimeoutSetting.Identifier</key><value>Timeout</value></pair>
   <pair><key>ShutdownTimeoutSetting.Infinite</key><value>Never</value></pair>
@@ -715,6 +736,18 @@
   <pair><key>TraceExport.ProcessTraces</key><value>Processing trace {0} of {1}</value></pair>
   <pair><key>TraceExport.Step1of2</key><value>Step 1 of 2</value></pair>
   <pair><key>TraceExport.Step2of2</key><value>Step 2 of 2</value></pair>
+  <pair><key>TraceListDateScreen.All</key><value>All traces</value></pair>
+  <pair><key>TraceListDateScreen.All.Description</key><value>Show the traces of all days</value></pair>
+  <pair><key>TraceListDateScreen.Day.Description</key><value>{1} traces stored on {0}</value></pair>
+  <pair><key>TraceListFunctionScreen.Caption</key><value>Stored traces</value></pair>
+  <pair><key>TraceListFunctionScreen.Delete</key><value>Delete</value></pair>
+  <pair><key>TraceListFunctionScreen.Delete.Description</key><value>Delete the traces from the memory</value></pair>
+  <pair><key>TraceListFunctionScreen.Export</key><value>Export</value></pair>
+  <pair><key>TraceListFunctionScreen.Export.Description</key><value>Copy the traces to a USB stick</value></pair>
+  <pair><key>TraceListFunctionScreen.Load</key><value>Load</value></pair>
+  <pair><key>TraceListFunctionScreen.Load.Description</key><value>Load the trace into the measurement</value></pair>
+  <pair><key>TraceViewScreen.AllOfDay</key><value>All of the day</value></pair>
+  <pair><key>TraceViewScreen.AllOfDay.Description</key><value>Choose all traces of this day</value></pair>
   <pair><key>UnitSettingsBurnARMTimeoutScreen.BurnARMTimeCaption</key><value>{0} timeout</value></pair>
   <pair><key>UnitSettingsBurnARMTimeoutScreen.BurnARMTimeDescription</key><value>Longest run time of {0}</value></pair>
   <pair><key>Update.Caption</key><value>Update</value></pair>

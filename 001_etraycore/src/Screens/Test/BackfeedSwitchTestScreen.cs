@@ -22,6 +22,11 @@ namespace etray_core.Screens.Test
 
         protected SelectableImageLabel okLabel;
 
+        /// <summary>
+        /// Flag word that shows the OK button, the only button of this screen.
+        /// </summary>
+        public const long BUTTON_OK_ENABLE = (long)Button.OK;
+
         public BackfeedSwitchTestScreen(Size size, EtrayScreen etrayScreen) : base(ScreenKey.BackfeedSwitchTestScreen, size, etrayScreen)
         { }
 

@@ -12,6 +12,10 @@ namespace etray_core.gui.screen {
         protected SelectableImageLabel okLabel;
         protected SelectableImageLabel smallCancelLabel;
         protected AnimatedProgressBar apb;
+        /// <summary>
+        /// Flag words of the two buttons this screen shows, for setupCurrentNavigation.
+        /// </summary>
+        protected const long OK = (long)Button.OK, SMALL_CANCEL = (long)Button.SMALL_CANCEL;
 
         protected State SELECT_CABLE_LIST;
         protected State PREPARE_FOR_COPY;
@@ -72,6 +76,14 @@ namespace etray_core.gui.screen {
                 }
             } else
                 return "";
+        }
+        /// <summary>
+        /// Same as the flag-word form, for flags written as a combination of buttons. Declared
+        /// here (not in the base) so that setupCurrentNavigation(0) resolves to this form.
+        /// </summary>
+        protected void setupCurrentNavigation(Button flags)
+        {
+            setupCurrentNavigation((long)flags);
         }
         protected override void setupCurrentNavigation(long flags)
         {

@@ -26,7 +26,7 @@ namespace etray_core.gui.screen
 
             // In manual mode the configured value replaces the maximum default and is not clamped
             // here.
-            if(!SettingsSingleton.getInstance().MeasurementVoltageAutomatic)
+            if(!Settings.getInstance().MeasurementVoltageAutomatic)
             {
                 selectedVoltage = Util.Unit.MeasurementVoltageManual();
             }

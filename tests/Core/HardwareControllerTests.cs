@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Forms;
+using etray_core;
+using Xunit;
+
+namespace etray.tests.Core
+{
+    /// <summary>
+    /// The hardware controller against the program's simulated unit (Settings.SimulateBackend).
+    /// </summary>
+    [Collection(CoreSettings.Name)]
+    public class HardwareControllerTests
+    {
+        // runs the message loop (the controller's timer) until the condition holds or 30 s pass
+        private static bool PumpUntil(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void StartupWithTheSimulatedUnitResetsItSendsTheSettingsAndEndsReady()
+        {
+            Settings s = CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16);
+            s.SimulateBackend = true;
+            HardwareController hc = new HardwareController();
+            HardwareControllerSingleton.setInstance(hc);
+            List<int> sent = new List<int>();
+            try
+            {
+                hc.init();
+                hc.Connector.sentCANMessages += delegate(object o, CanMessageSendEventArgs e) { lock (sent) { sent.Add(e.CanMessage.Cmd); } };
+
+                Assert.True(PumpUntil(() => hc.HardwareState == HardwareState.INIT_OK), "state " + hc.HardwareState);
+                Assert.Equal(InitErrorCode.None, hc.getInitErrorCode(null));
+                Assert.True(hc.HardwareAvailable);
+                Assert.NotNull(hc.BoardInfo);
+                Assert.Equal(Const.HVState.ST_HVOFF, hc.State.HVState);
+                Assert.Equal(Const.Action.AC_NONE, hc.State.Action);
+                Assert.True(Util.HW.isReadyForCommand());
+                // acquire, ask for the state; the unit was left running, so it is reset and asked
+                // again; after its self test it gets the settings
+                lock (sent)
+                {
+                    int aquire = sent.IndexOf((int)Const.CAN_CMD.CM_Aquire);
+                    int reset = sent.IndexOf((int)Const.CAN_CMD.CM_Boot);
+                    int settings = sent.IndexOf((int)Const.CAN_CMD.CM_SetSettings);
+                    Assert.True(aquire == 0 && sent[1] == (int)Const.CAN_CMD.CM_REQUEST_STATE, string.Join(",", sent));
+                    Assert.True(reset > 1 && settings > reset, string.Join(",", sent));
+                    Assert.Contains((int)Const.CAN_CMD.CM_REQUEST_STATE, sent.GetRange(reset, settings - reset));
+                }
+                // the decoded signals are queued for the screens
+                List<Const.Signal> received = new List<Const.Signal>();
+                while (hc.HasAvailableMessages())
+                {
+                    received.Add(hc.NextMessage().SignalTyp);
+                }
+                Assert.Contains(Const.Signal.SI_BOARDINFO, received);
+                Assert.Contains(Const.Signal.SI_STATE, received);
+
+                // a reset unit reports its self test on the next state request
+                hc.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_Boot, new byte[8]));
+                hc.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_REQUEST_STATE));
+                Assert.True(PumpUntil(() => hc.State.HVState == Const.HVState.ST_SELFTEST_DONE));
+                hc.HVOff();
+                Assert.True(PumpUntil(() => hc.State.HVState == Const.HVState.ST_HVOFF));
+                Assert.Equal(HardwareState.INIT_OK, hc.HardwareState);
+            }
+            finally
+            {
+                HardwareControllerSingleton.makeNull();
+            }
+        }
+    }
+}
