@@ -51,6 +51,7 @@ namespace etray_core
 
         public HardwareBackendSimulator()
         {
+            if (Environment.GetEnvironmentVariable("H14_DEBUG") != null) { SettingsSingleton.getInstance().LogLevel = Settings.Loglevel.DEBUG; TraceMonitor.loglevelChanged(); } // H14TMP
             
 
         }

@@ -589,8 +589,10 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// Every 200 ms the HV readings go out while HV is on; every second the LV readings, once a
-    /// host has spoken.
+    /// Every 200 ms the HV readings go out while HV is on, as long as the HV supply's reference
+    /// (URef) is there: the host scales the output by it, and without it (before HV ON is pressed,
+    /// after the safety circuit has dropped it) the reading means nothing. Every second the LV
+    /// readings go out, once a host has spoken.
     /// </summary>
     internal static void periodicReports(byte ticks) {
         if (state_isHostAvailable() == 0) {
@@ -609,7 +611,7 @@ internal partial class Module1 {
             case hvstate_t.HVON:
             case hvstate_t.DISCHARGING_TO_OFF:
             case hvstate_t.DISCHARGING_TO_ON:
-                if (sendHvInfo == toSend_t.NOTHING) {
+                if (sendHvInfo == toSend_t.NOTHING && hvdata.uref != 0) {
                     sendHvInfo = toSend_t.PENDING;
                 }
                 break;
@@ -790,7 +792,9 @@ internal partial class Module1 {
 
     /// <summary>
     /// Takes the unit configuration; allowed after the power-up check and while HV is off. The
-    /// first settings end the power-up (state HV off) and start the motor initialisation.
+    /// first settings end the power-up (state HV off) and start the motor initialisation. They
+    /// are answered with the safety circuit and then the state, so the host knows both before a
+    /// measurement.
     /// </summary>
     internal static byte cmd_setSettings() {
         if (hvstate != hvstate_t.SELFTESTDONE && hvstate != hvstate_t.HVOFF) {
@@ -815,12 +819,14 @@ internal partial class Module1 {
             initState = initState_t.INIT;
         }
         settingReceived = 1;
-        if (hvstate == hvstate_t.HVOFF) {
-            state_queueState();
+        if (hvstate != hvstate_t.HVOFF) {
+            hvstate = hvstate_t.HVOFF;
+            action = action_t.NONE;
         }
-        else {
-            state_setState(hvstate_t.HVOFF, action_t.NONE);
-        }
+        // the host learns at once what the safety circuit holds (closed: nothing), then the state
+        safetyCircuit = readSafetyCircuit();
+        state_reportSafety(safetyCircuit);
+        state_queueState();
         return 1;
     }
 
@@ -1264,51 +1270,71 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// The safety circuit: emergency stop, key switch, HV-off key, F-Ohm, and while HV is on the
-    /// HV-on latch. A change is reported. While HV is on any opening switches HV off; before
-    /// that, only the emergency stop does.
+    /// The part of the safety circuit that is open, in the order the circuit is wired: emergency
+    /// stop, key switch, HV-off key, F-Ohm, and while HV is on the HV-on latch; SC_CLOSED when
+    /// none is.
+    /// </summary>
+    internal static safetycircuit_t readSafetyCircuit() {
+        if (io_getSignal_EXTEMERG() == 0) {
+            return safetycircuit_t.SC_EXTEMERG;
+        }
+        if (io_getSignal_EXTKEYSW() == 0) {
+            return safetycircuit_t.SC_EXTKEYSW;
+        }
+        if (io_getSignal_HVOFF() == 0) {
+            return safetycircuit_t.SC_HVOFF;
+        }
+        if (io_getSignal_FOHM() == 0) {
+            return safetycircuit_t.SC_FOHM;
+        }
+        if ((hvstate == hvstate_t.HVON || hvstate == hvstate_t.HVON_DISCHARGED) && io_getSignal_HVON() == 0) {
+            return safetycircuit_t.SC_HVON;
+        }
+        return safetycircuit_t.SC_CLOSED;
+    }
+
+    /// <summary>
+    /// The safety circuit, once the settings are taken (they report it first). Every change is
+    /// reported, its closing included, so the host always knows what still keeps HV off; the
+    /// HV-on report when HV ON is pressed already stands for the closed circuit with HV on. While
+    /// HV is on any opening switches HV off; before that, only the emergency stop does. When the
+    /// state does not change with it, the state follows the report, so that the host's last
+    /// state carries the flags again.
     /// </summary>
     internal static void checkSafetyCircuit() {
         if (settingReceived == 0) {
             return;
         }
-        safetycircuit_t cause = safetycircuit_t.SC_CLOSED;
-        if (io_getSignal_EXTEMERG() == 0) {
-            cause = safetycircuit_t.SC_EXTEMERG;
-        }
-        else if (io_getSignal_EXTKEYSW() == 0) {
-            cause = safetycircuit_t.SC_EXTKEYSW;
-        }
-        else if (io_getSignal_HVOFF() == 0) {
-            cause = safetycircuit_t.SC_HVOFF;
-        }
-        else if (io_getSignal_FOHM() == 0) {
-            cause = safetycircuit_t.SC_FOHM;
-        }
-        else if ((hvstate == hvstate_t.HVON || hvstate == hvstate_t.HVON_DISCHARGED) && io_getSignal_HVON() == 0) {
-            cause = safetycircuit_t.SC_HVON;
-        }
+        safetycircuit_t cause = readSafetyCircuit();
         safetyCircuit = cause;
         if (cause == lastSafetyReported) {
             return;
         }
-        if (cause == safetycircuit_t.SC_CLOSED) {
+        if (cause == safetycircuit_t.SC_CLOSED && lastSafetyReported == safetycircuit_t.SC_HVON
+            && (hvstate == hvstate_t.HVON || hvstate == hvstate_t.HVON_DISCHARGED)) {
             lastSafetyReported = cause;
             return;
         }
         state_reportSafety(cause);
-        switch (hvstate) {
-            case hvstate_t.HVON:
-            case hvstate_t.HVON_DISCHARGED:
-                switchHVOff();
-                break;
-            case hvstate_t.HVSTARTING:
-            case hvstate_t.HVCHARGING:
-            case hvstate_t.HVREADY:
-                if (cause == safetycircuit_t.SC_EXTEMERG) {
+        hvstate_t before = hvstate;
+        action_t actionBefore = action;
+        if (cause != safetycircuit_t.SC_CLOSED) {
+            switch (hvstate) {
+                case hvstate_t.HVON:
+                case hvstate_t.HVON_DISCHARGED:
                     switchHVOff();
-                }
-                break;
+                    break;
+                case hvstate_t.HVSTARTING:
+                case hvstate_t.HVCHARGING:
+                case hvstate_t.HVREADY:
+                    if (cause == safetycircuit_t.SC_EXTEMERG) {
+                        switchHVOff();
+                    }
+                    break;
+            }
+        }
+        if (hvstate == before && action == actionBefore) {
+            state_queueState();
         }
     }
 
@@ -1696,6 +1722,13 @@ internal partial class Module1 {
                 }
                 break;
             case tdr_state_t.TS_SwitchOff:
+                if (newOrder != 0) {
+                    // still powered: an order that comes while the unit waits to switch off (HV
+                    // enabled after a TDR trace, a capture armed for the shot) is taken at once
+                    tdrSwitchOnWait = 3;
+                    tdrState = tdr_state_t.TS_SwitchedOn;
+                    break;
+                }
                 tdrSwitchOffWait = tdrSwitchOffWait + 1;
                 if (tdrSwitchOffWait < 220) {
                     break;

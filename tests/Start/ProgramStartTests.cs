@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using etray_core;
+using etray.tests.Core;
+using Xunit;
+
+namespace etray.tests.Start
+{
+    [Collection(CoreSettings.Name)]
+    public class ProgramStartTests
+    {
+        private static string ActiveScreen(ViewController viewController)
+        {
+            try
+            {
+                return viewController.ScreenName;
+            }
+            catch (NullReferenceException)
+            {
+                return null; // no screen active yet
+            }
+        }
+
+        /// <summary>
+        /// Joins the classes as Main does, with the settings file shipped beside the program
+        /// (simulated unit), and waits for the main menu.
+        /// </summary>
+        [Fact]
+        public void MainBringsUpTheMainMenuOnTheMainWindow()
+        {
+            // other tests store their own settings beside the program: start from the shipped file
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "001_etraycore", "data", "etray-settings.xml");
+            File.Copy(shipped, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etray-settings.xml"), true);
+            SettingsSingleton.makeNull();
+            HardwareControllerSingleton.makeNull();
+            Settings settings = SettingsSingleton.getInstance();
+            Assert.True(settings.SimulateBackend);
+
+            HardwareController hw = HardwareControllerSingleton.getInstance();
+            EtrayScreen etrayScreen = new EtrayScreen();
+            ViewController viewController = new ViewController(etrayScreen, hw);
+            try
+            {
+                etrayScreen.Show();
+                DateTime end = DateTime.Now.AddSeconds(20);
+                while ((hw.HardwareState != HardwareState.INIT_OK || ActiveScreen(viewController) != "MainScreen") && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Assert.Equal(HardwareState.INIT_OK, hw.HardwareState);
+                Assert.Equal("MainScreen", ActiveScreen(viewController));
+                // the menu list is on the window
+                Assert.Contains(etrayScreen.Controls.Cast<Control>(), c => c.Visible && c is ScrollingItemList);
+            }
+            finally
+            {
+                etrayScreen.Close();
+                HardwareControllerSingleton.makeNull();
+                SettingsSingleton.makeNull();
+            }
+        }
+    }
+}
