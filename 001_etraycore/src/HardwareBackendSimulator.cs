@@ -51,7 +51,6 @@ namespace etray_core
 
         public HardwareBackendSimulator()
         {
-            if (Environment.GetEnvironmentVariable("H14_DEBUG") != null) { SettingsSingleton.getInstance().LogLevel = Settings.Loglevel.DEBUG; TraceMonitor.loglevelChanged(); } // H14TMP
             
 
         }
@@ -358,6 +357,12 @@ namespace etray_core
         private const int TDR_TRIGGER = 4;
 
         /// <summary>
+        /// Capture flag (byte 7 of CM_Capture): the capture waits for the surge current of the
+        /// shot (ICE) and records that current instead of a TDR trace.
+        /// </summary>
+        private const int TDR_SIG_TRIGGER = 16;
+
+        /// <summary>
         /// Identifier of a TDR frame: this bit plus the frame's index within the trace.
         /// </summary>
         private const int TDR_FRAME_ID = 1024;
@@ -367,6 +372,13 @@ namespace etray_core
         /// after the start.
         /// </summary>
         private const int CABLE_END_SAMPLE = 600;
+
+        /// <summary>
+        /// The simulated cable's fault: it flashes over at every shot, and the arc, a short
+        /// circuit, reflects the pulse inverted this many samples after the start. A trace taken
+        /// at the shot shows the arc instead of the open end behind it.
+        /// </summary>
+        private const int FAULT_SAMPLE = 350;
 
         private Const.Action currentAction = Const.Action.AC_NONE;
         private int flags = 0;
@@ -877,7 +889,7 @@ namespace etray_core
                 return;
             }
             byte[] order = captureOrder;
-            if ((order[7] & TDR_TRIGGER) != 0)
+            if ((order[7] & (TDR_TRIGGER | TDR_SIG_TRIGGER)) != 0)
             {
                 // the shot is the trigger
                 if (currentAction != Const.Action.AC_ReleaseShoot)
@@ -895,8 +907,9 @@ namespace etray_core
         /// <summary>
         /// The captured trace: the TDR start (byte 0: 0 for a whole trace, bytes 1..7 the order's
         /// parameters) and the frames 0..frames-1 with identifier TDR_FRAME_ID + index, 8 samples
-        /// each; sample n is trace sample start + n * step. The simulated cable does not change,
-        /// so a live capture has nothing to send again.
+        /// each; sample n is trace sample start + n * step. A capture taken at the shot shows the
+        /// arc (TDR_TRIGGER) or the surge current (TDR_SIG_TRIGGER). The simulated cable does not
+        /// change otherwise, so a live capture has nothing to send again.
         /// </summary>
         private void sendTdrTrace(byte[] order)
         {
@@ -905,6 +918,8 @@ namespace etray_core
             int start = (order[3] << 8) | order[4];
             int stepWidth = Math.Max(1, (int)order[5]);
             int frames = order[6] + 1;
+            bool atShot = (order[7] & TDR_TRIGGER) != 0;
+            bool surgeCurrent = (order[7] & TDR_SIG_TRIGGER) != 0;
 
             byte[] tdrStart = new byte[8];
             Array.Copy(order, 1, tdrStart, 1, 7);
@@ -915,7 +930,8 @@ namespace etray_core
                 byte[] samples = new byte[Const.TdrBytePerFrame];
                 for (int i = 0; i < samples.Length; i++)
                 {
-                    samples[i] = tdrSample(start + (frame * samples.Length + i) * stepWidth, gain, pulseWidth);
+                    int index = start + (frame * samples.Length + i) * stepWidth;
+                    samples[i] = surgeCurrent ? surgeCurrentSample(index, gain) : tdrSample(index, gain, pulseWidth, atShot);
                 }
                 sendMessage(new CanMessage(TDR_FRAME_ID | frame, samples));
             }
@@ -926,16 +942,33 @@ namespace etray_core
         /// pulse (4 + 4 * pulse width code samples wide, then decaying) and the reflection of the
         /// open cable end at CABLE_END_SAMPLE, same polarity, weaker and more spread. A higher
         /// gain code attenuates (the gain search raises the code while the trace overmodulates).
+        /// At the shot the arc at FAULT_SAMPLE reflects inverted and hides the cable end.
         /// </summary>
-        private byte tdrSample(int index, int gain, int pulseWidth)
+        private byte tdrSample(int index, int gain, int pulseWidth, bool atShot)
         {
             int width = 4 + 4 * pulseWidth;
             double deviation = index < width ? 100.0 : 100.0 * Math.Exp(-(index - width) / 12.0);
-            int fromEnd = index - CABLE_END_SAMPLE;
+            int fromEnd = index - (atShot ? FAULT_SAMPLE : CABLE_END_SAMPLE);
+            double reflection = atShot ? -60.0 : 40.0;
             if (fromEnd >= 0)
             {
-                deviation += fromEnd < width ? 40.0 : 40.0 * Math.Exp(-(fromEnd - width) / 25.0);
+                deviation += fromEnd < width ? reflection : reflection * Math.Exp(-(fromEnd - width) / 25.0);
             }
+            double scale = (72 - gain) / 50.0;
+            int value = 128 + (int)Math.Round(deviation * scale);
+            return (byte)Math.Max(0, Math.Min(255, value));
+        }
+
+        /// <summary>
+        /// One sample of the surge current at the shot (ICE), an unsigned byte centred on 128: the
+        /// wave runs between the capacitor and the arc at FAULT_SAMPLE (a round trip, as every
+        /// sample index is), so the current flips its sign with every round trip and loses part
+        /// of its amplitude each time. The gain code attenuates as in tdrSample.
+        /// </summary>
+        private byte surgeCurrentSample(int index, int gain)
+        {
+            int roundTrip = index / FAULT_SAMPLE;
+            double deviation = 80.0 * Math.Pow(0.7, roundTrip) * (roundTrip % 2 == 0 ? 1 : -1);
             double scale = (72 - gain) / 50.0;
             int value = 128 + (int)Math.Round(deviation * scale);
             return (byte)Math.Max(0, Math.Min(255, value));

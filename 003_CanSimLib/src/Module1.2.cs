@@ -1188,6 +1188,13 @@ internal partial class Module1 {
                     waitForHVPS = 0;
                     state_setState(hvstate_t.HVON_DISCHARGED, action_t.NONE);
                     state_reportSafety(safetycircuit_t.SC_HVON);
+                    // every channel once, so that the host has the readings with HV on at once
+                    for (int n = 0; n < 4; n++) {
+                        readConvertersNow();
+                    }
+                    if (hvdata.uref != 0 && sendHvInfo == toSend_t.NOTHING) {
+                        sendHvInfo = toSend_t.PENDING;
+                    }
                 }
                 break;
             case hvstate_t.HVON_DISCHARGED:

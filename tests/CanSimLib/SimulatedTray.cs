@@ -16,6 +16,7 @@ namespace etray.tests.CanSimLib
         public const ushort SI_BOARDINFO = 261;
         public const ushort SI_SAFETY_CIRCUIT = 263;
         public const ushort SI_TDRSTART = 266;
+        public const ushort SI_TDRTRIGGERED = 268;
         public const ushort TDR_FRAME = 1024;
 
         public const byte ST_SELFTEST_DONE = 2, ST_HVOFF = 3, ST_HVREADY = 5, ST_HVON_DISCHARGED = 6,

@@ -140,6 +140,61 @@ namespace etray.tests.CanSimLib
         }
 
         [Fact]
+        public void TheSettingsAreAnsweredWithTheSafetyCircuit()
+        {
+            SimulatedTray tray = new SimulatedTray();
+            tray.PanelReady();
+
+            tray.Send(48);
+            tray.Send(49, 0, 2, 8, 0, 0, 1);                   // CM_SetSettings
+
+            var safety = tray.RunUntil(m => m.Id == SimulatedTray.SI_SAFETY_CIRCUIT);
+            Assert.NotNull(safety);
+            Assert.Equal(0, safety.Data[3]);                    // closed
+            Assert.Equal(SimulatedTray.ST_HVOFF, safety.Data[0]);
+        }
+
+        [Fact]
+        public void ASafetyContactThatClosesAgainIsReported()
+        {
+            SimulatedTray tray = new SimulatedTray();
+            tray.StartUnit();
+
+            tray.Panel.setFOhm(0);
+            var open = tray.RunUntil(m => m.Id == SimulatedTray.SI_SAFETY_CIRCUIT);
+            tray.Panel.setFOhm(1);
+            var closed = tray.RunUntil(m => m.Id == SimulatedTray.SI_SAFETY_CIRCUIT);
+
+            Assert.Equal(3, open.Data[3]);                      // F-Ohm open
+            Assert.Equal(0, closed.Data[3]);                    // closed again
+        }
+
+        [Fact]
+        public void ACaptureArmedSoonAfterTdrModeIsTakenByTheShot()
+        {
+            SimulatedTray tray = new SimulatedTray();
+            tray.StartUnit();
+            tray.Send(50);                                      // CM_TDR
+            tray.RunUntilState(SimulatedTray.ST_HVOFF_TDR);
+            tray.Send(56);                                      // CM_HvOff: the TDR unit waits to switch off
+            tray.RunUntilState(SimulatedTray.ST_HVOFF);
+            tray.SwitchHvOn();
+            tray.Send(53);                                      // CM_ARM
+            tray.Send(55, 0, 0, 0, 0, 0, 0, 0, 20);             // CM_Nominal, wiper 20
+            tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE && m.Data[0] == SimulatedTray.ST_HVON && m.Data[1] == 5);
+
+            tray.Send(58, 0, 3, 0x05, 0, 0, 1, 2, 4);           // CM_Capture, 3 frames, waits for the trigger
+            tray.RunUntil(m => false, 300);
+            tray.Send(57);                                      // CM_ReleaseShoot
+            var triggered = tray.RunUntil(m => m.Id == SimulatedTray.SI_TDRTRIGGERED);
+            var start = tray.RunUntil(m => m.Id == SimulatedTray.SI_TDRSTART);
+
+            Assert.NotNull(triggered);
+            Assert.NotNull(start);
+            Assert.Equal(4, start.Data[7]);                     // the order's trigger flag
+        }
+
+        [Fact]
         public void ACommandTheFirmwareDoesNotKnowIsRefused()
         {
             SimulatedTray tray = new SimulatedTray();

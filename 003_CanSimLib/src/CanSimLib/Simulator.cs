@@ -165,7 +165,7 @@ namespace CanSimLib
 					maxValue = maxValue + 2;
 
 					
-					if(ADvaluesMCP3424_HVS[3] < maxValue &&((Module1.PORTA & 4) > 0)) {
+					if(ADvaluesMCP3424_HVS[3] < maxValue - 10 &&((Module1.PORTA & 4) > 0)) {
                         
 						if (Module1.IsegDualStageHvPS != (byte)0 && (Module1.PORTG & 1) > 0) // dual stage HV supply
 						{
@@ -235,8 +235,8 @@ namespace CanSimLib
 						
 						
 					} else {
-						// Channel 1 reads 0 once the charge reaches maxValue or PORTA bit 2 is
-						// clear.
+						// Channel 1 reads 0 once the charge reaches its top (maxValue - 10, where
+						// the steps above cap it) or PORTA bit 2 is clear.
 						ADvaluesMCP3424_HVS[1] = (ushort) 0;
 					}
 				}

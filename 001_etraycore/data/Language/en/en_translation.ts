@@ -576,7 +576,7 @@
   <pair><key>SafetyCircuit.EnableHv.HvOnButton</key><value>Press the HV on button</value></pair>
   <pair><key>SafetyCircuit.EnableHv.KeySwitch</key><value>Turn the key switch on</value></pair>
   <pair><key>SafetyCircuit.HvOpen.CapacitorOverpressure</key><value>High voltage switched off: capacitor overpressure</value></pair>
-  <pair><key>SafetyCircuit.HvOpen.Closed</key><value>Safety circuit closed</value></pair>
+  <pair><key>SafetyCircuit.HvOpen.Closed</key><value>High voltage switched off by the user</value></pair>
   <pair><key>SafetyCircuit.HvOpen.Disabled</key><value>High voltage switched off: safety circuit disabled</value></pair>
   <pair><key>SafetyCircuit.HvOpen.EmergencyStop</key><value>High voltage switched off: emergency stop</value></pair>
   <pair><key>SafetyCircuit.HvOpen.ExternalEmergencyStop</key><value>High voltage switched off: external emergency stop</value></pair>

@@ -39,8 +39,8 @@ namespace etray_core.gui.screen
 
         /// <summary>
         /// While the unit is still being set up (up to choosing the measurement method), OK is
-        /// ignored. Up to the end of charging, OK with the cancel button shown aborts, turns HV
-        /// off and leaves; otherwise the base handles it.
+        /// ignored. From the start of charging to its end, OK with the cancel button shown aborts,
+        /// turns HV off and leaves; otherwise (the start choice included) the base handles it.
         /// </summary>
         public override void okReleaseEvent(Object sender, EventArgs ea)
         {
@@ -49,7 +49,7 @@ namespace etray_core.gui.screen
                 return;
             }
 
-            if (state <= State.CHARGING_UP_POST)
+            if (state > State.CHARGING_UP_READY_FOR_START && state <= State.CHARGING_UP_POST)
             {
                 if (navigation[Navigation.CANCEL_SMALLADJUST].Current == Button.CANCEL)
                 {
