@@ -41,6 +41,9 @@ namespace etray.tests.Core
                 Aborts = new ChargeAbortObserver(controller);
                 Fsm.Event(ChargingEvent.StartTest);
                 Fsm.Event(ChargingEvent.Charging);
+                // the timer threads are aborted when the charge ends; under Mono an abort that
+                // meets a thread still starting can take the process down, so let them start
+                Thread.Sleep(100);
             }
         }
 
@@ -139,6 +142,7 @@ namespace etray.tests.Core
             fsm.Event(DutyCycleFSMEvent.ThumpComplete);
             // the pause ends and the next on time starts
             Assert.True(WaitFor(() => controller.Log == "on wait off on wait"));
+            Thread.Sleep(100); // let the timer thread end before Cancel aborts it
             fsm.Event(DutyCycleFSMEvent.Cancel);
             Assert.Equal("on wait off on wait cancelled", controller.Log);
         }
