@@ -479,7 +479,10 @@ namespace etray_core.MeasuringMethods
                         {
                             apb.EnableTimer = false;
                             apb.Visible = false;
-                            // This assumes PrimaryWellTrace is already set.
+                            if (tp.TraceContainer.PrimaryWellTrace == null)
+                            {
+                                tp.TraceContainer.PrimaryWellTrace = tp.TraceContainer.FaultTrace.clone();
+                            }
                             tp.TraceContainer.PrimaryWellTrace.Filled = true;
                             selectRetry = true;
                             tp.Visible = true;
