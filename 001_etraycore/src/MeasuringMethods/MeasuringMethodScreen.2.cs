@@ -2052,6 +2052,14 @@ namespace etray_core.MeasuringMethods
 
             FUNC_REOPEN_TRACE = new State("FUNC_REOPEN_TRACE", delegate(InStateArgs isa)
             {
+                // The stored trace is shown instead of the live one, which stays in locateScreenState.
+                if (locateScreenState != null && locateScreenState.ReopendTrace != null)
+                {
+                    Util.readTraceData(locateScreenState.ReopendTrace);
+                    reopenMode = true;
+                    tp.TraceContainer = locateScreenState.ReopendTrace.TraceContainer;
+                    tp.PlotterSettings = locateScreenState.ReopendTrace.TracePlotterSetup ?? tp.PlotterSettings;
+                }
                 stateEngine.performTo(TDR_TRACE);
                 return Transition.TransitionState.NEXT;
             });

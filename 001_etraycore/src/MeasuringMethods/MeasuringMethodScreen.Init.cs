@@ -34,6 +34,13 @@ namespace etray_core.MeasuringMethods
                 {
                     locateScreenState = map.Value(KEY_MEASURING_SETTINGS) as LocateScreenState;
                 }
+                // The trace chosen in the trace memory (Load) is the one FUNC_REOPEN_TRACE opens.
+                List<Util.TraceInfo> chosenTraces = map.Value(Const.KEY_TRACES_FOR_PROCESSING) as List<Util.TraceInfo>;
+                if (locateScreenState != null && chosenTraces != null && chosenTraces.Count > 0)
+                {
+                    locateScreenState.ReopendTrace = chosenTraces[0];
+                    map.Remove(Const.KEY_TRACES_FOR_PROCESSING);
+                }
                 if (map.ContainsKey(KEY_HIPOT_INFORMATION))
                 {
                     hipotResult = map.Value(KEY_HIPOT_INFORMATION) as Util.HipotResult;
@@ -520,25 +527,42 @@ namespace etray_core.MeasuringMethods
             }
 
             int okCentre = okLabel.Location.X + okLabel.Size.Width / 2;
+            int width = Screen.getSettings().DisplaySize.Width;
+            // Every option is in the ring; the row scrolls by whole slots so that the selected
+            // one is on the screen, and only the icons that fit are shown.
+            int scroll = 0;
+            System.Action layout = delegate
+            {
+                for (int i = 0; i < items.Count; i++)
+                {
+                    Control control = items[i].Value;
+                    int x = okCentre + (i - okIndex - scroll) * iconSpace - control.Size.Width / 2;
+                    int y = okLabel.Location.Y + okLabel.Size.Height / 2 - control.Size.Height / 2;
+                    control.Location = new Point(x, y);
+                    control.Visible = x >= 0 && x + control.Size.Width <= width;
+                }
+            };
+            layout();
             for (int i = 0; i < items.Count; i++)
             {
                 Control control = items[i].Value;
-                int x = okCentre + (i - okIndex) * iconSpace - control.Size.Width / 2;
-                int y = okLabel.Location.Y + okLabel.Size.Height / 2 - control.Size.Height / 2;
-                control.Location = new Point(x, y);
-                bool fits = x >= 0 && x + control.Size.Width <= Screen.getSettings().DisplaySize.Width;
-                control.Visible = fits;
                 if (control is SelectableImageLabel)
                 {
                     ((SelectableImageLabel)control).Selected = false;
                 }
                 control.BringToFront();
-                if (fits)
-                {
-                    navigation.Add(items[i].Key);
-                }
+                navigation.Add(items[i].Key);
             }
 
+            navigation.valueChanged += delegate(object sender, EventArgs ea)
+            {
+                int selected = items.FindIndex(item => item.Key == navigation.Current);
+                while (selected >= 0 && !items[selected].Value.Visible)
+                {
+                    scroll += items[selected].Value.Location.X < 0 ? -1 : 1;
+                    layout();
+                }
+            };
             navigation.valueChanged += delegate(object sender, EventArgs ea)
             {
                 foreach (KeyValuePair<Button, Control> item in items)
