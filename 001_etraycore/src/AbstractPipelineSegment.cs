@@ -10,20 +10,8 @@ namespace etray_core
     /// copy of its traces and signal, works on the copy in OperateOnTraceData, and then notifies
     /// its own listeners, which read the result through CloneTraceDataList and GetSignal.
     /// </summary>
-    public abstract class AbstractPipelineSegment : ITraceDataListener, ITraceDataNotifier
+    public abstract class AbstractPipelineSegment : AbstractTraceDataNotifier, ITraceDataListener
     {
-        protected event EventHandler TraceDataAvailable;
-
-        /// <summary>
-        /// The traces of the last update, owned by this segment.
-        /// </summary>
-        protected List<TraceData> _traceDataList = new List<TraceData>();
-
-        /// <summary>
-        /// The signal that came with the last update; null if the sender had none.
-        /// </summary>
-        protected IOBoard.Signal _signal;
-
         /// <summary>
         /// Works on _traceDataList in place before the listeners are notified.
         /// </summary>
@@ -43,43 +31,6 @@ namespace etray_core
 
             OperateOnTraceData();
             OnTraceDataUpdated();
-        }
-
-        /// <summary>
-        /// Deep copy, so listeners cannot change this segment's traces.
-        /// </summary>
-        public List<TraceData> CloneTraceDataList()
-        {
-            List<TraceData> traceDataList = new List<TraceData>(_traceDataList.Count);
-            foreach (TraceData traceData in _traceDataList)
-            {
-                traceDataList.Add(traceData.clone());
-            }
-            return traceDataList;
-        }
-
-        public IOBoard.Signal GetSignal()
-        {
-            return _signal;
-        }
-
-        public void OnTraceDataUpdated()
-        {
-            EventHandler handler = TraceDataAvailable;
-            if (handler != null)
-            {
-                handler(this, new EventArgs());
-            }
-        }
-
-        public void addTraceDataListener(ITraceDataListener tdl)
-        {
-            TraceDataAvailable += new EventHandler(tdl.HandleTraceDataUpdated);
-        }
-
-        public void removeTraceDataListener(ITraceDataListener tdl)
-        {
-            TraceDataAvailable -= new EventHandler(tdl.HandleTraceDataUpdated);
         }
     }
 }

@@ -76,15 +76,7 @@ namespace etray_core
                 readerWriterState = BackendConnector.ReaderWriterStates.RUNNING;
                 return;
             }
-            if (openPort())
-            {
-                startReader();
-                readerWriterState = BackendConnector.ReaderWriterStates.RUNNING;
-            }
-            else
-            {
-                readerWriterState = BackendConnector.ReaderWriterStates.ERROR;
-            }
+            reinitCanInterface();
         }
 
         /// <summary>
