@@ -230,6 +230,14 @@ namespace etray_core
             get;
             set;
         }
+
+        /// <summary>
+        /// The attribute's value, as the cable list rows show it.
+        /// </summary>
+        public override String ToString()
+        {
+            return Value;
+        }
     }
 
     public class CableDef

@@ -767,6 +767,7 @@ namespace etray_core.MeasuringMethods
                 ScrollingItemList list = new ScrollingItemList(items.ToArray(), Screen.getSettings().getSmallFont);
                 list.Location = new Point(0, tp.Location.Y);
                 list.Size = new Size(Screen.getSettings().DisplaySize.Width, tp.Size.Height);
+                list.initialize();
                 showList.ScrollingItemList = list;
                 tp.Visible = false;
                 etrayScreen.Controls.Add(list);
