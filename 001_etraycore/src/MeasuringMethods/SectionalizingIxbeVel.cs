@@ -35,18 +35,29 @@ namespace etray_core.MeasuringMethods
 			return Screen.getMessage("Locate.Sectionalizing.Caption");
 		}
 
+		/// <summary>
+		/// Once a fault trace has been shot, whatever its result, Start on the trace offers the
+		/// transformer search (see LocateNew.getButtonDescription) until it has been carried out.
+		/// </summary>
+		protected override long getButtonConfig(ChangeArgs ca, out long overrideSelect)
+		{
+			if (this.shootReleased)
+			{
+				this.doneAfterFaultTrace = true;
+			}
+			long buttonConfig = base.getButtonConfig(ca, out overrideSelect);
+			if (buttonConfig != 0 && this.doneAfterFaultTrace && !this.transformerSearchRealized)
+			{
+				buttonConfig |= (long)DynamicStateSupportScreen.Button.START;
+			}
+			return buttonConfig;
+		}
+
 		public override void okReleaseEvent(object sender, EventArgs ea)
 		{
 			if (this.currentlyReleaseInvalid)
 			{
 				return;
-			}
-
-			// Leaving the shooting result means a fault trace exists; from now on Start on the
-			// trace offers the transformer search (see LocateNew.getButtonDescription).
-			if (base.stateEngine.CurrentState == this.MEASUREMENT_SHOOTING_RESULT)
-			{
-				this.doneAfterFaultTrace = true;
 			}
 
 			if (base.stateEngine.CurrentState == this.TDR_TRACE
