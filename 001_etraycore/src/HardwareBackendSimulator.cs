@@ -181,11 +181,13 @@ namespace etray_core
                     break;
 
                 case (int)Const.CAN_CMD.CM_Capture:
+                case (int)Const.CAN_CMD.CM_MSCapture:
                     cmdCapture(message.Cmd, payload);
                     break;
 
                 // Drops a capture order still waiting for its trigger; nothing is reported.
                 case (int)Const.CAN_CMD.CM_CaptureAbort:
+                case (int)Const.CAN_CMD.CM_MSCaptureAbort:
                     captureOrder = null;
                     break;
             }
@@ -368,6 +370,36 @@ namespace etray_core
         private const int TDR_FRAME_ID = 1024;
 
         /// <summary>
+        /// Capture flags of CM_MSCapture (byte 3): ARM and ICE wait for the shot as TDR_TRIGGER
+        /// and TDR_SIG_TRIGGER do; the burn ARM captures are taken at once, while the burning arc
+        /// stands at the fault.
+        /// </summary>
+        private const int MS_ARM = (int)Capture.MultishotFlagBuilder.FunctionFlags.ARM;
+        private const int MS_ICE = (int)Capture.MultishotFlagBuilder.FunctionFlags.ICE;
+        private const int MS_BURN_ARM = (int)Capture.MultishotFlagBuilder.FunctionFlags.BurnARM | (int)Capture.MultishotFlagBuilder.FunctionFlags.BurnARMLive;
+
+        /// <summary>
+        /// Range index 0 of CM_MSCapture; each index up doubles the trace time (RangeIndexAdapter).
+        /// </summary>
+        private const double MS_SHORTEST_TRACE_USEC = 1.28;
+
+        /// <summary>
+        /// The multishot board's capture memory in samples: at the arc it fills it with one TDR
+        /// shot after the other. The start frame counts the samples of a trace in 16 bits, so an
+        /// ICE record (IceMultishotRange) is sent as one trace of its first
+        /// MS_LONGEST_TRACE_SAMPLES, the longest trace of MultishotRange.
+        /// </summary>
+        private const int MS_MEMORY_SAMPLES = 65536;
+        private const int MS_LONGEST_TRACE_SAMPLES = 8192;
+
+        /// <summary>
+        /// A multishot trace begins this many samples before the launch pulse (or the surge
+        /// current): the program takes its first samples as the zero line
+        /// (MultishotDisplayTraceOffsetCalculator).
+        /// </summary>
+        private const int MS_PULSE_LEAD = 8;
+
+        /// <summary>
         /// The simulated cable: its end reflects the launch pulse this many samples (10 ns each)
         /// after the start.
         /// </summary>
@@ -396,8 +428,9 @@ namespace etray_core
         private int nominalValue;
         private double chargeCounts;
 
-        // the capture order (payload of CM_Capture) not yet answered
+        // the capture order (payload of CM_Capture or CM_MSCapture) not yet answered
         private byte[] captureOrder;
+        private bool captureMultishot;
 
         /// <summary>
         /// Bytes 0..2 of every state, error and safety report: HV state, action, id of the last
@@ -762,8 +795,9 @@ namespace etray_core
         }
 
         /// <summary>
-        /// A capture order (layout of Util.tdr); taken in TDR mode and while HV is on, answered
-        /// on the next pass of run() or, with the trigger flag, at the shot.
+        /// A capture order (layout of Util.tdr, or of MultishotCaptureBuilder for CM_MSCapture);
+        /// taken in TDR mode and while HV is on, answered on the next pass of run() or, with the
+        /// trigger flag, at the shot.
         /// </summary>
         private void cmdCapture(int cmd, byte[] payload)
         {
@@ -780,6 +814,7 @@ namespace etray_core
             }
             captureOrder = new byte[8];
             Array.Copy(payload, captureOrder, Math.Min(payload.Length, captureOrder.Length));
+            captureMultishot = cmd == (int)Const.CAN_CMD.CM_MSCapture;
         }
 
         /// <summary>
@@ -889,7 +924,8 @@ namespace etray_core
                 return;
             }
             byte[] order = captureOrder;
-            if ((order[7] & (TDR_TRIGGER | TDR_SIG_TRIGGER)) != 0)
+            bool atShot = captureMultishot ? (order[3] & (MS_ARM | MS_ICE)) != 0 : (order[7] & (TDR_TRIGGER | TDR_SIG_TRIGGER)) != 0;
+            if (atShot)
             {
                 // the shot is the trigger
                 if (currentAction != Const.Action.AC_ReleaseShoot)
@@ -901,7 +937,14 @@ namespace etray_core
                 sendMessage(new CanMessage((int)Const.Signal.SI_TDRTRIGGERED, triggered));
             }
             captureOrder = null;
-            sendTdrTrace(order);
+            if (captureMultishot)
+            {
+                sendMultishotTraces(order);
+            }
+            else
+            {
+                sendTdrTrace(order);
+            }
         }
 
         /// <summary>
@@ -927,14 +970,83 @@ namespace etray_core
 
             for (int frame = 0; frame < frames; frame++)
             {
-                byte[] samples = new byte[Const.TdrBytePerFrame];
-                for (int i = 0; i < samples.Length; i++)
-                {
-                    int index = start + (frame * samples.Length + i) * stepWidth;
-                    samples[i] = surgeCurrent ? surgeCurrentSample(index, gain) : tdrSample(index, gain, pulseWidth, atShot);
-                }
+                byte[] samples = traceFrame(start + frame * Const.TdrBytePerFrame * stepWidth, stepWidth, gain, pulseWidth, atShot, surgeCurrent);
                 sendMessage(new CanMessage(TDR_FRAME_ID | frame, samples));
             }
+        }
+
+        /// <summary>
+        /// The traces of a multishot capture (order as MultishotCaptureBuilder builds it: gain code
+        /// in byte 1, pulse width code and range index in the high and low nibble of byte 2, flags
+        /// in byte 3): the multishot start (bytes 0-1 number of traces, bytes 2-3 samples per
+        /// trace, big-endian) and the samples in SI_MULTISHOT_FRAME frames of 8, trace after
+        /// trace. The range index gives the samples per trace; each sample is one 10 ns point, as
+        /// the program takes them (RangeVisitor: step 1 on every multishot range). A TDR capture
+        /// sends one trace of the cable, ICE one of the surge current; an ARM or burn ARM capture
+        /// fills the memory with traces that all show the arc.
+        /// </summary>
+        private void sendMultishotTraces(byte[] order)
+        {
+            int gain = legacyGainCode(order[1]);
+            int pulseWidth = order[2] >> 4;
+            bool surgeCurrent = (order[3] & MS_ICE) != 0;
+            bool atArc = (order[3] & (MS_ARM | MS_BURN_ARM)) != 0;
+
+            AbstractRange range = surgeCurrent ? (AbstractRange)new IceMultishotRange() : new MultishotRange();
+            range.requestTraceTimeUSec(MS_SHORTEST_TRACE_USEC * (1 << (order[2] & 0x0F)));
+            int samplesPerTrace = Math.Min(range.SamplesPerTrace, MS_LONGEST_TRACE_SAMPLES);
+            int traces = atArc ? MS_MEMORY_SAMPLES / samplesPerTrace : 1;
+
+            byte[] txStart = new byte[8];
+            txStart[0] = (byte)(traces >> 8);
+            txStart[1] = (byte)traces;
+            txStart[2] = (byte)(samplesPerTrace >> 8);
+            txStart[3] = (byte)samplesPerTrace;
+            sendMessage(new CanMessage((int)Const.Signal.SI_MULTISHOT_TX_START, txStart));
+
+            for (int trace = 0; trace < traces; trace++)
+            {
+                for (int sample = 0; sample < samplesPerTrace; sample += Const.TdrBytePerFrame)
+                {
+                    byte[] samples = traceFrame(sample - MS_PULSE_LEAD, 1, gain, pulseWidth, atArc, surgeCurrent);
+                    sendMessage(new CanMessage((int)Const.Signal.SI_MULTISHOT_FRAME, samples));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The multishot gain code as the gain code of CM_Capture that tdrSample takes: each step
+        /// of MultishotGain's index attenuates as one step of the legacy code, and both boards'
+        /// default gains give the same trace.
+        /// </summary>
+        private static int legacyGainCode(byte multishotCode)
+        {
+            MultishotGain msGain = new MultishotGain();
+            for (byte index = 0; index <= msGain.MaxValue; index++)
+            {
+                msGain.Index = index;
+                if (msGain.Code == multishotCode)
+                {
+                    break;
+                }
+            }
+            return msGain.Index + LegacyGain.LEGACY_GAIN_DEFAULT - MultishotGain.MULTISHOT_DEFAULT_GAIN_INDEX;
+        }
+
+        /// <summary>
+        /// One frame of Const.TdrBytePerFrame samples: trace samples first, first + step, ...
+        /// of the cable's trace (with the arc when atShot) or of the surge current; samples
+        /// before the pulse (below 0) are on the zero line.
+        /// </summary>
+        private byte[] traceFrame(int first, int step, int gain, int pulseWidth, bool atShot, bool surgeCurrent)
+        {
+            byte[] samples = new byte[Const.TdrBytePerFrame];
+            for (int i = 0; i < samples.Length; i++)
+            {
+                int index = first + i * step;
+                samples[i] = index < 0 ? (byte)128 : surgeCurrent ? surgeCurrentSample(index, gain) : tdrSample(index, gain, pulseWidth, atShot);
+            }
+            return samples;
         }
 
         /// <summary>

@@ -78,5 +78,55 @@ namespace etray.tests.Core
                 HardwareControllerSingleton.makeNull();
             }
         }
+
+        [Fact]
+        public void AMultishotBoardGetsItsTdrTraceFromTheSimulatedUnit()
+        {
+            Settings s = CoreSettings.Fresh(Const.UnitType.UN_MThump, 16, 0, 16);
+            s.UnitSettings.CaptureBoardType = Const.CaptureBoardType.MULTISHOT;
+            s.SimulateBackend = true;
+            HardwareController hc = new HardwareController();
+            HardwareControllerSingleton.setInstance(hc);
+            try
+            {
+                hc.init();
+                Assert.True(PumpUntil(() => hc.HardwareState == HardwareState.INIT_OK), "state " + hc.HardwareState);
+                // asked until the unit reports TDR mode, as the measuring screens do
+                Assert.True(PumpUntil(delegate
+                {
+                    if (hc.State.HVState != Const.HVState.ST_HVOFF_TDR)
+                    {
+                        hc.Connector.sendMessage(new CanMessage(Const.CAN_CMD.CM_TDR));
+                    }
+                    return hc.State.HVState == Const.HVState.ST_HVOFF_TDR;
+                }), "HV state " + hc.State.HVState);
+
+                // 10.24 us: 1024 samples of 10 ns, the cable's open end at 6 us
+                AbstractRange range = RangeFactory.createRange(Const.CaptureBoardType.MULTISHOT, false, false);
+                range.requestTraceTimeUSec(10.24);
+                hc.capture(new CaptureParameters(1, 0, range, GainFactory.createGain(Const.CaptureBoardType.MULTISHOT),
+                    PulsewidthFactory.createPulsewidth(Const.CaptureBoardType.MULTISHOT), 0,
+                    new etray_core.Capture.MultishotCaptureConfigBuilder().TDRFullTrace()));
+                Assert.True(PumpUntil(() => hc.CloneTraceDataList().Count > 0), "no trace");
+
+                List<Util.TraceData> traces = hc.CloneTraceDataList();
+                Assert.Single(traces);
+                Util.TraceData trace = traces[0];
+                Assert.True(trace.Filled);
+                Assert.Equal(1024, trace.Count);
+                // the zero line before the launch pulse, the pulse, the quiet cable, its open end
+                Assert.Equal(128, trace.TraceBuffer[0]);
+                Assert.True(trace.TraceBuffer[10] > 200, "pulse " + trace.TraceBuffer[10]);
+                Assert.Equal(128, trace.TraceBuffer[500]);
+                Assert.True(trace.TraceBuffer[610] > 150, "open end " + trace.TraceBuffer[610]);
+
+                hc.HVOff();
+                Assert.True(PumpUntil(() => hc.State.HVState == Const.HVState.ST_HVOFF));
+            }
+            finally
+            {
+                HardwareControllerSingleton.makeNull();
+            }
+        }
     }
 }
