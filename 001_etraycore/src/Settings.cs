@@ -1067,7 +1067,8 @@ namespace etray_core
                     path = ".";
                 }
 
-                languagePath = path + @"\Language\";
+                // The platform separator, as the image loader (the language flags) maps no backslashes.
+                languagePath = Path.Combine(path, "Language") + Path.DirectorySeparatorChar;
                 configPath = path;
                 resourcePath = path + @"\Resources\";
                 applicationPath = path + @"\";
