@@ -178,7 +178,10 @@ namespace etray_core
                 dlg.Controls.Add(lb);
                 dlg.ResumeLayout(false);
             }
+            // The window only shows the transitions: the keys stay with the form that had them.
+            Form active = Form.ActiveForm;
             dlg.Show();
+            if (active != null) active.Focus();
 
             if (justShowTransitions == null)
             {
