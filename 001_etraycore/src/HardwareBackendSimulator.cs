@@ -762,13 +762,15 @@ namespace etray_core
         }
 
         /// <summary>
-        /// A capture order (layout of Util.tdr); taken in TDR mode and while HV is on, answered
-        /// on the next pass of run() or, with the trigger flag, at the shot.
+        /// A capture order (layout of Util.tdr); taken in TDR mode, while HV is on and, for the
+        /// TDR board calibrations, in HV off; answered on the next pass of run() or, with the
+        /// trigger flag, at the shot.
         /// </summary>
         private void cmdCapture(int cmd, byte[] payload)
         {
             switch (currentHVState)
             {
+                case Const.HVState.ST_HVOFF:
                 case Const.HVState.ST_HVOFF_TDR:
                 case Const.HVState.ST_HVREADY:
                 case Const.HVState.ST_HVON_DISCHARGED:
@@ -947,7 +949,8 @@ namespace etray_core
         private byte tdrSample(int index, int gain, int pulseWidth, bool atShot)
         {
             int width = 4 + 4 * pulseWidth;
-            double deviation = index < width ? 100.0 : 100.0 * Math.Exp(-(index - width) / 12.0);
+            // the leading edge overshoots by up to 10 %: a fitting gain clips only the first samples
+            double deviation = index < width ? 100.0 + 10.0 / (1 + index) : 100.0 * Math.Exp(-(index - width) / 12.0);
             int fromEnd = index - (atShot ? FAULT_SAMPLE : CABLE_END_SAMPLE);
             double reflection = atShot ? -60.0 : 40.0;
             if (fromEnd >= 0)

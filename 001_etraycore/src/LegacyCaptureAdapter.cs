@@ -57,7 +57,8 @@ namespace etray_core
 
             lock (_captureLock)
             {
-                prepareCaptureTrace(start + rangeSamples, captureParams.ResetBuffer);
+                // At least one TDR buffer: the TDR board calibration reads 200 samples of a 150-sample view.
+                prepareCaptureTrace(Math.Max(start + rangeSamples, Const.TdrBufferSize), captureParams.ResetBuffer);
                 _captureStart = start;
                 _captureStep = step;
                 _captureTrace.StartFilled = start;
