@@ -276,7 +276,9 @@ namespace etray_core
         /// <summary>
         /// Root folder of the plugged-in USB stick, or null when there is none. Windows CE mounts
         /// every storage device as a temporary folder in the file system root (the microSD card
-        /// as \SDCard, which is skipped); elsewhere the first ready removable drive is taken.
+        /// as \SDCard, which is skipped); elsewhere the first ready removable drive is taken, and
+        /// without one a folder named USB beside the program stands in for the stick while it
+        /// exists.
         /// </summary>
         public static DirectoryInfo getUsbRoot()
         {
@@ -302,6 +304,11 @@ namespace etray_core
                     {
                         return drive.RootDirectory;
                     }
+                }
+                DirectoryInfo usbFolder = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "USB"));
+                if (usbFolder.Exists)
+                {
+                    return usbFolder;
                 }
             }
             catch (Exception ex)

@@ -227,7 +227,7 @@ namespace etray_core.gui.screen
 
                         if (newFWFile != null)
                         {
-                            string[] fileparts = newFWFile.Split('\\');
+                            string[] fileparts = newFWFile.Split('\\', '/');
                             string newNwFileName = fileparts[fileparts.Length-1];
 
                             string newFWFilenameMajor = null, 

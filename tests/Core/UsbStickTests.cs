@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using etray_core;
+using etray_core.gui.screen;
+using Xunit;
+using Screen = etray_core.Screen;
+
+namespace etray.tests.Core
+{
+    /// <summary>
+    /// The USB stick jobs on the PC, where the folder USB beside the program is the stick.
+    /// </summary>
+    [Collection(CoreSettings.Name)]
+    public class UsbStickTests : IDisposable
+    {
+        private readonly string stick = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "USB");
+        private readonly EtrayScreen etrayScreen;
+
+        public UsbStickTests()
+        {
+            CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16).DisplaySize = new System.Drawing.Size(640, 480);
+            HardwareControllerSingleton.setInstance(new HardwareController());
+            Directory.CreateDirectory(stick);
+            etrayScreen = new EtrayScreen();
+            etrayScreen.Show();
+        }
+
+        public void Dispose()
+        {
+            etrayScreen.Close();
+            Directory.Delete(stick, true);
+            HardwareControllerSingleton.makeNull();
+            SettingsSingleton.makeNull();
+        }
+
+        // runs the screen's update as the view controller's timer does until the condition holds
+        private static bool UpdateUntil(Screen screen, Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                screen.update();
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void TraceExportWritesThePagesAndTheTraceFileOnTheStick()
+        {
+            Util.TraceData fault = new Util.TraceData(2000);
+            for (int i = 0; i < 2000; i++)
+            {
+                fault.TraceBuffer[i] = (byte)(i < 1500 ? 128 : 200);
+            }
+            fault.Count = 2000;
+            fault.Filled = true;
+            TraceContainer container = new TraceContainer();
+            container.FaultTrace = fault;
+            GraphicalTracePlotter.Setup setup = new GraphicalTracePlotter.Setup();
+            setup.ZoomFactor = 1;
+            setup.ViewPos = new GraphicalTracePlotter.ViewPos { Start = 0, Width = 2000 };
+            setup.RateFactor = 80;
+            Util.TraceContainerWriter writer = new Util.TraceContainerWriter(container, 0, 0, 0, 0, false, setup);
+            writer.save();
+            Util.TraceInfo stored = writer.getTraceInfo();
+            try
+            {
+                Screen screen = ScreenFactory.create(ScreenKey.ExportTraceToUSBScreen, etrayScreen.ClientRectangle.Size, etrayScreen);
+                ScreenKeyValueMap traces = new ScreenKeyValueMap();
+                traces.Add(Const.KEY_TRACES_FOR_PROCESSING, new List<Util.TraceInfo> { stored });
+                traces.Add(TraceListFunctionScreen.KEY_CALLED_FROM, ScreenKey.TraceListFunctionScreen);
+                screen.initializeScreen(traces);
+                screen.focus();
+                screen.okReleaseEvent(null, EventArgs.Empty);
+                Assert.True(UpdateUntil(screen, () => screen.InformationLabel.Text == Screen.getMessage("CopyToUsb.ExportFinish")), screen.InformationLabel.Text);
+
+                string day = Path.Combine(stick, "EtrayTraces", SettingsSingleton.getInstance().SerialNumber, stored.DateTime.ToString("yyyyMMdd"));
+                string traceFolder = Path.Combine(day, stored.TraceIdAsFormatString);
+                Assert.Equal(File.ReadAllBytes(stored.File.FullName), File.ReadAllBytes(Path.Combine(traceFolder, stored.FileName)));
+                Assert.True(File.Exists(Path.Combine(traceFolder, stored.FileName + ".bmp")));
+                Assert.Contains(stored.TraceIdAsFormatString + "/" + stored.FileName, File.ReadAllText(Path.Combine(day, "index.html")));
+                Assert.True(File.Exists(Path.Combine(stick, "EtrayTraces", "index.html")));
+            }
+            finally
+            {
+                stored.File.Delete();
+            }
+        }
+
+        [Fact]
+        public void CableListImportCopiesTheListFromTheStickIntoTheCableLists()
+        {
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CableLists", "DefaultCableList.xml");
+            string onStick = Path.Combine(stick, "CableLists", "StickCables.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(onStick));
+            File.WriteAllText(onStick, File.ReadAllText(shipped).Replace("name=\"Default\"", "name=\"Stick cables\""));
+            string imported = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CableLists", "StickCables.xml");
+            try
+            {
+                Screen screen = ScreenFactory.create(ScreenKey.CableListImportScreen, etrayScreen.ClientRectangle.Size, etrayScreen);
+                screen.initializeScreen();
+                screen.focus();
+                // the list shows the stick's cable lists; OK on the first one copies it
+                Assert.True(UpdateUntil(screen, () => FindList() != null));
+                Assert.StartsWith("Y;Stick cables;StickCables.xml", FindList().Current.Value);
+                screen.okPressEvent(null, EventArgs.Empty);
+                Assert.True(UpdateUntil(screen, () => File.Exists(imported)));
+                Assert.Equal(File.ReadAllText(onStick), File.ReadAllText(imported));
+            }
+            finally
+            {
+                File.Delete(imported);
+            }
+        }
+
+        private ScrollingItemList FindList()
+        {
+            foreach (Control c in etrayScreen.Controls)
+            {
+                if (c is ScrollingItemList && c.Visible)
+                {
+                    return (ScrollingItemList)c;
+                }
+            }
+            return null;
+        }
+    }
+}
