@@ -8,7 +8,8 @@
 // bit-rate change does) does not reset it, as the real unit is not reset either. The bit rate
 // is checked but not modelled: the simulated bus carries frames at any standard rate. Nobody
 // stands at the simulated tray's panel, so a simulated operator presses its HV ON key once the
-// tray is ready, as the program's HardwareBackendSimulator does.
+// tray is ready, as the program's HardwareBackendSimulator does. While the tray runs its
+// bootloader (Bootloader, for the firmware update), the frames go to that instead.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -70,6 +71,10 @@ namespace FS.NetDCU.CanPort
         private static CanSim tray;
         private static readonly Queue<CanMsg> toTray = new Queue<CanMsg>();
         private static readonly List<CanPort> openPorts = new List<CanPort>();
+
+        // the tray's bootloader, and how long a pass of the loop waits while it runs
+        private static readonly Bootloader bootloader = new Bootloader();
+        private const int BOOTLOADER_PASS_MS = 1;
 
         // the simulated operator: the tray's last reported HV state, when HV ON is due, key held
         private static byte trayState;
@@ -240,18 +245,34 @@ namespace FS.NetDCU.CanPort
         /// <summary>
         /// The tray's loop: hands in the written frames (a frame waits while all receive objects
         /// of the firmware are full), runs one pass of the firmware, and passes every frame the
-        /// firmware sent to the open ports.
+        /// firmware sent to the open ports. While the tray runs its bootloader, the bootloader
+        /// takes the frames and the firmware stands still; START_APPLI starts the firmware anew.
         /// </summary>
         private static void runTray()
         {
             while (true)
             {
+                List<CanEvent> sent = new List<CanEvent>();
                 lock (trayLock)
                 {
                     while (toTray.Count > 0)
                     {
                         CanMsg frame = toTray.Peek();
-                        if (tray.tryToPutMessageIn((ushort)frame.id, toPayload(frame.msg)) == 0)
+                        if (bootloader.Running)
+                        {
+                            foreach (CanMsg reply in bootloader.answer(frame))
+                            {
+                                CanEvent canEvent = new CanEvent();
+                                canEvent.data = reply;
+                                sent.Add(canEvent);
+                            }
+                            if (!bootloader.Running)
+                            {
+                                tray = new CanSim();
+                            }
+                        }
+                        else if (!bootloader.startsOnReset(frame) &&
+                            tray.tryToPutMessageIn((ushort)frame.id, toPayload(frame.msg)) == 0)
                         {
                             break;
                         }
@@ -259,9 +280,15 @@ namespace FS.NetDCU.CanPort
                     }
                 }
 
-                CanSim.SimThreadProc();
+                if (bootloader.Running)
+                {
+                    Thread.Sleep(BOOTLOADER_PASS_MS);
+                }
+                else
+                {
+                    CanSim.SimThreadProc();
+                }
 
-                List<CanEvent> sent = new List<CanEvent>();
                 lock (trayLock)
                 {
                     ushort id;
@@ -275,6 +302,7 @@ namespace FS.NetDCU.CanPort
                     }
                     foreach (CanEvent canEvent in sent)
                     {
+                        bootloader.watchTray(canEvent.data);
                         operatorWatches(canEvent.data);
                         foreach (CanPort port in openPorts)
                         {
