@@ -66,7 +66,7 @@ namespace etray_core
                 try
                 {
                     // The queue is filled by receiveMessage from the caller's thread and drained
-                    // here without a lock.
+                    // here, both under its lock: unlocked, a command could be lost.
                     while (receivedMessages.Count > 0)
                     {
                         executeMessage();
@@ -80,7 +80,11 @@ namespace etray_core
 
         private void executeMessage()
         {
-            CanMessage message = receivedMessages.Dequeue();
+            CanMessage message;
+            lock (receivedMessages)
+            {
+                message = receivedMessages.Dequeue();
+            }
             byte[] payload = message.Data ?? new byte[8];
             // Byte 0 is the host's command id; the unit echoes it in byte 2 of its reports.
             lastCommandId = payload.Length > 0 ? payload[0] : (byte)0;
@@ -271,7 +275,10 @@ namespace etray_core
             {
                 newCanMessageReceived(this, new CanMessageSendEventArgs(message));
             }
-            receivedMessages.Enqueue(message);
+            lock (receivedMessages)
+            {
+                receivedMessages.Enqueue(message);
+            }
             return 0; // ok: no error...
         }
 
@@ -1054,7 +1061,10 @@ namespace etray_core
         /// pulse (4 + 4 * pulse width code samples wide, then decaying) and the reflection of the
         /// open cable end at CABLE_END_SAMPLE, same polarity, weaker and more spread. A higher
         /// gain code attenuates (the gain search raises the code while the trace overmodulates).
-        /// At the shot the arc at FAULT_SAMPLE reflects inverted and hides the cable end.
+        /// At the shot the arc at FAULT_SAMPLE reflects inverted and hides the cable end; the
+        /// unit's surge capacitor, a short for the pulse, sends that reflection back to the arc,
+        /// so it returns every FAULT_SAMPLE with the arc's polarity, each round trip 0.8 times
+        /// as strong and spread by the square of the round trips (as the cable disperses it).
         /// </summary>
         private byte tdrSample(int index, int gain, int pulseWidth, bool atShot)
         {
@@ -1062,9 +1072,11 @@ namespace etray_core
             double deviation = index < width ? 100.0 : 100.0 * Math.Exp(-(index - width) / 12.0);
             int fromEnd = index - (atShot ? FAULT_SAMPLE : CABLE_END_SAMPLE);
             double reflection = atShot ? -60.0 : 40.0;
-            if (fromEnd >= 0)
+            for (int trip = 1; fromEnd >= 0; trip++)
             {
-                deviation += fromEnd < width ? reflection : reflection * Math.Exp(-(fromEnd - width) / 25.0);
+                deviation += fromEnd < width ? reflection : reflection * Math.Exp(-(fromEnd - width) / (25.0 * trip * trip));
+                fromEnd = atShot ? fromEnd - FAULT_SAMPLE : -1;
+                reflection *= 0.8;
             }
             double scale = (72 - gain) / 50.0;
             int value = 128 + (int)Math.Round(deviation * scale);
