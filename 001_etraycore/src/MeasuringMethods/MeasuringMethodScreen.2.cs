@@ -585,8 +585,10 @@ namespace etray_core.MeasuringMethods
                 locateScreenState.FirstMeasurementRun = false;
 
 
-                // Automatic start skips the user START button and goes straight to the release.
-                stateEngine.performTo(Screen.getSettings().MeasurementStartAutomatic == true ? MEASUREMENT_HV_RELEASE_BY_AUTOMATIC : MEASUREMENT_HV_RELEASE_BY_USER);
+                // Automatic start skips the user START button and goes straight to the release; so
+                // does burn ARM, whose capture (sent on leaving this state) is answered at once at
+                // the burning arc and whose release does nothing a START could wait for.
+                stateEngine.performTo(Screen.getSettings().MeasurementStartAutomatic == true || screenKey == etray_core.ScreenKey.BurnARMScreen ? MEASUREMENT_HV_RELEASE_BY_AUTOMATIC : MEASUREMENT_HV_RELEASE_BY_USER);
                 return Transition.TransitionState.NEXT;
             }, delegate(LeaveStateArgs lsa)
             {
