@@ -1012,11 +1012,16 @@ namespace etray_core
             txStart[3] = (byte)samplesPerTrace;
             sendMessage(new CanMessage((int)Const.Signal.SI_MULTISHOT_TX_START, txStart));
 
+            // the simulated cable gives every shot the same trace: its frames are made once
+            List<byte[]> frames = new List<byte[]>();
+            for (int sample = 0; sample < samplesPerTrace; sample += Const.TdrBytePerFrame)
+            {
+                frames.Add(traceFrame(sample - MS_PULSE_LEAD, 1, gain, pulseWidth, atArc, surgeCurrent));
+            }
             for (int trace = 0; trace < traces; trace++)
             {
-                for (int sample = 0; sample < samplesPerTrace; sample += Const.TdrBytePerFrame)
+                foreach (byte[] samples in frames)
                 {
-                    byte[] samples = traceFrame(sample - MS_PULSE_LEAD, 1, gain, pulseWidth, atArc, surgeCurrent);
                     sendMessage(new CanMessage((int)Const.Signal.SI_MULTISHOT_FRAME, samples));
                 }
             }
@@ -1080,9 +1085,7 @@ namespace etray_core
                 fromEnd = atShot ? fromEnd - FAULT_SAMPLE : -1;
                 reflection *= 0.8;
             }
-            double scale = (72 - gain) / 50.0;
-            int value = 128 + (int)Math.Round(deviation * scale);
-            return (byte)Math.Max(0, Math.Min(255, value));
+            return sampleByte(deviation, gain);
         }
 
         /// <summary>
@@ -1095,6 +1098,15 @@ namespace etray_core
         {
             int roundTrip = index / FAULT_SAMPLE;
             double deviation = 80.0 * Math.Pow(0.7, roundTrip) * (roundTrip % 2 == 0 ? 1 : -1);
+            return sampleByte(deviation, gain);
+        }
+
+        /// <summary>
+        /// A deviation from the zero line as an unsigned sample byte centred on 128, attenuated by
+        /// the gain code (a higher code attenuates) and clipped to the byte's range.
+        /// </summary>
+        private static byte sampleByte(double deviation, int gain)
+        {
             double scale = (72 - gain) / 50.0;
             int value = 128 + (int)Math.Round(deviation * scale);
             return (byte)Math.Max(0, Math.Min(255, value));
