@@ -81,33 +81,16 @@ namespace FS.NetDCU.CanPort
         private static DateTime hvOnDue = DateTime.MaxValue;
         private static bool hvOnHeld;
 
-        private readonly string portName;
         private readonly Queue<CanEvent> received = new Queue<CanEvent>();
         private bool isOpen;
-        private uint bitRate;
 
         public CanPort(string portName)
         {
-            if (portName == null)
-            {
-                throw new ArgumentNullException("portName");
-            }
-            this.portName = portName;
-        }
-
-        public string PortName
-        {
-            get { return portName; }
         }
 
         public bool IsOpen
         {
             get { lock (received) { return isOpen; } }
-        }
-
-        public uint BitRate
-        {
-            get { return bitRate; }
         }
 
         /// <summary>
@@ -120,7 +103,6 @@ namespace FS.NetDCU.CanPort
             {
                 return false;
             }
-            this.bitRate = bitRate;
             lock (received)
             {
                 received.Clear();

@@ -26,7 +26,8 @@ public static class InteropServicesWrapper
     }
 
     /// <summary>
-    /// Layout of the Win32 MEMORYSTATUSEX structure.
+    /// Layout of the Win32 MEMORYSTATUSEX structure; off Windows only the memory load and the
+    /// physical memory are filled.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct MemoryStatus
@@ -117,7 +118,7 @@ public static class InteropServicesWrapper
         {
             return false;
         }
-        ulong total = 0, available = 0, free = 0, swapTotal = 0, swapFree = 0;
+        ulong total = 0, available = 0, free = 0;
         bool haveAvailable = false;
         foreach (string line in File.ReadAllLines(meminfo))
         {
@@ -132,8 +133,6 @@ public static class InteropServicesWrapper
                 case "MemTotal": total = kb * 1024; break;
                 case "MemAvailable": available = kb * 1024; haveAvailable = true; break;
                 case "MemFree": free = kb * 1024; break;
-                case "SwapTotal": swapTotal = kb * 1024; break;
-                case "SwapFree": swapFree = kb * 1024; break;
             }
         }
         if (total == 0)
@@ -148,11 +147,6 @@ public static class InteropServicesWrapper
         ms.ullTotalPhys = total;
         ms.ullAvailPhys = available;
         ms.dwMemoryLoad = (uint)((total - Math.Min(available, total)) * 100 / total);
-        ms.ullTotalPageFile = total + swapTotal;
-        ms.ullAvailPageFile = available + swapFree;
-        ms.ullTotalVirtual = IntPtr.Size == 8 ? 0x7FFFFFFFFFFFUL : 0xFFFFFFFFUL;
-        ms.ullAvailVirtual = ms.ullTotalVirtual - Math.Min(ms.ullTotalVirtual, (ulong)Environment.WorkingSet);
-        ms.ullAvailExtendedVirtual = 0;
         return true;
     }
 }

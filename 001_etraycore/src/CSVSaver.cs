@@ -32,7 +32,7 @@ namespace etray_core
             }
 
             StringBuilder sb = new StringBuilder();
-            using (TextWriter eventTrace = new StreamWriter(fileNameie, false))
+            using (TextWriter eventTrace = createWriter(fileNameie))
             {
                 // Header columns go in the same order the sample builders append values: TDR,
                 // fault, raw traces, Comp1, Comp2. Every cell ends in a comma.
@@ -98,6 +98,11 @@ namespace etray_core
                 eventTrace.Flush();
                 eventTrace.Close();                
             } // using
+        }
+
+        protected virtual TextWriter createWriter(string fileName)
+        {
+            return new StreamWriter(fileName, false);
         }
 
         protected bool OptimalFaultTraceIsNullOrEmpty(ITraceContainer tc)

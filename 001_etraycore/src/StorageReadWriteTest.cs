@@ -42,6 +42,19 @@ namespace etray_core
 
         public double ReadKBytesPerSecond { get; private set; }
 
+        /// <summary>
+        /// The result as the test screens show it: a headline, then the rates or the error.
+        /// </summary>
+        public string ResultText { get { return Passed ? "Test passed" : "Test FAILED"; } }
+
+        public string ResultDetails
+        {
+            get
+            {
+                return Passed ? String.Format("write {0:0} kB/s, read {1:0} kB/s", WriteKBytesPerSecond, ReadKBytesPerSecond) : ErrorText;
+            }
+        }
+
         public void run()
         {
             string file = Path.Combine(directory, TEST_FILE_NAME);

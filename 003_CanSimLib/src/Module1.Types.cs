@@ -506,12 +506,8 @@ internal struct rxCtrl_t {
 /// byte 5 pulse board.
 /// </summary>
 internal struct settings_t {
-    internal const byte OPT_HIPOT = 1;
-    internal const byte OPT_SECTIONALIZING = 2;
     internal const byte OPT_DUALSTAGE = 4;
-    internal const byte OPT_GROUNDPOS = 8;
     internal const byte OPT_BACKFEED = 16;
-    internal const byte OPT_CAPOVP = 32;
     internal byte unitType;
     internal byte voltageLevel;
     internal byte options;

@@ -28,22 +28,34 @@ namespace etray.tests.CanSimLib
         }
 
         [Fact]
-        public void HvGoesOnWithTheHvOnKeyAndOffWithTheHvOffCommand()
+        public void HvGoesOnWithTheHvOnKeyTheShotTakesTheArmedCaptureAndTheHvOffCommandEndsIt()
         {
             SimulatedTray tray = new SimulatedTray();
             tray.StartUnit();
+            tray.Send(50);                                      // CM_TDR
+            tray.RunUntilState(SimulatedTray.ST_HVOFF_TDR);
+            tray.Send(56);                                      // CM_HvOff: the TDR unit waits to switch off
+            tray.RunUntilState(SimulatedTray.ST_HVOFF);
 
             tray.SwitchHvOn();
             tray.Send(53);                                      // CM_ARM
             tray.Send(55, 0, 0, 0, 0, 0, 0, 0, 20);             // CM_Nominal, wiper 20
             var charging = tray.RunUntilState(SimulatedTray.ST_HVON);
             var charged = tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE && m.Data[0] == SimulatedTray.ST_HVON && m.Data[1] == 5);
+            // a capture armed soon after TDR mode is taken by the shot
+            tray.Send(58, 0, 3, 0x05, 0, 0, 1, 2, 4);           // CM_Capture, 3 frames, waits for the trigger
+            tray.RunUntil(m => false, 300);
+            tray.Send(57);                                      // CM_ReleaseShoot
+            var triggered = tray.RunUntil(m => m.Id == SimulatedTray.SI_TDRTRIGGERED);
+            var start = tray.RunUntil(m => m.Id == SimulatedTray.SI_TDRSTART);
             tray.Send(56);                                      // CM_HvOff
             var discharging = tray.RunUntilState(SimulatedTray.ST_DISCHARGING);
             var off = tray.RunUntilState(SimulatedTray.ST_HVOFF);
 
             Assert.Equal(6, charging.Data[1]);                  // charging up
             Assert.NotNull(charged);                            // at the nominal value
+            Assert.NotNull(triggered);
+            Assert.Equal(4, start.Data[7]);                     // the order's trigger flag
             Assert.NotNull(discharging);
             Assert.NotNull(off);
             Assert.Equal(0, tray.Panel.hvStrikerOpen());
@@ -103,7 +115,7 @@ namespace etray.tests.CanSimLib
         }
 
         [Fact]
-        public void HvCannotBeEnabledWhileTheEmergencyStopIsPressed()
+        public void HvCannotBeEnabledWhileTheEmergencyStopIsPressedAndItsReleaseIsReported()
         {
             SimulatedTray tray = new SimulatedTray();
             tray.StartUnit();
@@ -114,11 +126,14 @@ namespace etray.tests.CanSimLib
             var refused = tray.RunUntil(m => m.Id == SimulatedTray.SI_ERRORLOG);
             tray.Send(48);
             var state = tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE);
+            tray.Panel.setEmergency(1);
+            var closed = tray.RunUntil(m => m.Id == SimulatedTray.SI_SAFETY_CIRCUIT && m.Data[3] == 0);
 
             Assert.Equal(7, safety.Data[3]);                    // emergency stop open
             Assert.Equal(1, refused.Data[3]);                   // command refused
             Assert.Equal(51, refused.Data[4]);
             Assert.Equal(SimulatedTray.ST_HVOFF, state.Data[0]);
+            Assert.NotNull(closed);                             // released again: reported closed
         }
 
         [Fact]
@@ -152,46 +167,6 @@ namespace etray.tests.CanSimLib
             Assert.NotNull(safety);
             Assert.Equal(0, safety.Data[3]);                    // closed
             Assert.Equal(SimulatedTray.ST_HVOFF, safety.Data[0]);
-        }
-
-        [Fact]
-        public void ASafetyContactThatClosesAgainIsReported()
-        {
-            SimulatedTray tray = new SimulatedTray();
-            tray.StartUnit();
-
-            tray.Panel.setFOhm(0);
-            var open = tray.RunUntil(m => m.Id == SimulatedTray.SI_SAFETY_CIRCUIT);
-            tray.Panel.setFOhm(1);
-            var closed = tray.RunUntil(m => m.Id == SimulatedTray.SI_SAFETY_CIRCUIT);
-
-            Assert.Equal(3, open.Data[3]);                      // F-Ohm open
-            Assert.Equal(0, closed.Data[3]);                    // closed again
-        }
-
-        [Fact]
-        public void ACaptureArmedSoonAfterTdrModeIsTakenByTheShot()
-        {
-            SimulatedTray tray = new SimulatedTray();
-            tray.StartUnit();
-            tray.Send(50);                                      // CM_TDR
-            tray.RunUntilState(SimulatedTray.ST_HVOFF_TDR);
-            tray.Send(56);                                      // CM_HvOff: the TDR unit waits to switch off
-            tray.RunUntilState(SimulatedTray.ST_HVOFF);
-            tray.SwitchHvOn();
-            tray.Send(53);                                      // CM_ARM
-            tray.Send(55, 0, 0, 0, 0, 0, 0, 0, 20);             // CM_Nominal, wiper 20
-            tray.RunUntil(m => m.Id == SimulatedTray.SI_STATE && m.Data[0] == SimulatedTray.ST_HVON && m.Data[1] == 5);
-
-            tray.Send(58, 0, 3, 0x05, 0, 0, 1, 2, 4);           // CM_Capture, 3 frames, waits for the trigger
-            tray.RunUntil(m => false, 300);
-            tray.Send(57);                                      // CM_ReleaseShoot
-            var triggered = tray.RunUntil(m => m.Id == SimulatedTray.SI_TDRTRIGGERED);
-            var start = tray.RunUntil(m => m.Id == SimulatedTray.SI_TDRSTART);
-
-            Assert.NotNull(triggered);
-            Assert.NotNull(start);
-            Assert.Equal(4, start.Data[7]);                     // the order's trigger flag
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System.Linq;
 using etray_core;
+using etray_core.gui.screen;
 using Xunit;
 
 namespace etray.tests.Core
@@ -7,16 +9,27 @@ namespace etray.tests.Core
     public class CableListTests
     {
         /// <summary>
-        /// The selected cable list, read as the measuring screens read it, gives rows that name
-        /// the cable by its attributes and velocity (the row text of the measuring screens' list).
+        /// The cable list screen names each cable of the selected list by its attributes, then its
+        /// velocity.
         /// </summary>
         [Fact]
         public void CableRowsShowTypeAndVelocity()
         {
-            Settings s = CoreSettings.Fresh();
-            CableList cables = new CableListFileReader().readCableList(s.SelectedCableListFile);
-            CableDef cable = cables.Cables[0];
-            Assert.Equal("XLPE 84.0m/µs", string.Format("{0} {1:0.0}m/µs", cable.getCableAttr("TYPE"), cable.CableVelocity.Value));
+            CoreSettings.Fresh().DisplaySize = new System.Drawing.Size(640, 480);
+            EtrayScreen etrayScreen = new EtrayScreen();
+            etrayScreen.Show();
+            try
+            {
+                Screen screen = ScreenFactory.create(ScreenKey.CableListScreen, etrayScreen.ClientRectangle.Size, etrayScreen);
+                screen.initializeScreen();
+                ScrollingItemList rows = etrayScreen.Controls.OfType<ScrollingItemList>().First(c => c.Visible);
+                Assert.Equal("N;XLPE 15kV;84.0m/µs", rows.Current.Value);
+            }
+            finally
+            {
+                etrayScreen.Close();
+                SettingsSingleton.makeNull();
+            }
         }
     }
 }

@@ -15,35 +15,53 @@ namespace etray.tests.Core
     [Collection(CoreSettings.Name)]
     public class ChargingStateMachineTests
     {
-        private static bool WaitFor(Func<bool> condition)
+        /// <summary>
+        /// The program's charge timing controller, whose limit threads the test ends itself: the
+        /// limits are minutes long, so no wait ends by time while the test runs.
+        /// </summary>
+        private class DrivenChargeMonitorController : ChargeMonitorController
         {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < end)
+            public bool TimersWaiting
             {
-                Thread.Sleep(20);
+                get
+                {
+                    return (_minChargeTimeThread.ThreadState & ThreadState.WaitSleepJoin) != 0
+                        && (_maxChargeTimeThread.ThreadState & ThreadState.WaitSleepJoin) != 0;
+                }
             }
-            return condition();
+
+            public void EndMinimumWait()
+            {
+                _areMinChargeTimeout.Set();
+                _minChargeTimeThread.Join();
+            }
+
+            public void EndMaximumWait()
+            {
+                _areMaxChargeTimeout.Set();
+                _maxChargeTimeThread.Join();
+            }
         }
 
         private class ChargeSetup
         {
             public readonly ChargeMonitorFSM Fsm;
             public readonly ChargeAbortObserver Aborts;
+            public readonly DrivenChargeMonitorController Timers = new DrivenChargeMonitorController();
 
-            public ChargeSetup(double minSeconds, double maxSeconds)
+            public ChargeSetup()
             {
                 Settings s = CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16);
-                s.UnitSettings.MinimumSurgeRate = minSeconds;
-                s.UnitSettings.MaximumSurgeRate = maxSeconds;
-                AbstractChargeMonitorController controller = ChargeMonitorControllerFactory.createChargeMonitorController(Settings.RunMode.Development);
-                Fsm = new ChargeMonitorFSM(controller);
-                new TimeoutObserver(controller, Fsm);
-                Aborts = new ChargeAbortObserver(controller);
+                s.UnitSettings.MinimumSurgeRate = 600;
+                s.UnitSettings.MaximumSurgeRate = 1200;
+                Fsm = new ChargeMonitorFSM(Timers);
+                new TimeoutObserver(Timers, Fsm);
+                Aborts = new ChargeAbortObserver(Timers);
                 Fsm.Event(ChargingEvent.StartTest);
                 Fsm.Event(ChargingEvent.Charging);
                 // the timer threads are aborted when the charge ends; under Mono an abort that
-                // meets a thread still starting can take the process down, so let them start
-                Thread.Sleep(100);
+                // meets a thread still starting can take the process down
+                Assert.True(Poll.Until(() => Timers.TimersWaiting));
             }
         }
 
@@ -51,19 +69,22 @@ namespace etray.tests.Core
         public void ChargeTimeOutsideTheSurgeRateLimitsAbortsTheTest()
         {
             // done before the minimum time: the capacitor charged too fast
-            ChargeSetup fast = new ChargeSetup(5, 10);
+            ChargeSetup fast = new ChargeSetup();
             fast.Fsm.Event(ChargingEvent.ChargingComplete);
             Assert.True(fast.Aborts.EventDetected);
             Assert.Equal("Cap charging too fast", fast.Aborts.ChargeAbortReason);
 
             // not done by the maximum time: too slow
-            ChargeSetup slow = new ChargeSetup(0.05, 0.2);
-            Assert.True(WaitFor(() => slow.Aborts.EventDetected));
+            ChargeSetup slow = new ChargeSetup();
+            slow.Timers.EndMinimumWait();
+            Assert.False(slow.Aborts.EventDetected);
+            slow.Timers.EndMaximumWait();
+            Assert.True(slow.Aborts.EventDetected);
             Assert.Equal("Cap charging too slow", slow.Aborts.ChargeAbortReason);
 
             // done between the limits: back to ready, where a missing breakdown is the next abort
-            ChargeSetup ok = new ChargeSetup(0.05, 5);
-            Thread.Sleep(500);
+            ChargeSetup ok = new ChargeSetup();
+            ok.Timers.EndMinimumWait();
             ok.Fsm.Event(ChargingEvent.ChargingComplete);
             Assert.False(ok.Aborts.EventDetected);
             ok.Fsm.Event(ChargingEvent.NoBreakdown);
@@ -137,11 +158,11 @@ namespace etray.tests.Core
 
             fsm.Event(DutyCycleFSMEvent.Start);
             // the on time ends, and the machine waits for the running thump to complete
-            Assert.True(WaitFor(() => controller.Log == "on wait"));
+            Assert.True(Poll.Until(() => controller.Log == "on wait"));
             Assert.True(observer.OnTimeExpired);
             fsm.Event(DutyCycleFSMEvent.ThumpComplete);
             // the pause ends and the next on time starts
-            Assert.True(WaitFor(() => controller.Log == "on wait off on wait"));
+            Assert.True(Poll.Until(() => controller.Log == "on wait off on wait"));
             Thread.Sleep(100); // let the timer thread end before Cancel aborts it
             fsm.Event(DutyCycleFSMEvent.Cancel);
             Assert.Equal("on wait off on wait cancelled", controller.Log);

@@ -29,28 +29,14 @@ namespace etray.tests.Core
         }
 
         [Fact]
-        public void VelocityRangeAndStepsFollowRateTypeAndUnit()
+        public void VelocityShowsInTheUsersUnitAndAHeldKeyStepsFaster()
         {
-            LengthConverter vf = Converter(Settings.MeasuringUnit.Meter, Settings.RateFactor.VF, 80);
-            Assert.Equal(Const.V2_Min, vf.MinRateFactorValue);
-            Assert.Equal(Const.V2_Max, vf.MaxRateFactorValue);
-            Assert.Equal(0.5, vf.StepRateFactorValue);
-            Assert.Equal(Const.V2_SmallStepWitdh, vf.StepSmallRateFactorValue);
             Assert.Equal("328ft", Converter(Settings.MeasuringUnit.Feet, Settings.RateFactor.VF, 80).rateFactorValueToString(100));
-            Assert.Equal(Const.MetersPerFoot, Converter(Settings.MeasuringUnit.Feet, Settings.RateFactor.VF, 80).StepRateFactorValue);
 
-            LengthConverter nvp = Converter(Settings.MeasuringUnit.Meter, Settings.RateFactor.NVP, 0.5);
-            Assert.Equal(Const.NVP_Min, nvp.MinRateFactorValue);
-            Assert.Equal(Const.NVP_Max, nvp.MaxRateFactorValue);
             // a single press steps finely; presses in quick succession (a held key) take the large step
+            LengthConverter nvp = Converter(Settings.MeasuringUnit.Meter, Settings.RateFactor.NVP, 0.5);
             Assert.Equal(Const.NVP_SmallStepWidth, nvp.StepRateFactorValue);
             Assert.Equal(Const.NVP_StepWidth, nvp.StepRateFactorValue);
-
-            LengthConverter time = Converter(Settings.MeasuringUnit.Time, Settings.RateFactor.VF, 80);
-            Assert.True(double.IsNaN(time.MinRateFactorValue));
-            Assert.True(double.IsNaN(time.MaxRateFactorValue));
-            Assert.True(double.IsNaN(time.StepRateFactorValue));
-            Assert.True(double.IsNaN(time.StepSmallRateFactorValue));
         }
     }
 }

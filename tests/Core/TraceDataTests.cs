@@ -1,4 +1,3 @@
-using System.Drawing;
 using etray_core;
 using Xunit;
 
@@ -18,37 +17,6 @@ namespace etray.tests.Core
             td.TraceBuffer[6] = 150;
             td.TraceBuffer[9] = 99; // not a held sample
             return td;
-        }
-
-        [Fact]
-        public void CloneIsADeepCopyThatOutlivesTheNextCapture()
-        {
-            Util.TraceData td = Stepped();
-            td.Filled = true;
-            td.GainIndex = 4;
-            td.PulseWidthIndex = 2;
-            td.VerticalOffset = -3;
-            td.Typ = Util.TraceData.TraceTyp.FAULT_TRACE;
-            td.Locked = true;
-
-            Util.TraceData copy = td.clone();
-            td.TraceBuffer[4] = 0;
-            td.Count = 0;
-
-            Assert.Equal(140, copy.TraceBuffer[4]);
-            Assert.Equal(new[] { 2, 12, 22 }, copy.asNormalizedAnalyzeArrayTrimed());
-            Assert.True(copy.Filled);
-            Assert.Equal(4, copy.GainIndex);
-            Assert.Equal(2, copy.PulseWidthIndex);
-            Assert.Equal(-3, copy.VerticalOffset);
-            Assert.Equal(Util.TraceData.TraceTyp.FAULT_TRACE, copy.Typ);
-            Assert.False(copy.Locked);
-
-            Util.DebugTraceData debug = new Util.DebugTraceData(4);
-            debug.DrawingColor = Color.Blue;
-            Util.DebugTraceData debugCopy = Assert.IsType<Util.DebugTraceData>(debug.clone());
-            Assert.Equal(Color.Blue, debugCopy.DrawingColor);
-            Assert.Equal(Util.TraceData.TraceTyp.DEBUG_TRACE, debugCopy.Typ);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using etray_core;
 using etray_core.gui.screen;
@@ -36,19 +35,6 @@ namespace etray.tests.Core
             SettingsSingleton.makeNull();
         }
 
-        // runs the screen's update as the view controller's timer does until the condition holds
-        private static bool UpdateUntil(Screen screen, Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                screen.update();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
-
         [Fact]
         public void TraceExportWritesThePagesAndTheTraceFileOnTheStick()
         {
@@ -77,7 +63,7 @@ namespace etray.tests.Core
                 screen.initializeScreen(traces);
                 screen.focus();
                 screen.okReleaseEvent(null, EventArgs.Empty);
-                Assert.True(UpdateUntil(screen, () => screen.InformationLabel.Text == Screen.getMessage("CopyToUsb.ExportFinish")), screen.InformationLabel.Text);
+                Assert.True(Poll.Until(() => screen.InformationLabel.Text == Screen.getMessage("CopyToUsb.ExportFinish"), screen.update), screen.InformationLabel.Text);
 
                 string day = Path.Combine(stick, "EtrayTraces", SettingsSingleton.getInstance().SerialNumber, stored.DateTime.ToString("yyyyMMdd"));
                 string traceFolder = Path.Combine(day, stored.TraceIdAsFormatString);
@@ -106,10 +92,10 @@ namespace etray.tests.Core
                 screen.initializeScreen();
                 screen.focus();
                 // the list shows the stick's cable lists; OK on the first one copies it
-                Assert.True(UpdateUntil(screen, () => FindList() != null));
+                Assert.True(Poll.Until(() => FindList() != null, screen.update));
                 Assert.StartsWith("Y;Stick cables;StickCables.xml", FindList().Current.Value);
                 screen.okPressEvent(null, EventArgs.Empty);
-                Assert.True(UpdateUntil(screen, () => File.Exists(imported)));
+                Assert.True(Poll.Until(() => File.Exists(imported), screen.update));
                 Assert.Equal(File.ReadAllText(onStick), File.ReadAllText(imported));
             }
             finally

@@ -10,7 +10,9 @@ namespace etray_core.Capture
         /// <summary>
         /// Backend semantic default for Legacy ET units
         /// </summary>
-        public LegacyExtendedRange() : base(320, 100) {
+        public LegacyExtendedRange() : this(320) { }
+
+        protected LegacyExtendedRange(double maxTraceTimeUSec) : base(maxTraceTimeUSec, 100) {
             _pointsPerSample = 1;
         }
 

@@ -1,59 +1,19 @@
-using System;
-
 namespace etray_core.Capture
 {
     /// <summary>
     /// Standard range of the legacy boards: up to 80 µs at 100 MHz, which is the 8000-sample full
-    /// trace that four 2000-sample TDR buffers assemble. Trace length is set by sample count; each
-    /// sample gives one point.
+    /// trace that four 2000-sample TDR buffers assemble; otherwise as the extended range.
     /// </summary>
-    public class LegacyStandardRange : AbstractRange
+    public class LegacyStandardRange : LegacyExtendedRange
     {
         /// <summary>
         /// Starts on the full 80 µs, 8000 samples.
         /// </summary>
-        public LegacyStandardRange() : base(80, 100) {
-            _pointsPerSample = 1;
-        }
-
-        public override double TraceTimeUSec
-        {
-            get
-            {
-                // Worked out again on every read from the current sample count.
-                _traceTimeUSec = _samplesPerTrace / MAX_SAMPLING_FREQUENCY_MHZ;
-                return _traceTimeUSec;
-            }
-        }
-
-        public override int SamplesPerTrace
-        {
-            get
-            {
-                return _samplesPerTrace;
-            }
-        }
-
-        public override void requestTraceTimeUSec(double uSec)
-        {
-            // Requests outside 0 to MAX_TRACE_TIME_USEC are ignored, keeping the previous length.
-            if (uSec >= 0 && uSec <= MAX_TRACE_TIME_USEC)
-            {
-                _samplesPerTrace = Convert.ToInt32(uSec / MIN_SAMPLE_PERIOD_USEC);
-            }
-        }
+        public LegacyStandardRange() : base(80) { }
 
         public override void accept(IRangeVisitor visitor)
         {
             visitor.visit(this);
-        }
-
-        public override int PointsPerSample
-        {
-            get
-            {
-                return _pointsPerSample;
-            }
         }
     }
 }

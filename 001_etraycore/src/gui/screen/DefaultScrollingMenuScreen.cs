@@ -41,7 +41,7 @@ namespace etray_core.gui.screen
         /// <summary>
         /// Maps each item key to its first MenuItem. It is rebuilt on every initializeScreen.
         /// </summary>
-        private Dictionary<object, MenuItem> map;
+        protected Dictionary<object, MenuItem> map;
         /// <summary>
         /// Holds the currenty selected menu item and is intendet to be used in a sub class
         /// on the OK button pressed event, giving the changes a chance to change

@@ -130,10 +130,10 @@ namespace etray_core.gui.screen
                     currentGroup = group;
                 }
                 initializeScreen();
-                if (containsItem(statePersistenz.ChosenItem))
+                if (map.ContainsKey(statePersistenz.ChosenItem))
                 {
                     sil.ViewIndex = statePersistenz.ViewIndex;
-                    sil.Current = new KeyValuePair<object, string>(statePersistenz.ChosenItem, textOf(statePersistenz.ChosenItem));
+                    sil.Current = new KeyValuePair<object, string>(statePersistenz.ChosenItem, map[statePersistenz.ChosenItem].value.ToString());
                 }
                 return;
             }
@@ -305,30 +305,6 @@ namespace etray_core.gui.screen
                     text = Screen.getMessage("General.Return.Description")
                 });
             }
-        }
-
-        private bool containsItem(object key)
-        {
-            foreach (MenuItem mi in menuItems)
-            {
-                if (mi.key.Equals(key))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        private string textOf(object key)
-        {
-            foreach (MenuItem mi in menuItems)
-            {
-                if (mi.key.Equals(key))
-                {
-                    return mi.value.ToString();
-                }
-            }
-            return "";
         }
 
         /// <summary>

@@ -70,9 +70,9 @@ namespace etray_core.gui.screen
                 extParams = statePersistenz.Values;
                 initializeScreen();
                 sil.ViewIndex = statePersistenz.ViewIndex;
-                if (statePersistenz.ChosenItem is Function && containsItem(statePersistenz.ChosenItem))
+                if (statePersistenz.ChosenItem is Function && map.ContainsKey(statePersistenz.ChosenItem))
                 {
-                    sil.Current = new System.Collections.Generic.KeyValuePair<object, string>(statePersistenz.ChosenItem, textOf(statePersistenz.ChosenItem));
+                    sil.Current = new System.Collections.Generic.KeyValuePair<object, string>(statePersistenz.ChosenItem, map[statePersistenz.ChosenItem].value.ToString());
                 }
                 return;
             }
@@ -95,30 +95,6 @@ namespace etray_core.gui.screen
             menuItems.Add(new MenuItem() { key = Function.Export, value = Screen.getMessage("TraceListFunctionScreen.Export"), text = Screen.getMessage("TraceListFunctionScreen.Export.Description") });
             menuItems.Add(new MenuItem() { key = Function.Delete, value = Screen.getMessage("TraceListFunctionScreen.Delete"), text = Screen.getMessage("TraceListFunctionScreen.Delete.Description") });
             menuItems.Add(new MenuItem() { key = Function.None, value = Screen.getMessage("General.Return"), text = Screen.getMessage("General.Return.Description") });
-        }
-
-        private bool containsItem(object key)
-        {
-            foreach (MenuItem mi in menuItems)
-            {
-                if (mi.key.Equals(key))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        private string textOf(object key)
-        {
-            foreach (MenuItem mi in menuItems)
-            {
-                if (mi.key.Equals(key))
-                {
-                    return mi.value.ToString();
-                }
-            }
-            return "";
         }
     }
 }

@@ -61,10 +61,8 @@ namespace etray_core.gui.screen
 
             if (state == USBLogicScreen.State.COPY && test != null && test.Finished)
             {
-                InformationLabel.Text = test.Passed ? "Test passed" : "Test FAILED";
-                InformationSecondLabel.Text = test.Passed
-                    ? String.Format("write {0:0} kB/s, read {1:0} kB/s", test.WriteKBytesPerSecond, test.ReadKBytesPerSecond)
-                    : test.ErrorText;
+                InformationLabel.Text = test.ResultText;
+                InformationSecondLabel.Text = test.ResultDetails;
                 descriptionLabel.Text = "OK returns to the I/O tests";
                 enableNavigation(Navigation.OK, Button.OK);
                 changeState(USBLogicScreen.State.FINISH);
