@@ -119,8 +119,8 @@ namespace etray_core.MeasuringMethods
             etrayScreen.turnNavigationLabelOff();
             descriptionLabel.Text = "";
             tp.CableEndMoving = false;
-            // The view returns to the overview after leaving; the saved plotter setup is dropped
-            // below and not restored.
+            // The view returns to the one saved on entering; the saved plotter setup is dropped
+            // below.
             zoomToBigPictureView();
             selectAutomaticStart = true;
             

@@ -699,7 +699,8 @@ namespace etray_core.MeasuringMethods
             }
             if (!tp.CableEndEnabled || tp.CableEndPos <= tp.ZeroPointPos)
             {
-                zoomToBigPictureView();
+                zoomAutomaticToRange(Screen.getSettings().TdrRangeSize);
+                tp.TraceBufferUpdated();
                 return;
             }
             double distance = tp.ConvertTimeInBufIdx(tp.CableEndPos) - tp.ConvertTimeInBufIdx(tp.ZeroPointPos);
@@ -708,7 +709,9 @@ namespace etray_core.MeasuringMethods
         }
 
         /// <summary>
-        /// Shows the whole trace from the zero point to the end of the TDR range.
+        /// Brings back the view the operator had before the fine zoom of a marker: the view saved
+        /// in tracePlotterSetup on entering the marker's function, with the markers as they are
+        /// now. Without a saved view the automatic view of the cable end is shown.
         /// </summary>
         protected virtual void zoomToBigPictureView()
         {
@@ -716,7 +719,13 @@ namespace etray_core.MeasuringMethods
             {
                 return;
             }
-            zoomAutomaticToRange(Screen.getSettings().TdrRangeSize);
+            if (tracePlotterSetup == null)
+            {
+                zoomAutomaticToCableend();
+                return;
+            }
+            tp.ViewPos = tracePlotterSetup.ViewPos;
+            updateZoomfactor();
             tp.TraceBufferUpdated();
         }
 
