@@ -59,6 +59,7 @@ namespace etray_core.MeasuringMethods
 			returnState.SearchTransformersWithChangedSetup = searchTransformersWithChangedSetup;
 			returnState.WorkingOnReopendTrace = reopenMode;
 			returnState.CableEndMoved = cableEndMoved;
+			returnState.JustTDRCableEndConfirmed = justTDRCableEndConfirmed;
 			
 			// When a reopened trace is being worked on, the trace and setup saved earlier stay the
 			// main ones. What the plotter shows now is kept separately as ReopendTrace.

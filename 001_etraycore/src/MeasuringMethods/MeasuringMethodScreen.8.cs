@@ -289,6 +289,8 @@ namespace etray_core.MeasuringMethods
 
             public bool CableEndMoved { get; set; }
 
+            public bool JustTDRCableEndConfirmed { get; set; }
+
             /// <summary>
             /// True only for a reopened trace that holds a raw fault trace list. The setter ignores
             /// its value because the result is always derived, and the empty setter keeps the

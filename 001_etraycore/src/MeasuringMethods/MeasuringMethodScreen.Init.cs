@@ -296,6 +296,7 @@ namespace etray_core.MeasuringMethods
             liveCaptureEnabled = state.LiveCapteringEnabled;
             shootReleased = state.ShootReleased;
             cableEndMoved = state.CableEndMoved;
+            justTDRCableEndConfirmed = state.JustTDRCableEndConfirmed;
             searchTransformersWithChangedSetup = state.SearchTransformersWithChangedSetup;
             executeSectionalizing = executeSectionalizing || state.InSectionalizingMode;
             reopenMode = false;

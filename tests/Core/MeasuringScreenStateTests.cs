@@ -1,0 +1,90 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using etray_core;
+using etray_core.MeasuringMethods;
+using Xunit;
+using Screen = etray_core.Screen;
+
+namespace etray.tests.Core
+{
+    /// <summary>
+    /// The measuring screen's state handed to the next screen and back.
+    /// </summary>
+    [Collection(CoreSettings.Name)]
+    public class MeasuringScreenStateTests : IDisposable
+    {
+        private readonly EtrayScreen etrayScreen;
+
+        public MeasuringScreenStateTests()
+        {
+            Settings settings = CoreSettings.Fresh(Const.UnitType.UN_SmartThump_V2, 20, 20, 16);
+            settings.DisplaySize = new System.Drawing.Size(640, 480);
+            settings.SimulateBackend = true;
+            HardwareController hw = new HardwareController();
+            HardwareControllerSingleton.setInstance(hw);
+            hw.init();
+            etrayScreen = new EtrayScreen();
+            etrayScreen.Show();
+        }
+
+        public void Dispose()
+        {
+            etrayScreen.Close();
+            HardwareControllerSingleton.makeNull();
+            SettingsSingleton.makeNull();
+        }
+
+        /// <summary>
+        /// Back from the trace memory with no trace chosen, a TDR screen whose cable end was
+        /// confirmed shows the trace with the buttons after the confirmation, and hands the
+        /// confirmation on again when it opens the trace memory.
+        /// </summary>
+        [Fact]
+        public void ConfirmedCableEndIsKeptInTheSavedScreenState()
+        {
+            ScreenKeyValueMap back = new ScreenKeyValueMap();
+            back.Add(MeasuringMethodScreen.KEY_MEASURING_SETTINGS, new MeasuringMethodScreen.LocateScreenState { JustTDRCableEndConfirmed = true });
+            back.Add(MeasuringMethodScreen.KEY_SELECTED_OPTION, Const.Option.NONE);
+            Screen screen = ScreenFactory.create(ScreenKey.SmartThumpTDR, etrayScreen.ClientRectangle.Size, etrayScreen);
+            ScreenKeyValueMap left = null;
+            screen.processEvent += (s, e) => left = (ScreenKeyValueMap)((ScreenEventArgs)e).StatePersistenz;
+            Assert.True(UpdateUntil(null, () => HardwareControllerSingleton.getInstance().HardwareState == HardwareState.INIT_OK));
+            screen.initializeScreen(back);
+            screen.focus();
+
+            Assert.True(UpdateUntil(screen, () => Description() == Screen.getMessage("General.LeaveTest")), Description());
+            screen.upPressEvent(null, EventArgs.Empty);
+            screen.okReleaseEvent(null, EventArgs.Empty); // adjust manually
+            Assert.True(UpdateUntil(screen, () => Description() == Screen.getMessage("General.Continue")), Description());
+            string open = Screen.getMessage("LocateOption.Description.OpenTraceMemory");
+            for (int i = 0; i < 20 && Description() != open; i++)
+            {
+                screen.downPressEvent(null, EventArgs.Empty);
+            }
+            screen.okReleaseEvent(null, EventArgs.Empty);
+            Assert.True(UpdateUntil(screen, () => left != null), Description());
+            Assert.True(((MeasuringMethodScreen.LocateScreenState)left.Value(MeasuringMethodScreen.KEY_MEASURING_SETTINGS)).JustTDRCableEndConfirmed);
+        }
+
+        // runs the message loop and the screen's update (as the view controller's timer does) until
+        // the condition holds
+        private static bool UpdateUntil(Screen screen, Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                screen?.update();
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        // the text under the navigation buttons
+        private string Description()
+        {
+            return ((TextLabel)etrayScreen.Controls["descriptionLabel"]).Text;
+        }
+    }
+}
