@@ -162,7 +162,8 @@ namespace etray_core
         }
 
         /// <summary>
-        /// Shifts the primary trace vertically by the given counts and redraws it.
+        /// Shifts the primary trace vertically by the given counts (positive counts move it up;
+        /// screen Y grows downwards) and redraws it.
         /// </summary>
         public void moveTraceY(int counts)
         {
@@ -170,7 +171,7 @@ namespace etray_core
             {
                 return;
             }
-            plotter.TraceContainer.PrimaryWellTrace.VerticalOffset += counts;
+            plotter.TraceContainer.PrimaryWellTrace.VerticalOffset -= counts;
             plotter.TraceBufferUpdated(true);
         }
 
