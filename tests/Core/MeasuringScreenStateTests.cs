@@ -1,6 +1,4 @@
 using System;
-using System.Threading;
-using System.Windows.Forms;
 using etray_core;
 using etray_core.MeasuringMethods;
 using Xunit;
@@ -49,36 +47,22 @@ namespace etray.tests.Core
             Screen screen = ScreenFactory.create(ScreenKey.SmartThumpTDR, etrayScreen.ClientRectangle.Size, etrayScreen);
             ScreenKeyValueMap left = null;
             screen.processEvent += (s, e) => left = (ScreenKeyValueMap)((ScreenEventArgs)e).StatePersistenz;
-            Assert.True(UpdateUntil(null, () => HardwareControllerSingleton.getInstance().HardwareState == HardwareState.INIT_OK));
+            Assert.True(Poll.Until(() => HardwareControllerSingleton.getInstance().HardwareState == HardwareState.INIT_OK));
             screen.initializeScreen(back);
             screen.focus();
 
-            Assert.True(UpdateUntil(screen, () => Description() == Screen.getMessage("General.LeaveTest")), Description());
+            Assert.True(Poll.Until(() => Description() == Screen.getMessage("General.LeaveTest"), screen.update), Description());
             screen.upPressEvent(null, EventArgs.Empty);
             screen.okReleaseEvent(null, EventArgs.Empty); // adjust manually
-            Assert.True(UpdateUntil(screen, () => Description() == Screen.getMessage("General.Continue")), Description());
+            Assert.True(Poll.Until(() => Description() == Screen.getMessage("General.Continue"), screen.update), Description());
             string open = Screen.getMessage("LocateOption.Description.OpenTraceMemory");
             for (int i = 0; i < 20 && Description() != open; i++)
             {
                 screen.downPressEvent(null, EventArgs.Empty);
             }
             screen.okReleaseEvent(null, EventArgs.Empty);
-            Assert.True(UpdateUntil(screen, () => left != null), Description());
+            Assert.True(Poll.Until(() => left != null, screen.update), Description());
             Assert.True(((MeasuringMethodScreen.LocateScreenState)left.Value(MeasuringMethodScreen.KEY_MEASURING_SETTINGS)).JustTDRCableEndConfirmed);
-        }
-
-        // runs the message loop and the screen's update (as the view controller's timer does) until
-        // the condition holds
-        private static bool UpdateUntil(Screen screen, Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                screen?.update();
-                Thread.Sleep(20);
-            }
-            return condition();
         }
 
         // the text under the navigation buttons
