@@ -155,7 +155,7 @@
   <pair><key>ExportTrace2Usb.Caption</key><value>Export traces</value></pair>
   <pair><key>ExportTrace2Usb.Export.MoreThanOneTrace</key><value>Export {0} traces</value></pair>
   <pair><key>ExportTrace2Usb.Export.OneTrace</key><value>Export {0} trace</value></pair>
-  <pair><key>Format.Capacity</key><value>µF</value></pair>
+  <pair><key>Format.Capacity</key><value>J</value></pair>
   <pair><key>Format.Date</key><value>{0:yyyy-MM-dd}</value></pair>
   <pair><key>Format.kV</key><value>kV</value></pair>
   <pair><key>Format.Length.Feet</key><value>{0:0}{1}</value></pair>
@@ -215,7 +215,7 @@
   <pair><key>Hipot.Navigation.MeasurementFinished.Next</key><value>Continue</value></pair>
   <pair><key>Hipot.Navigation.MeasurementFinished.Retry</key><value>Repeat the hipot test</value></pair>
   <pair><key>Hipot.SelectTestime.Min</key><value>{0} min</value></pair>
-  <pair><key>Hipot.SelectTestime.Off.Description</key><value>No test time: the voltage is held until stopped</value></pair>
+  <pair><key>Hipot.SelectTestime.Off.Description</key><value>No test time: the charge is held, then the test ends</value></pair>
   <pair><key>Hipot.SelectTesttime.Caption</key><value>Test time</value></pair>
   <pair><key>Hipot.SelectTestTime.Default.Description</key><value>Hold charge ({0} s)</value></pair>
   <pair><key>Hipot.SelectTesttime.Description</key><value>Select the test time</value></pair>
@@ -592,9 +592,9 @@
   <pair><key>Settings.ChangePassword</key><value>Change PIN</value></pair>
   <pair><key>Settings.ChangePassword.Description</key><value>Change the PIN of the settings</value></pair>
   <pair><key>Settings.Continuous</key><value>Continuous testing</value></pair>
-  <pair><key>Settings.Continuous.Description</key><value>Keep the hipot voltage until the test is stopped</value></pair>
-  <pair><key>Settings.Continuous.Disabled.Description</key><value>The hipot test ends after the test time</value></pair>
-  <pair><key>Settings.Continuous.Enabled.Description</key><value>The hipot test runs until it is stopped</value></pair>
+  <pair><key>Settings.Continuous.Description</key><value>Choose a test time for the hipot test</value></pair>
+  <pair><key>Settings.Continuous.Disabled.Description</key><value>The hipot test holds the charge, then ends</value></pair>
+  <pair><key>Settings.Continuous.Enabled.Description</key><value>A test time is chosen; the hipot test ends after it</value></pair>
   <pair><key>Settings.DateTime</key><value>Date and time</value></pair>
   <pair><key>Settings.DateTime.Description</key><value>Set the date and time of the unit</value></pair>
   <pair><key>Settings.Language</key><value>Language</value></pair>

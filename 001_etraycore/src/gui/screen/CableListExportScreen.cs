@@ -241,7 +241,7 @@ namespace etray_core.gui.screen {
                 CaptionLabel.Visible = true;
                 InformationLabel.Text = Screen.getMessage("ErrorMSG.Usb.NoUsbStick.Information");
                 InformationLabel.Visible = true;
-                InformationSecondLabel.Text = Screen.getMessage("ErrorMSG.Usb.NoUsbStick.Information");
+                InformationSecondLabel.Text = Screen.getMessage("ErrorMSG.Usb.NoUsbStick.InformationSecond");
                 InformationSecondLabel.Visible = true;
                 setupCurrentNavigation(SMALL_CANCEL | OK);
                 // OK is preselected here, so one press starts the search for a stick again.

@@ -23,7 +23,7 @@ namespace etray_core.gui.screen
         public override void focus()
         {
             InformationLabel.Text = "Read/write test";
-            InformationSecondLabel.Text = Screen.getMessage("UpdateByUsb.InsertUsbStick");
+            InformationSecondLabel.Text = Screen.getMessage("CopyToUsb.InsertUsbStick");
             InformationLabel.Visible = true;
             InformationSecondLabel.Visible = true;
             enableNavigation(Navigation.OK_SMALL_CANCEL, Button.OK);
