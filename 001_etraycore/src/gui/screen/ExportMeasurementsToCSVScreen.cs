@@ -228,9 +228,6 @@ namespace etray_core.gui.screen
             }
             else
             {
-                // After a successful create this still returns false, so the first OK on a fresh
-                // stick reports "not writable" and only a second OK, which finds the folder,
-                // starts the export.
                 try
                 {
                     di.Create();
@@ -241,7 +238,7 @@ namespace etray_core.gui.screen
                 }
                 finally
                 {
-                    returnValue = false;
+                    returnValue = Directory.Exists(di.FullName);
                 }
 
             }
