@@ -1070,7 +1070,7 @@ namespace etray_core
                 // The platform separator, as the image loader (the language flags) maps no backslashes.
                 languagePath = Path.Combine(path, "Language") + Path.DirectorySeparatorChar;
                 configPath = path;
-                resourcePath = path + @"\Resources\";
+                resourcePath = Path.Combine(path, "Resources") + Path.DirectorySeparatorChar;
                 applicationPath = path + @"\";
                 fontPath = path + @"\";
                 instructionsPath = path + @"\Instructions\";
