@@ -24,7 +24,7 @@ namespace CanSimLib
 			mut = new Mutex();
 			Module1.mainInit();
 
-			simThread = new Thread(new ThreadStart(SimThreadProc));
+			simThread = new Thread(delegate() { while (!abort) SimThreadProc(); });
 		}
 
 		public void startSimThread() {

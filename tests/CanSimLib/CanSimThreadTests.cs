@@ -1,0 +1,37 @@
+using System;
+using CanSimLib;
+using Xunit;
+
+namespace etray.tests.CanSimLib
+{
+    /// <summary>CanSim's own simulation thread runs the tray firmware until it is aborted.</summary>
+    [Collection("SimulatedTray")]
+    public class CanSimThreadTests
+    {
+        [Fact]
+        public void TheSimulationThreadAnswersARequestWithoutPumping()
+        {
+            CanSim tray = new CanSim();
+            tray.startSimThread();
+            try
+            {
+                // The second request goes in after the first reply: one firmware pass answers only one.
+                for (int request = 0; request < 2; request++)
+                {
+                    tray.tryToPutMessageIn(48, 0);              // state request
+                    ushort id = 0;
+                    DateTime end = DateTime.Now.AddSeconds(10);
+                    while (id != SimulatedTray.SI_STATE && DateTime.Now < end)
+                    {
+                        id = tray.getNextMessageOutId();
+                    }
+                    Assert.Equal(SimulatedTray.SI_STATE, id);
+                }
+            }
+            finally
+            {
+                tray.abortSimThread();
+            }
+        }
+    }
+}
