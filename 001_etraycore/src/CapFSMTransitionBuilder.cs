@@ -19,10 +19,14 @@ namespace etray_core
         {
             _controller = controller;
 
-            // Handlers are bound to the controller so transitions can refer to them.
-            _seriesHandler = new VoidDelegate(controller.handle_switchToSeries);
-            _parallelHandler = new VoidDelegate(controller.handle_switchToParallel);
-            _burnHandler = new VoidDelegate(controller.handle_switchToBurn);
+            // Handlers are bound to the controller so transitions can refer to them; a unit without
+            // a cap switch controller (the factory gives null) gets none.
+            if (controller != null)
+            {
+                _seriesHandler = new VoidDelegate(controller.handle_switchToSeries);
+                _parallelHandler = new VoidDelegate(controller.handle_switchToParallel);
+                _burnHandler = new VoidDelegate(controller.handle_switchToBurn);
+            }
 
             _stateTransitionTable = new List<CapFSMTransition>();
         }

@@ -125,7 +125,7 @@ namespace etray_core.gui.screen {
             CapSTTDirector capSTTDirector = new CapSTTDirector(capFSMTransitionBuilder);
             this._capSwitchFSM = new CapSwitchFSM(capSTTDirector.make(unit, voltage));
             ICapSwitchSubject capSwitchSubject = (capSwitchController as ICapSwitchSubject);
-            capSwitchSubject.Attach(this);
+            if (capSwitchSubject != null) capSwitchSubject.Attach(this);
             // The counter is reset to zero on each start, so the count only covers the current
             // test.
             ETrayTrackerSingleton.getInstance().setValue("cap.switch.cycles", 0L);
