@@ -1,4 +1,3 @@
-using System;
 using CanSimLib;
 using Xunit;
 
@@ -19,13 +18,7 @@ namespace etray.tests.CanSimLib
                 for (int request = 0; request < 2; request++)
                 {
                     tray.tryToPutMessageIn(48, 0);              // state request
-                    ushort id = 0;
-                    DateTime end = DateTime.Now.AddSeconds(10);
-                    while (id != SimulatedTray.SI_STATE && DateTime.Now < end)
-                    {
-                        id = tray.getNextMessageOutId();
-                    }
-                    Assert.Equal(SimulatedTray.SI_STATE, id);
+                    Assert.True(Poll.ForThreads(() => tray.getNextMessageOutId() == SimulatedTray.SI_STATE));
                 }
             }
             finally

@@ -61,7 +61,7 @@ namespace etray.tests.Core
                 Fsm.Event(ChargingEvent.Charging);
                 // the timer threads are aborted when the charge ends; under Mono an abort that
                 // meets a thread still starting can take the process down
-                Assert.True(Poll.Until(() => Timers.TimersWaiting));
+                Assert.True(Poll.ForThreads(() => Timers.TimersWaiting));
             }
         }
 
@@ -158,11 +158,11 @@ namespace etray.tests.Core
 
             fsm.Event(DutyCycleFSMEvent.Start);
             // the on time ends, and the machine waits for the running thump to complete
-            Assert.True(Poll.Until(() => controller.Log == "on wait"));
+            Assert.True(Poll.ForThreads(() => controller.Log == "on wait"));
             Assert.True(observer.OnTimeExpired);
             fsm.Event(DutyCycleFSMEvent.ThumpComplete);
             // the pause ends and the next on time starts
-            Assert.True(Poll.Until(() => controller.Log == "on wait off on wait"));
+            Assert.True(Poll.ForThreads(() => controller.Log == "on wait off on wait"));
             Thread.Sleep(100); // let the timer thread end before Cancel aborts it
             fsm.Event(DutyCycleFSMEvent.Cancel);
             Assert.Equal("on wait off on wait cancelled", controller.Log);

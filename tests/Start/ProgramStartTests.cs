@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using etray_core;
 using etray.tests.Core;
@@ -45,12 +44,7 @@ namespace etray.tests.Start
             try
             {
                 etrayScreen.Show();
-                DateTime end = DateTime.Now.AddSeconds(20);
-                while ((hw.HardwareState != HardwareState.INIT_OK || ActiveScreen(viewController) != "MainScreen") && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(20);
-                }
+                Poll.Until(() => hw.HardwareState == HardwareState.INIT_OK && ActiveScreen(viewController) == "MainScreen");
                 Assert.Equal(HardwareState.INIT_OK, hw.HardwareState);
                 Assert.Equal("MainScreen", ActiveScreen(viewController));
                 // the menu list is on the window
