@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Forms;
+using System.Linq;
 using etray_core;
 using etray_core.gui.screen;
 using Xunit;
@@ -106,14 +106,7 @@ namespace etray.tests.Core
 
         private ScrollingItemList FindList()
         {
-            foreach (Control c in etrayScreen.Controls)
-            {
-                if (c is ScrollingItemList && c.Visible)
-                {
-                    return (ScrollingItemList)c;
-                }
-            }
-            return null;
+            return etrayScreen.Controls.OfType<ScrollingItemList>().FirstOrDefault(c => c.Visible);
         }
     }
 }
