@@ -106,28 +106,26 @@ namespace etray_core
                 // divide by zero.
                 double grad = dy == 0 ? 0 : dx / dy;
 
-                // This branch uses x1/x2 where y1/y2 would be expected and swaps the plot
-                // arguments, so steep lines do not follow the same geometry as the horizontal
-                // branch.
-                double yend = round(x1);
-                double xend = y1 + grad * (yend - x1);
-                double xgap = rfpart(x1 + 0.5);
+                // This branch mirrors the horizontal branch with the roles of x and y exchanged.
+                double yend = round(y1);
+                double xend = x1 + grad * (yend - y1);
+                double xgap = rfpart(y1 + 0.5);
                 double ypxl1 = yend;  //this will be used in the main loop
                 double xpxl1 = ipart(xend);
-                plot(g, c, ypxl1, xpxl1, rfpart(xend) * xgap);
-                plot(g, c, ypxl1, xpxl1 + 1, fpart(xend) * xgap);
-                double intery = yend + grad; // first y-intersection for the main loop
+                plot(g, c, xpxl1, ypxl1, rfpart(xend) * xgap);
+                plot(g, c, xpxl1 + 1, ypxl1, fpart(xend) * xgap);
+                double intery = xend + grad; // first x-intersection for the main loop
 
                 //# handle second endpoint
-                yend = round(x2);
-                xend = y2 + grad * (yend - x2);
-                xgap = fpart(x2 + 0.5);
+                yend = round(y2);
+                xend = x2 + grad * (yend - y2);
+                xgap = fpart(y2 + 0.5);
                 double ypxl2 = yend;  //this will be used in the main loop
                 double xpxl2 = ipart(xend);
-                plot(g, c, ypxl2, xpxl2, rfpart(xend) * xgap);
-                plot(g, c, ypxl2, xpxl2 + 1, fpart(xend) * xgap);
+                plot(g, c, xpxl2, ypxl2, rfpart(xend) * xgap);
+                plot(g, c, xpxl2 + 1, ypxl2, fpart(xend) * xgap);
 
-                for (double x = xpxl1 + 1; x <= (xpxl2 - 1); x++)
+                for (double x = ypxl1 + 1; x <= (ypxl2 - 1); x++)
                 {
                     plot(g, c, ipart(intery), x, rfpart(intery));
                     plot(g, c, ipart(intery) + 1, x, fpart(intery));
