@@ -64,7 +64,8 @@ namespace etray_core
                 eventTrace.Write(sb.ToString());
                 eventTrace.Flush();
                 // The row count comes from the first present trace in the order TDR, fault, raw.
-                // Every other trace must have at least that many samples, or indexing throws.
+                // The present fault and raw traces must have at least that many samples, or indexing
+                // throws.
                 if (!TDRTraceIsNullOrEmpty(tc))
                 {
                     numSamples = tc.PrimaryWellTrace.Count;
@@ -82,13 +83,13 @@ namespace etray_core
                 sb = new StringBuilder();
                 for (sampleIndex = 0; sampleIndex < numSamples; sampleIndex++)
                 {
-                    // Sample builders check only for null, not empty, so an empty non-null trace
-                    // with no header still gets indexed here.
+                    // The raw sample builder checks only the list for null, so every raw trace in it
+                    // gets indexed here.
                     sb.Append(buildTDRTraceSample(tc, sampleIndex));
                     sb.Append(buildFaultTraceSample(tc, sampleIndex));
                     sb.Append(buildRawFaultTraceListSample(tc, sampleIndex));
-                    // Comp1 and Comp2 values are written whenever the trace is not null, which
-                    // matches the headers only when they are also not empty.
+                    // Comp1 and Comp2 cells are written whenever the trace is not null or empty,
+                    // matching the headers; rows past the end of its buffer get a blank cell.
                     sb.Append(buildTraceListSample(tc.OptimalFaultTrace, sampleIndex));
                     sb.Append(buildTraceListSample(tc.SecondaryFaultTrace, sampleIndex));
                     // End the row with a <NEWLINE>
@@ -184,7 +185,7 @@ namespace etray_core
         protected string buildTDRTraceSample(ITraceContainer tcInterface, int sampleIndex)
         {
             StringBuilder sb = new StringBuilder();
-            if (tcInterface.PrimaryWellTrace != null)
+            if (!TDRTraceIsNullOrEmpty(tcInterface))
             {
                 sb.Append(tcInterface.PrimaryWellTrace.TraceBuffer[sampleIndex] + ",");
             }
@@ -194,7 +195,7 @@ namespace etray_core
         protected string buildFaultTraceSample(ITraceContainer tcInterface, int sampleIndex)
         {
             StringBuilder sb = new StringBuilder();
-            if (tcInterface.FaultTrace != null)
+            if (!FaultTraceIsNullOrEmpty(tcInterface))
             {
                 sb.Append(tcInterface.FaultTrace.TraceBuffer[sampleIndex] + ",");
             }
@@ -216,9 +217,16 @@ namespace etray_core
         protected string buildTraceListSample(Util.TraceData td, int sampleIndex)
         {
             StringBuilder sb = new StringBuilder();
-            if (td != null)
+            if (td != null && td.Count > 0)
             {
-                sb.Append(td.TraceBuffer[sampleIndex] + ",");
+                if (sampleIndex < td.TraceBuffer.Length)
+                {
+                    sb.Append(td.TraceBuffer[sampleIndex] + ",");
+                }
+                else
+                {
+                    sb.Append(",");
+                }
             }
             return sb.ToString();
         }
