@@ -413,6 +413,7 @@ namespace etray_core
                 TransformerSearchResult transformerSearchResult1 = new TransformerSearchResult();
                 transformerSearchResult1.ErrorNr = TRANSFORMER_SEARCH_ERROR_UNKNOWN;
                 this.setTransformerSearchResult(transformerSearchResult1);
+                TfsResult = transformerSearchResult1;
             }
             // Also resets CALIBRATION_STATE to 0.
             GC.Collect();
@@ -1141,7 +1142,7 @@ namespace etray_core
             // Bisection between b, the highest index known to overmodulate (starting at 0), and
             // index, the lowest known not to (starting at MaxIndex). Overmodulation moves b up and
             // any other result moves index down. The loop stops when the two are adjacent or after
-            // 20 captures, and _gain.Index keeps the last midpoint tried.
+            // 20 captures, and _gain.Index is then set to index.
             while ((1 < (index - b)) && (num < 20))
             {
                 if (this.stopCalibrationThread)
@@ -1213,6 +1214,7 @@ namespace etray_core
                 }
                 num++;
             }
+            this._gain.Index = index;
         }
 
         private void sampleFullTrace(int range, Util.TraceData td, byte gainIndex, byte pulse)
