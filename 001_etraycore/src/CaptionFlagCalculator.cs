@@ -54,8 +54,8 @@ namespace etray_core
                     int myPosY = row * height + row * 3;
                     if (possible(x, myPosY, width, height))
                     {
-                        // In this branch only the row index is recorded and fp.y is never set, so
-                        // the flag is stored and returned at y = 0 whichever row was found.
+                        // In this branch the row's y position and the row index are recorded.
+                        fp.y = myPosY;
                         myY = row;
                         break;
                     }
@@ -64,6 +64,7 @@ namespace etray_core
                     myPosY = row * height + row * 3;
                     if (possible(x, myPosY, width, height))
                     {
+                        fp.y = myPosY;
                         myY = row;
                         break;
                     }
