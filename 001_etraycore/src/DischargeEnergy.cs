@@ -157,6 +157,7 @@ using System.Windows.Forms;
             gl.DrawString(txt, this.font, sb_black, this.Width - wBar - 8, this.Height + 2, this.sf);
 
             e.Graphics.DrawImage(bufl, 0, 0);
+            gl.Dispose();
 
         }
 
