@@ -48,8 +48,9 @@ namespace etray_core
 
             try
             {
-                System.IO.FileStream file = new System.IO.FileStream(System.IO.Path.Combine(_configPath, _filename),
-                    System.IO.FileMode.Open);
+                using (System.IO.FileStream file = new System.IO.FileStream(System.IO.Path.Combine(_configPath, _filename),
+                    System.IO.FileMode.Open))
+                {
 
 
                 // If the file is missing or unreadable, the catch starts an empty list, and the
@@ -57,6 +58,7 @@ namespace etray_core
                 _etrayTrackerItemList = serializer.Deserialize(file) as List<EtrayTrackerItem>;
 
                 file.Close();
+                }
             }
             catch (Exception ex)
             {
