@@ -218,8 +218,11 @@ namespace etray_core {
           change = false;
         }
         writer.WriteEndElement();
+        writer.Flush();
       } catch ( Exception e ) {
         TraceMonitor.Write(e.StackTrace);
+        change = true;
+        return;
       } finally {
         try {
           // writer stays null if Create failed; the empty catch absorbs that case as well as close
@@ -258,7 +261,7 @@ namespace etray_core {
       try {
         XmlParser parser = new XmlParser();
         EtrayTrackerFileParser etp = new EtrayTrackerFileParser();
-        StreamReader r = new StreamReader(Path.Combine(configPath, "etray-tracker.xml"), System.Text.Encoding.UTF8);
+        using (StreamReader r = new StreamReader(Path.Combine(configPath, "etray-tracker.xml"), System.Text.Encoding.UTF8)) {
         parser.parse(r, etp, false);
         if (etp.Items != null) {
           foreach (EtrayTrackerFileParser.Item item in etp.Items) {
@@ -271,6 +274,7 @@ namespace etray_core {
           }
         }
         r.Close();
+        }
       } catch (Exception) {
       }
     }
