@@ -328,6 +328,12 @@ namespace etray_core
             }
             else if (this.ftArgs.Mode == FullTraceArgs.CaptureMode.FULL_PULSE)
             {
+                if (this.pulsePtr >= this.pulsewidthIndicesToTry.Length)
+                {
+                    newPulsewidthIndex = 0;
+                    newGain = this.ftArgs.Gain;
+                    return false;
+                }
                 newPulsewidthIndex = this.pulsewidthIndicesToTry[this.pulsePtr++];
                 newGain = this.ftArgs.Gain;
                 // Returns true while the pointer has not passed the list end; the post-increment
