@@ -684,7 +684,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 		    return;
 		}
 	    }
-	    else if ((this.start + this.ViewPos1.Width) <= this.TdrRangeSize)
+	    else if ((this.ViewPos1.Start + this.ViewPos1.Width) < this.TdrRangeSize)
 	    {
 		this.ViewPos1.Start += (int)wannaWidth;
 		if ((this.ViewPos1.Start + this.ViewPos1.Width) > this.TdrRangeSize)
@@ -1047,8 +1047,10 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 
 		// On WIN the whole cached layer is copied back. Elsewhere only the 2-pixel strip under the
 		// previous bar is restored from layerOne, which is cheaper. Either way layerOne must hold
-		// the finished frame.
-		if (os == Settings.OperatingSystem.WIN) {
+		// the finished frame. Without a layer the frame was just drawn on g, so nothing is
+		// restored.
+		if (layerOne == null) {
+		} else if (os == Settings.OperatingSystem.WIN) {
 		    g.DrawImage(layerOne, 0, 0);
 		}else {
 		    g.DrawImage(layerOne, this.cursorDrawRecOld, this.cursorDrawRecOld, GraphicsUnit.Pixel);
@@ -1074,8 +1076,11 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 		    System.Threading.Thread.Sleep(5);
 	    }
 	    TraceContainer.PrimaryWellTrace.Locked = true;
+	    try {
             this.drawTrace(g, p_well_prim_trace, this.TraceContainer.PrimaryWellTrace, (drawFlags&GraphicalTracePlotter.DRAW_TRACE_WITH_OFFSET) == GraphicalTracePlotter.DRAW_TRACE_WITH_OFFSET);
+	    } finally {
 	    TraceContainer.PrimaryWellTrace.Locked = false;
+	    }
         }
 
 	if ((this.drawFlags & GraphicalTracePlotter.DRAW_CURSOR_TWO_ENABLED) == GraphicalTracePlotter.DRAW_CURSOR_TWO_ENABLED)
@@ -1565,8 +1570,8 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
         double factor = Double.MaxValue;
         double height = 0.0;
 
-        // The buffer takes its size from dataRowToDraw at first use. Resize does not clear it.
-        if(this.dataRowForDraw == null)
+        // The buffer takes its size from dataRowToDraw and is rebuilt when that grows.
+        if(this.dataRowForDraw == null || this.dataRowForDraw.Length < this.dataRowToDraw.Length)
         {
             this.dataRowForDraw = new Point[this.dataRowToDraw.Length];
         }
@@ -1911,7 +1916,8 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 	    int start = (int)this.ViewPos1.Start;
             int end = (int)(start + this.ViewPos1.Width);
 
-            // Start is moved down to the stepWidth grid that begins at startFilled, and end is
+            // Start is moved down to the stepWidth grid that begins at startFilled (one step up
+            // instead if it would fall below 0), and end is
             // moved up to a multiple of stepWidth. startIdx and endIdx hold how far each edge
             // moved. Example: start 103, startFilled 1, stepWidth 4 gives start 101 and startIdx
             // 2.
@@ -1920,6 +1926,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 
 
             while(((start - startFilled) % stepWidth) != 0) start--;
+            if (start < 0) start += stepWidth;
 	    while((end % stepWidth) != 0) end++;
             endIdx = end - endIdx;
             startIdx -= start;
