@@ -22,8 +22,8 @@ namespace etray_core
 
 
         /// <summary>
-        /// Hiding takes priority over hvstate; once already Hidden, the else branch runs, so a
-        /// later call can move the symbol straight to Live or Grounded.
+        /// Hiding takes priority over hvstate; once Hidden, a later call with isHidden false can
+        /// move the symbol straight to Live or Grounded.
         /// </summary>
         public void trigger(Const.HVState hvstate, bool isHidden)
         {
@@ -32,7 +32,7 @@ namespace etray_core
                 _currentState = HVStatusSymbolState.Hidden;
                 OnHidden();
             }
-            else
+            else if (!isHidden)
             {
                 switch (hvstate)
                 {
@@ -40,12 +40,13 @@ namespace etray_core
                     case Const.HVState.ST_HVENABLED:
                     case Const.HVState.ST_HVREADY:
                     case Const.HVState.ST_HVOFF_TDR:
-                        // Only Live or None move to Grounded; a Hidden symbol stays hidden here,
-                        // and repeated grounded states raise no duplicate event.
+                        // Live, None or Hidden move to Grounded, and repeated grounded states
+                        // raise no duplicate event.
                         switch (_currentState)
                         {
                             case HVStatusSymbolState.Live:
                             case HVStatusSymbolState.None:
+                            case HVStatusSymbolState.Hidden:
                                 _currentState = HVStatusSymbolState.Grounded;
                                 OnGrounded();
                                 break;
@@ -56,13 +57,14 @@ namespace etray_core
                     case Const.HVState.ST_HVON:
                     case Const.HVState.ST_DISCHARGING:
                     case Const.HVState.ST_HVON_DISCHARGING:
-                        // Only None or Grounded move to Live, so a Hidden symbol is not revealed
-                        // by a live state.
+                        // None, Grounded or Hidden move to Live; repeated live states raise no
+                        // duplicate event.
                         switch (_currentState)
                         {
 
                             case HVStatusSymbolState.None:
                             case HVStatusSymbolState.Grounded:
+                            case HVStatusSymbolState.Hidden:
                                 _currentState = HVStatusSymbolState.Live;
                                 OnHVLive();
                                 break;

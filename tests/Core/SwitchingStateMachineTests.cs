@@ -125,12 +125,12 @@ namespace etray.tests.Core
             fsm.trigger(Const.HVState.ST_HVOFF_TDR, false);
             Assert.Equal(new[] { "grounded", "live", "grounded" }, shown);
 
-            // a screen that hides the symbol keeps it hidden
+            // a hidden symbol stays hidden while hiding is asked for, and shows again after
             fsm.trigger(Const.HVState.ST_HVON, true);
             fsm.trigger(Const.HVState.ST_HVON, true);
             fsm.trigger(Const.HVState.ST_HVON, false);
             fsm.trigger(Const.HVState.ST_HVOFF, false);
-            Assert.Equal(new[] { "grounded", "live", "grounded", "hidden" }, shown);
+            Assert.Equal(new[] { "grounded", "live", "grounded", "hidden", "live", "grounded" }, shown);
         }
 
         [Fact]
