@@ -1217,11 +1217,17 @@ namespace etray_core
                             case DownloadPageState.PROG_CONFIRM_SET_PAGE_UPPER_64K:
                                 // The bank switch counts as confirmed on a reply whose first byte
                                 // is 0x00 and that has at least two bytes. Without a reply the
-                                // step waits, and no timeout is checked here.
+                                // step waits until the 3 s deadline passes.
                                 if (ispResponse != null && ispResponse.Data.Length > 1 && ispResponse.Data[0] == 0x00)
                                 {
                                     this.downloadPageState = DownloadPageState.PROG_START;
                                     timeToDoNextStep = System.DateTime.Now.AddSeconds(3);
+                                }
+                                else if (System.DateTime.Now > timeToDoNextStep)
+                                {
+                                    timer.Interval = 100;
+                                    state = HardwareState.INIT_ERROR;
+                                    processStartupError(InitErrorCode.TimeoutProgData);
                                 }
                                 break;
                             case HardwareController.DownloadPageState.PROG_SET_PAGE_LOWER_64K:
@@ -1248,6 +1254,12 @@ namespace etray_core
                                         page = 0;
                                         this.p = canDownloader.pageBaseAddressToDataHash[canDownloader.PageAddr(page)] as byte[];
                                         frame = 0;
+                                    }
+                                    else if (System.DateTime.Now > timeToDoNextStep)
+                                    {
+                                        timer.Interval = 100;
+                                        state = HardwareState.INIT_ERROR;
+                                        processStartupError(InitErrorCode.TimeoutProgData);
                                     }
                                     break;
                             case DownloadPageState.PROG_DATA:
@@ -1355,6 +1367,12 @@ namespace etray_core
                             state = HardwareState.Verify;
                             timeToDoNextStep = System.DateTime.Now.AddSeconds(3);
                         }
+                        else if (System.DateTime.Now > timeToDoNextStep)
+                        {
+                            timer.Interval = 100;
+                            state = HardwareState.INIT_ERROR;
+                            processStartupError(InitErrorCode.TimeoutVerify);
+                        }
                         break;
 
                     // Verify reads back 8 bytes per request and compares them with the swapped
@@ -1388,13 +1406,14 @@ namespace etray_core
                                     for (int i = 0; i < 8; i++)
                                     { if (ispResponse.Data[i] != t[i]) ok = false; }
                                 }
-                                // A mismatch sets INIT_ERROR, but this tick may still go on to
-                                // issue the next read request. Later ticks take the INIT_ERROR
-                                // path, which has no case in this switch.
+                                // A mismatch sets INIT_ERROR and ends this tick. Later ticks take
+                                // the INIT_ERROR path, which has no case in this switch.
                                 if (!ok)
                                 {
+                                    timer.Interval = 100;
                                     state = HardwareState.INIT_ERROR;
                                     processStartupError(InitErrorCode.VerifyFalied);
+                                    break;
                                 }
                                 if (frame >= p.Length)
                                 {
