@@ -5,7 +5,7 @@ namespace etray_core
     public class HardwareControllerSingleton
     {
         private static readonly Object m_Lock = new Object();
-        private static HardwareController m_Instance = null;
+        private static volatile HardwareController m_Instance = null;
 
         /// <summary>
         /// Double-checked creation calls init() inside the lock, before the instance is returned.
@@ -18,8 +18,9 @@ namespace etray_core
                 {
                     if (m_Instance == null)
                     {
-                        m_Instance = new HardwareController();
-                        m_Instance.init();
+                        HardwareController hw = new HardwareController();
+                        hw.init();
+                        m_Instance = hw;
                     }
                 }
             }
