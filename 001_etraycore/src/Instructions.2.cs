@@ -9,7 +9,7 @@ namespace etray_core
     public class Instructions
     {
         private static readonly object m_Lock = new object();
-        private static Instructions m_Instance;
+        private static volatile Instructions m_Instance;
         private Instructon instruction;
 
         public static Instructions getInstance()
@@ -22,8 +22,9 @@ namespace etray_core
                 {
                     if (m_Instance == null)
                     {
-                        m_Instance = new Instructions();
-                        m_Instance.readInstructions(SettingsSingleton.getInstance().SelectedInstructionFile);
+                        Instructions instance = new Instructions();
+                        instance.readInstructions(SettingsSingleton.getInstance().SelectedInstructionFile);
+                        m_Instance = instance;
                     }
                 }
             }
