@@ -55,19 +55,17 @@ namespace etray_core
 
         public Mode getModeByKey(string key)
         {
-            // Reads the backing field directly, so this throws if Mode was never accessed or after
-            // dispose.
-            if (mode.ContainsKey(key))
+            // Goes through the Mode property, which creates an empty dictionary when needed.
+            if (Mode.ContainsKey(key))
             {
-                return mode[key];
+                return Mode[key];
             }
 
             return null;
         }
 
         /// <summary>
-        /// After this, getModeByKey throws until Mode is accessed again, which creates a new empty
-        /// dictionary.
+        /// After this, the next access to Mode creates a new empty dictionary.
         /// </summary>
         public void dispose() {
             mode.Clear();
@@ -94,10 +92,10 @@ namespace etray_core
 
         public Action getActionByKey(string key)
         {
-            // Uses the backing field, so this throws if Actions has never been accessed.
-            if (actions.ContainsKey(key))
+            // Goes through the Actions property, which creates an empty dictionary when needed.
+            if (Actions.ContainsKey(key))
             {
-                return actions[key];
+                return Actions[key];
             }
 
             return null;
