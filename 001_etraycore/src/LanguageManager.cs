@@ -83,6 +83,10 @@ namespace etray_core
             {
                 return null;
             }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
 
         public string GetNativeName(string locale)
@@ -91,7 +95,7 @@ namespace etray_core
             try
             {
                 // Expects "<path><locale>/<locale>_native.utf8". Only the first line is used.
-                stream = new FileStream(string.Format("{0}{1}/{1}_native.utf8", path, locale), FileMode.Open);
+                stream = new FileStream(string.Format("{0}{1}/{1}_native.utf8", path, locale), FileMode.Open, FileAccess.Read);
                 // At most 100 bytes are read. A longer name is cut off, and a multi-byte character
                 // split at the boundary decodes incompletely.
                 byte[] bytes = new byte[100];
