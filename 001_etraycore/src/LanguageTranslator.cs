@@ -125,7 +125,7 @@ namespace etray_core
                 }
             }
             
-            value = getTranslation(key, defaultMap);
+            value = (defaultMap != null) ? getTranslation(key, defaultMap) : null;
             if (value != null)
             {
                 if ("---".Equals(value))
