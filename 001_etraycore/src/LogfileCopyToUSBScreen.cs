@@ -251,6 +251,12 @@ namespace etray_core
                         }
                         ms.processFinish();
                     }
+                    catch (UnauthorizedAccessException)
+                    {
+                        ms.setTlInformation(Screen.getMessage("CopyToUsb.Error"));
+                        ms.setTlInformationSecond(Screen.getMessage("CopyToUsb.Error.Second"));
+                        ms.processError();
+                    }
                     catch (IOException)
                     {
                         ms.setTlInformation(Screen.getMessage("CopyToUsb.Error"));
