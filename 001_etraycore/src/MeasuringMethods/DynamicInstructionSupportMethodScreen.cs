@@ -771,7 +771,7 @@ namespace etray_core.MeasuringMethods
                     {
                         isa.StateEngine.performTo(ForwardState.NEXT);
                     }
-                    else if (ass.SubStepIndex < ass.ScreenList.Count - 1)
+                    else if ((!ass.InSubStep && ass.ScreenList.Count > 0) || ass.SubStepIndex < ass.ScreenList.Count - 1)
                     {
                         // The first NEXT from the instruction screen only enters the sub-screen
                         // list at index 0. Later presses advance the index. The last sub-screen
