@@ -1313,7 +1313,7 @@ namespace etray_core.MeasuringMethods
                                                          FaultTraceIteratorStrategyFactory.AutoIteratorMode.DualCompoundTrace,
                                                          reopenMode);
                 this.faultTraceIteratorStrategy = FaultTraceIteratorStrategyFactory.createMultishotFaultTraceIteratorStrategy(args);
-                traceContainer.FaultTrace = faultTraceIteratorStrategy.getSelectedFaultTrace();
+                lTraceContainer.FaultTrace = faultTraceIteratorStrategy.getSelectedFaultTrace();
 
                 updateRawFaultTraceNavAndCaption();
 
@@ -2745,9 +2745,9 @@ namespace etray_core.MeasuringMethods
             {
                 if (Util.lastEventOlderThan(ta.Since, 100))
                 {
-                    return Transition.TransitionState.AGAIN;
+                    return Transition.TransitionState.NEXT;
                 }
-                return Transition.TransitionState.NEXT;
+                return Transition.TransitionState.AGAIN;
             },
 
             delegate(TransitionArgs ta)
