@@ -805,12 +805,13 @@ namespace etray_core.MeasuringMethods
         }
 
         /// <summary>
-        /// Leaving the result zooms to the calibrated range, so calibrationResult must have been
-        /// set by the evaluation step.
+        /// Leaving the result zooms to the calibrated range when the evaluation step set a
+        /// calibrationResult.
         /// </summary>
         Transition.TransitionState leaveCalibrationResult(LeaveStateArgs lsa)
         {
-            this.zoomAutomaticToRange(calibrationResult.Range);
+            if (calibrationResult != null)
+                this.zoomAutomaticToRange(calibrationResult.Range);
             return Transition.TransitionState.NEXT;
         }
     }
