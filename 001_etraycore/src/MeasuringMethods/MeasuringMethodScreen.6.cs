@@ -440,7 +440,7 @@ namespace etray_core.MeasuringMethods
             
             // The selected fault trace must be set before the navigation and caption are updated,
             // because both read it.
-            traceContainer.FaultTrace = faultTraceIteratorStrategy.getSelectedFaultTrace();
+            tc.FaultTrace = faultTraceIteratorStrategy.getSelectedFaultTrace();
             updateRawFaultTraceNavAndCaption();
             tp.Visible = true;
             tp.FaultTraceBufferUpdated(true);
