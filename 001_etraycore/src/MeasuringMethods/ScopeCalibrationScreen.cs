@@ -112,7 +112,7 @@ namespace etray_core.MeasuringMethods
 
         protected override string getButtonDescription(State state, DynamicStateSupportScreen.Button button)
         {
-            switch (navigation.Current)
+            switch (button)
             {
                 case DynamicStateSupportScreen.Button.CANCEL:
                 case DynamicStateSupportScreen.Button.SMALL_CANCEL:
@@ -186,7 +186,6 @@ namespace etray_core.MeasuringMethods
 
         public override void processCanMessage(IOBoard.Signal signal)
         {
-            base.processCanMessage(signal);
             base.processCanMessage(signal);
         }
 
