@@ -1739,7 +1739,7 @@ namespace etray_core
                 {
                     return ScreenKey.UnitSettingsHipotBurningDualRangeScreen;
                 }
-                else if (lastScreen == ScreenKey.UnitSettingsHipotBurningDualRangeScreen)
+                else if (lastScreen == ScreenKey.UnitSettingsHipotBurningDualRangeScreen || lastScreen == ScreenKey.UnitSettingsDualStageScreen)
                 {
                     return ScreenKey.UnitSettingsCapOverpressureScreen;
                 }
@@ -1822,7 +1822,7 @@ namespace etray_core
                 {
                     return ScreenKey.UnitSettingsHipotBurningDualRangeScreen;
                 }
-                else if (lastScreen == ScreenKey.UnitSettingsHipotBurningDualRangeScreen)
+                else if (lastScreen == ScreenKey.UnitSettingsHipotBurningDualRangeScreen || lastScreen == ScreenKey.UnitSettingsDualStageScreen)
                 {
                     return ScreenKey.UnitSettingsCapOverpressureScreen;
                 }
