@@ -75,10 +75,12 @@ namespace etray_core
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
         {
             //Create an Image object and draw the string on it.
-            if (tmpB == null)
+            if (tmpB == null || tmpB.Width != this.Size.Width || tmpB.Height != this.Size.Height)
             {
-                // The buffer and its Graphics are created once at the first paint's size and
-                // reused on every later paint.
+                // The buffer and its Graphics are created at the control's current size and
+                // reused on every later paint until the size changes.
+                if (gTmpB != null) gTmpB.Dispose();
+                if (tmpB != null) tmpB.Dispose();
                 tmpB = new Bitmap(this.Size.Width, this.Size.Height);
                 gTmpB = Graphics.FromImage(tmpB);
             }
