@@ -194,6 +194,7 @@ namespace etray_core
             {
                 ((Control) _batterySymbol).Visible = false;
                 etrayScreen.Controls.Remove((Control) _batterySymbol);
+                ((Component) _batterySymbol).Dispose();
             }
 
             _batterySymbol = BatterySymbolFactory.CreateBatterySymbol(level);
@@ -306,14 +307,15 @@ namespace etray_core
                 }
 
                 // Each call feeds the raw level to the debouncer and the debounced value to the
-                // edge detector. The symbol is redrawn from the raw level only while the edge
-                // detector reports no edge.
+                // edge detector. The symbol is redrawn from the debounced level, once that is known,
+                // only while the edge detector reports no edge.
                 this._batteryChargeLevelDebouncer.InputSample = HardwareControllerSingleton.getInstance().BatteryChargeLevel;
                 this._batteryChargeLevelEdgeDetector.Input    = _batteryChargeLevelDebouncer.DebouncedSignal;
 
-                if (this._batteryChargeLevelEdgeDetector.EdgeStatus == Edge.NONE)
+                if (this._batteryChargeLevelEdgeDetector.EdgeStatus == Edge.NONE
+                    && _batteryChargeLevelDebouncer.DebouncedSignal != BatteryChargeLevel.Unknown)
                 {
-                    setBatterySymbol(HardwareControllerSingleton.getInstance().BatteryChargeLevel);
+                    setBatterySymbol(_batteryChargeLevelDebouncer.DebouncedSignal);
                 }
             }
         }
