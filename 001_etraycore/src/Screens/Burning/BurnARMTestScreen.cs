@@ -26,6 +26,9 @@ namespace etray_core.Screens.Burning {
         }
 
         protected override void Dispose() {
+            if (_countdownTimer != null) {
+                _countdownTimer.Stop();
+            }
             base.Dispose();
             // Runs after base.Dispose, so the labels it hides must still be usable at that point.
             invisibleGraphicElements();
@@ -267,7 +270,9 @@ namespace etray_core.Screens.Burning {
                     case Button.TAKE_SHOT:
                         // traceScreen may already be null here after handleMeasurement disposed
                         // it.
-                        traceScreen.okReleaseEvent(sender, ea);
+                        if (traceScreen != null) {
+                            traceScreen.okReleaseEvent(sender, ea);
+                        }
                         disableCountdownTimer();
                         break;
                     case Button.CANCEL:
@@ -333,6 +338,9 @@ namespace etray_core.Screens.Burning {
         #region stopMeasurement
         protected override void stopMeasurement(String msg, State nextState) {
             invisibleGraphicElements();
+            if (_countdownTimer != null) {
+                disableCountdownTimer();
+            }
             // Elements are hidden before base stops, and the trace screen is disposed afterwards.
             base.stopMeasurement(msg, nextState);
             if (traceScreen != null) {
