@@ -191,6 +191,7 @@ namespace etray_core
                     g
                 );
             }
+            g.Dispose();
             e.Graphics.DrawImage(bufl, 0, 0);
         }
 
