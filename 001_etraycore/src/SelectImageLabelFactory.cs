@@ -260,8 +260,9 @@ namespace etray_core
                     result.SelectedImage = ResourceManager.LocateTouched;
                     result.NonSelectedImage = ResourceManager.LocateTouchable;
                     break;
+                // PINPOINTING (its group holds thumping) and THUMPING share the thumping touch pictures.
                 case Key.PINPOINTING:
-                    // PINPOINTING uses the thumping touch pictures.
+                case Key.THUMPING:
                     result.SelectedImage = ResourceManager.ThumpingTouched;
                     result.NonSelectedImage = ResourceManager.ThumpingTouchable;
                     break;
