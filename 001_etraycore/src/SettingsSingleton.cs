@@ -13,6 +13,7 @@ namespace etray_core
         }
         private static readonly object m_Lock = new object();
         private static Settings m_Instance;
+        private static Settings m_Loading;
         /// <summary>
         /// After makeNull, the next getInstance builds a fresh Settings and loads it again.
         /// </summary>
@@ -33,8 +34,22 @@ namespace etray_core
                 {
                     if (m_Instance == null)
                     {
-                        m_Instance = new Settings();
-                        m_Instance.load();
+                        // load() asks for the settings again on this thread (Util.UnitDecoder) and
+                        // gets the instance being loaded; other threads wait here until it is loaded.
+                        if (m_Loading != null)
+                        {
+                            return m_Loading;
+                        }
+                        try
+                        {
+                            m_Loading = new Settings();
+                            m_Loading.load();
+                            m_Instance = m_Loading;
+                        }
+                        finally
+                        {
+                            m_Loading = null;
+                        }
                     }
                 }
             }
