@@ -278,6 +278,7 @@ namespace etray_core
             // The transition from currentState is used; a missing transition is not handled here.
             currentTransition = currentState.getTransition(destinationState);
             currentTransitionArgs = new TransitionArgs();
+            currentTransitionArgs.StateEngine = this;
             currentTransitionArgs.FromState = currentState;
             currentTransitionArgs.ToState = currentTransition.DestinationState;
             currentTransitionArgs.Since = DateTime.Now.Ticks;
@@ -295,6 +296,7 @@ namespace etray_core
             // through.
             currentTransition = (transition != null) ? transition : new Transition(currentState, destinationState); // none is a inner empty transition ...
             currentTransitionArgs = new TransitionArgs();
+            currentTransitionArgs.StateEngine = this;
             currentTransitionArgs.FromState = currentState;
             currentTransitionArgs.ToState = currentTransition.DestinationState;
             currentTransitionArgs.Since = DateTime.Now.Ticks;
