@@ -264,6 +264,7 @@ namespace etray_core {
                 container.Add(new Element(ElementTyp.FAULT, this.CursorOnePos, 100));
             }
 
+            using (image)
             using (graph) {
                 graph.FillRectangle(Const.SolidBrush.Background, new Rectangle(0, 0, image.Width, image.Height));
                 using (Pen pen = new Pen(Color.Magenta, 3f)) {
@@ -501,6 +502,8 @@ namespace etray_core {
                 this.CursorOneEnabled = value.CursorOneEnabled;
                 this.CursorTwoEnabled = value.CursorTwoEnabled;
                 this.ZeroPointEnabled = value.ZeroPointEnabled;
+                this.ZeroPointPos = value.ZeroPointPos;
+                this.ZoomFactor = value.ZoomFactor;
                 this.CursorTwoEnabled = value.CursorTwoEnabled;
                 // Goes through CableEndForce, which starts the timer, so a second change event
                 // follows the immediate one below.
