@@ -139,6 +139,15 @@ namespace etray_core
             tc.PulseBoardType = this.PulseBoardType;
             tc.SWVersion = this.SWVersion;
 
+            if (null != this.TraceList)
+            {
+                foreach (TraceData td in this.TraceList)
+                    tc.TraceList.Add(td.clone());
+            }
+
+            if (null != this.TransformerList)
+                tc.TransformerList.AddRange(this.TransformerList);
+
             return tc;
         }
 
