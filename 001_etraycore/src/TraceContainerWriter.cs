@@ -189,14 +189,21 @@ public TraceFlushedNotifier TraceFlushed = null;
                     }
                 }
 
-                // Only this loop dequeues while it runs, so the queue cannot become empty between
-                // this check and the Dequeue below.
+                // Other methods may also dequeue, so the count is checked again under the lock
+                // before the Dequeue below.
                 if (Size() > 0)
                 {
                     Util.TraceData td = null;
                     lock (traceQueue_Lock)
                     {
-                        td = traceQueue.Dequeue();
+                        if (traceQueue.Count > 0)
+                        {
+                            td = traceQueue.Dequeue();
+                        }
+                    }
+                    if (td == null)
+                    {
+                        continue;
                     }
 
                     writer.WriteStartElement(prefix, "trace", ns);
@@ -372,9 +379,6 @@ public TraceFlushedNotifier TraceFlushed = null;
         {
             TraceMonitor.WriteExeption(ex);
         }
-
-        // indicate not running ...
-        lock (runFlag_Lock) { isRunning = false; }
     }
 
 
@@ -418,7 +422,14 @@ public TraceFlushedNotifier TraceFlushed = null;
                 Util.TraceData td = null;
                 lock (traceQueue_Lock)
                 {
-                    td = traceQueue.Dequeue();
+                    if (traceQueue.Count > 0)
+                    {
+                        td = traceQueue.Dequeue();
+                    }
+                }
+                if (td == null)
+                {
+                    break;
                 }
 
                 writer.WriteStartElement(prefix, "trace", ns);
