@@ -57,8 +57,8 @@ namespace etray_core
 
         /// <summary>
         /// Deletes depth first. A folder is removed only when it has no subfolders at call time; a
-        /// parent whose subfolders have just been deleted is not revisited, so it and its files
-        /// remain.
+        /// parent whose subfolders have just been deleted is revisited, so it and its files
+        /// are removed too.
         /// </summary>
         protected void DeleteDirectoriesRecursive(DirectoryInfo dirInfoToDelete)
         {
@@ -86,6 +86,8 @@ namespace etray_core
             {
                 DeleteDirectoriesRecursive(new DirectoryInfo(innerDirectoryPath));
             }
+
+            DeleteDirectoriesRecursive(dirInfoToDelete);
         }
     }
 }
