@@ -122,7 +122,7 @@ namespace etray_core
 
             // The file timestamp comes from the stopwatch added to the start time, so changes to
             // the wall clock do not move it.
-            DateTime dt = dtInitial.AddTicks(_stopwatch.ElapsedTicks);
+            DateTime dt = dtInitial.AddTicks(_stopwatch.Elapsed.Ticks);
 
             writer.WriteLine(string.Format("{0} {1:00}:{2:00}:{3:00}.{4:000}: {5}", dt.ToShortDateString(), dt.Hour, dt.Minute, dt.Second, dt.Millisecond, message));        
         }
@@ -156,7 +156,9 @@ namespace etray_core
             TraceMonitor writer = TraceMonitor.getInstance();
             
             
-            // Runs without w_Lock, unlike Write.
+            // Runs under w_Lock, like Write.
+            lock (w_Lock)
+            {
             if (writer.Markers.ContainsKey(marker))
             {
                 long lastTime = writer.Markers[marker];
@@ -167,6 +169,7 @@ namespace etray_core
             else
             {
                 writer.Markers.Add(marker, DateTime.Now.Ticks);
+            }
             }
 
         }
