@@ -158,7 +158,7 @@ namespace etray_core
                             index = 0;
                         }
                         if ((buffer[i] > max + tolerance)
-                         || (((buffer[i] + tolerance > max) || (index > tolerance)) && (max < max_x - tolerance)))
+                         || (((buffer[i] > max + tolerance) || (index > tolerance)) && (max < max_x - tolerance)))
                         {
                             return true;
                         }
