@@ -1049,12 +1049,12 @@ namespace etray_core {
             activateScreen(ScreenKey.SettingsMain);
             break;
           case ScreenKey.BurningSelectVoltageScreen: {
-              screenStatePersistenz.Add(ScreenKey.BurningTestScreen, screenStatePersistenz[ScreenKey.BurningSelectVoltageScreen]);
+              setScreenInformation(ScreenKey.BurningTestScreen, screenStatePersistenz[ScreenKey.BurningSelectVoltageScreen]);
               activateScreen(ScreenKey.BurningTestScreen);
               break;
             }
           case ScreenKey.BurnARMSelectVoltageScreen: {
-              screenStatePersistenz.Add(ScreenKey.BurnARMChargingScreen, screenStatePersistenz[ScreenKey.BurnARMSelectVoltageScreen]);
+              setScreenInformation(ScreenKey.BurnARMChargingScreen, screenStatePersistenz[ScreenKey.BurnARMSelectVoltageScreen]);
               activateScreen(ScreenKey.BurnARMChargingScreen);
               break;
             }
@@ -1517,7 +1517,7 @@ namespace etray_core {
               break;
             }
           case ScreenKey.SheathPinpointingSelectVoltageScreen: {
-              screenStatePersistenz.Add(ScreenKey.SheathPinpointingTestScreen, screenStatePersistenz[ScreenKey.SheathPinpointingSelectVoltageScreen]);
+              setScreenInformation(ScreenKey.SheathPinpointingTestScreen, screenStatePersistenz[ScreenKey.SheathPinpointingSelectVoltageScreen]);
               activateScreen(ScreenKey.SheathPinpointingTestScreen);
               break;
             }
@@ -2247,6 +2247,12 @@ namespace etray_core {
                     screenStatePersistenz.Remove(ScreenKey.FilterSelectionScreen);
                     if (screenStatePersistenz.ContainsKey(ScreenKey.LocateOptionSettingsScreen)) {
                       activateScreen(ScreenKey.LocateOptionSettingsScreen);
+                    }
+                    else {
+                      ScreenKeyValueMap scrStatePersistence = new ScreenKeyValueMap();
+                      scrStatePersistence.Add(MeasuringMethodScreen.KEY_SELECTED_OPTION, Const.Option.NONE);
+                      combineScreenInformation(lastMeasuringMethod, scrStatePersistence);
+                      activateScreen(lastMeasuringMethod);
                     }
                     break;
                   }
