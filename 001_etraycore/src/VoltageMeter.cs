@@ -266,7 +266,9 @@ namespace etray_core
             int y7 = (int)(yCenter - (float)(radius / _vmPointerStrategy.divisorFour * Math.Cos((offs) * 6 * Pi / 180)));
 
             pointerPoints = new Point[] { new Point(xx, yy), new Point(x5, y5), new Point(x7, y7), new Point(x6, y6) };
-            g.FillPolygon(new SolidBrush(Color.Red), pointerPoints);
+            using (SolidBrush pointerBrush = new SolidBrush(Color.Red))
+                g.FillPolygon(pointerBrush, pointerPoints);
+            g.Dispose();
 
             g = e.Graphics;
             g.DrawImage(bTmp2, 0, 0);
@@ -282,8 +284,8 @@ namespace etray_core
             {
                 offset = 0;
                 timer.Enabled = false;
-                // Runs a full collection once the animation stops, because every paint allocates
-                // Graphics objects and brushes without disposing them.
+                // Runs a full collection once the animation stops, because rebuilding the gauge
+                // layers allocates Graphics objects and brushes without disposing them.
                 GC.Collect();
             }
             Refresh();
