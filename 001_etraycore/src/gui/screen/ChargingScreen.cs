@@ -647,7 +647,7 @@ case Const.UnitType.UN_SmartThump_V2:
                     if (DisableHVTests)
                     {
                         ChargedUpAbortedEventArgs ea2 = new ChargedUpAbortedEventArgs();
-                        ea2.AbortedBy = this.hw.SafetyCircit.Safety;
+                        ea2.AbortedBy = this.hw.SafetyCircit != null ? this.hw.SafetyCircit.Safety : Const.Security.SC_NONE;
                         ea2.LowBattery = true;
                         this.leaveScreenEvent(ea2);
                     }
@@ -1087,15 +1087,13 @@ case Const.UnitType.UN_SmartThump_V2:
                 {
                     if(SettingsSingleton.getInstance().UnitSettings.DualStage)
                     {
-                        // If the low-range branch fires, the following if/else may still set
-                        // CHARGING_UP_HVPS_FR or CHARGING_UP_HVPS_MODE_POST in the same pass. The
-                        // last changeState wins.
+                        // Only one of the branches below sets the next state in a pass.
                         if (Util.HW.flagsNotSet(Const.FLAG_DISPLAY_LOW_RANGE) && HVPS.isConsideredLowRange(referenceVoltage))
                         {
                             this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(true));
                             this.changeState(State.CHARGING_UP_HVPS_LR);
                         }
-                        if (Util.HW.flagsNotSet(Const.FLAG_DISPLAY_FULL_RANGE) && HVPS.isConsideredFullRange(referenceVoltage))
+                        else if (Util.HW.flagsNotSet(Const.FLAG_DISPLAY_FULL_RANGE) && HVPS.isConsideredFullRange(referenceVoltage))
                         {
                             this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(false));
                             this.changeState(State.CHARGING_UP_HVPS_FR);
