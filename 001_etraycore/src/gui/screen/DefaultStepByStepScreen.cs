@@ -685,11 +685,12 @@ namespace etray_core.gui.screen
         {
             ActionStepState state = (ActionStepState)esa.EnteringState;
             state.SubStepIndex = 0;
+            state.PressedButton = ActionStepState.Button.NONE;
 
             if (state.action.InstructionScreen == null)
             {
                 state.InSubStep = true;
-                this.InformationBox.Text = state.ScreenList[state.SubStepIndex].Message;
+                this.InformationBox.Text = filter(state.ScreenList[state.SubStepIndex].Message);
                 this.setupCurrentNavigation(
                     ((state.ScreenList[state.SubStepIndex].CanGoBack ? (long)Button.BACK : 0) |
                      (state.ScreenList[state.SubStepIndex].CanCancel ? (long)Button.CANCEL : 0) |
@@ -729,7 +730,7 @@ namespace etray_core.gui.screen
                 {
                     // Stops one short of the end. With 3 sub-steps: instruction screen, then 0, 1,
                     // 2, and NEXTSTEP on 2 leaves via AFTER_ACTION_DIALOG.
-                    if (state.SubStepIndex < state.ScreenList.Count - 1)
+                    if (!state.InSubStep || state.SubStepIndex < state.ScreenList.Count - 1)
                     {
                         // The first NEXTSTEP from the instruction screen shows sub-step 0 without
                         // incrementing. Only presses made while already inside the sub-steps
@@ -779,7 +780,7 @@ namespace etray_core.gui.screen
                             {
                                 state.SubStepIndex--;
 
-                                this.InformationBox.Text = state.ScreenList[state.SubStepIndex].Message;
+                                this.InformationBox.Text = filter(state.ScreenList[state.SubStepIndex].Message);
                                 this.setupCurrentNavigation(
                                     ((state.ScreenList[state.SubStepIndex].CanGoBack ? (long)Button.BACK : 0) |
                                      (state.ScreenList[state.SubStepIndex].CanCancel ? (long)Button.CANCEL : 0) |
@@ -788,7 +789,7 @@ namespace etray_core.gui.screen
                             }
                             else
                             {
-                                this.InformationBox.Text = state.action.InstructionScreen.Message;
+                                this.InformationBox.Text = filter(state.action.InstructionScreen.Message);
                                 state.InSubStep = false;
                                 state.SubStepIndex = 0;
                                 this.setupCurrentNavigation(
