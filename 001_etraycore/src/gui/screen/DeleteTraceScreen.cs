@@ -36,7 +36,10 @@ namespace etray_core.gui.screen
 
         public override void focus()
         {
-            InformationLabel.Text = String.Format(tiList.Count > 1 ? getMessage("RemoveTrace.Remove.MoreThanOneTrace") : getMessage("RemoveTrace.Remove.OneTrace"), tiList.Count);
+            if (tiList != null && tiList.Count > 0)
+            {
+                InformationLabel.Text = String.Format(tiList.Count > 1 ? getMessage("RemoveTrace.Remove.MoreThanOneTrace") : getMessage("RemoveTrace.Remove.OneTrace"), tiList.Count);
+            }
             InformationSecondLabel.Visible = false;
 
             enableNavigation(Navigation.OK_SMALL_CANCEL, Button.OK);
