@@ -37,11 +37,14 @@ namespace etray_core.gui.screen
 
         /// <summary>
         /// The format text gets the trace count as argument 0, and the singular text is used for
-        /// exactly one trace; tiList must be set by initializeScreen before this runs.
+        /// exactly one trace; with no traces the text set by initializeScreen is kept.
         /// </summary>
         public override void focus()
         {
-            InformationLabel.Text = String.Format(tiList.Count > 1 ? getMessage("ExportTrace2Usb.Export.MoreThanOneTrace") : getMessage("ExportTrace2Usb.Export.OneTrace"), tiList.Count);
+            if (tiList != null && tiList.Count > 0)
+            {
+                InformationLabel.Text = String.Format(tiList.Count > 1 ? getMessage("ExportTrace2Usb.Export.MoreThanOneTrace") : getMessage("ExportTrace2Usb.Export.OneTrace"), tiList.Count);
+            }
             InformationSecondLabel.Text = getMessage("CopyToUsb.InsertUsbStick");
             InformationLabel.Visible = true;
             InformationSecondLabel.Visible = true;
@@ -150,8 +153,19 @@ namespace etray_core.gui.screen
             di = new DirectoryInfo(Util.getUsbRoot().FullName);
 
             // CreateSubdirectory throws on IO or access failure instead of returning false, so an
-            // unwritable stick escapes as an exception here.
-            di = di.CreateSubdirectory("EtrayTraces");
+            // unwritable stick is caught here and reported as not writable.
+            try
+            {
+                di = di.CreateSubdirectory("EtrayTraces");
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
             return (di != null && di.Exists);
         }
 
