@@ -1385,7 +1385,7 @@ namespace etray_core.gui.screen
 
 						// After a capacitor overvoltage, low battery, overtemp or HVPS failure,
 						// only cancel is offered, so no retry can be made.
-						if (hw.SafetyCircit.Safety == Const.Security.SC_CAPOVP || DisableHVTests ||
+						if ((hw.SafetyCircit != null && hw.SafetyCircit.Safety == Const.Security.SC_CAPOVP) || DisableHVTests ||
 							lastProcessedState == State.MEASUREMENT_HVPS_OVERTEMP || lastProcessedState == State.MEASUREMENT_HVPS_FAILURE)
 						{
 							okLabel.Visible = false;
