@@ -99,10 +99,13 @@ namespace etray_core.gui.screen
         {
             bool storeInSettings = true;
 
-            // Captures the measured monitor voltage at the moment of leaving, for every screen
-            // key.
-            Screen.getSettings().FullVoltageMon = HardwareControllerSingleton.getInstance().HVInfo.UMon;
-            Screen.getSettings().store();
+            // Captures the measured monitor voltage at the moment of leaving, for the
+            // maximum-voltage screen only.
+            if (this.ScreenKey == ScreenKey.HvOffsetScreenMaxkV)
+            {
+                Screen.getSettings().FullVoltageMon = HardwareControllerSingleton.getInstance().HVInfo.UMon;
+                Screen.getSettings().store();
+            }
 
             UpdateOffset(storeInSettings);
 
@@ -296,7 +299,7 @@ namespace etray_core.gui.screen
             if (signal.SignalTyp == Const.Signal.SI_HVINFO)
             {
                 // Shows the stored monitor value, which only changes when the max-kV offset is
-                // updated or the screen finishes.
+                // updated or the max-kV screen finishes.
                 tlFullVoltageMon.Text = String.Format("FVM:{0:0.000}", Screen.getSettings().FullVoltageMon);
                 descriptionLabel.Text = HardwareControllerSingleton.getInstance().HVInfo.ToString();
             }
