@@ -94,9 +94,9 @@ namespace etray_core.gui.screen
 
         public override void finishScreen()
         {
-            // Casting truncates, so a double such as 0.289999 becomes 28, not 29, and drifts one
-            // hundredth.
-            int newHvOffset = (int)(selectedVoltage * 100);
+            // Rounding to the nearest hundredth, so a double such as 0.289999 becomes 29, not 28,
+            // and does not drift.
+            int newHvOffset = (int)Math.Round(selectedVoltage * 100);
 
             if (this.ScreenKey == ScreenKey.HvOffsetScreen1kV)
             {
@@ -104,7 +104,7 @@ namespace etray_core.gui.screen
                 // changed.
                 if (newHvOffset != SettingsSingleton.getInstance().HvOffset1kV)
                 {
-                    Screen.getSettings().HvOffset1kV = (int)(selectedVoltage * 100);
+                    Screen.getSettings().HvOffset1kV = newHvOffset;
                     Screen.getSettings().store();
                 }
 
@@ -113,7 +113,7 @@ namespace etray_core.gui.screen
             {
                 if (newHvOffset != SettingsSingleton.getInstance().HvOffsetMaxkV)
                 {
-                    Screen.getSettings().HvOffsetMaxkV = (int)(selectedVoltage * 100);
+                    Screen.getSettings().HvOffsetMaxkV = newHvOffset;
                     Screen.getSettings().store();
                 }
             }
