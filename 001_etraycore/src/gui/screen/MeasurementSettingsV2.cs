@@ -84,7 +84,7 @@ namespace etray_core.gui.screen {
                 // Every read also publishes the current value to Memory.CableVelocityValue.
                 Memory.getInstance().CableVelocityValue = this.value;
                 KeyValuePair<Int32, String> kvp = new KeyValuePair<Int32, String>(
-                    (Int32)(this.value * 1000),
+                    (Int32)Math.Round(this.value * 1000),
                     Util.Format.formatCableVelocityInLengthPerMicroSeconds(SettingsSingleton.getInstance().MeasuringUnitLength == Settings.MeasuringUnit.Meter ? Util.Round.RoundToHalfAfterKomma(value) : value, SettingsSingleton.getInstance().MeasuringUnitLength));
                 return kvp;
             }
