@@ -241,7 +241,10 @@ namespace etray_core.gui.screen
                                                      (int)State.MEASUREMENT_SHOOT_RELEASED,
                                                      (int)State.MEASUREMENT_RUNNING,
                                                      (int)State.MEASUREMENT_NOBREAKDOWN,
-                                                     (int)State.MEASUREMENT_NOBREAKDOWN,
+                                                     (int)State.MEASUREMENT_HVPS_MODE_PRE,
+                                                     (int)State.MEASUREMENT_HVPS_LR,
+                                                     (int)State.MEASUREMENT_HVPS_FR,
+                                                     (int)State.MEASUREMENT_HVPS_MODE_POS,
                                                      (int)State.MEASUREMENT_IDLE
                                                     };
         public PinpointingTestScreen(Size size, EtrayScreen etrayScreen)
@@ -1020,7 +1023,7 @@ namespace etray_core.gui.screen
                         // the reference voltage.
                         int reqHvpsFlag = Util.Rules.Thumping.RequiredHVPSFlags;
 
-                        if ((Util.HW.flagsNotSet(reqHvpsFlag)) && Util.HW.isReadyForCommand())
+                        if ((Util.HW.flagsNotSet(reqHvpsFlag)) && (Util.HW.isReadyForCommand() || Util.HW.isReadyForNominal()))
                         {
                             // Set low range
                             if ((int)Const.Flag.LOW_RANGE == reqHvpsFlag)
@@ -1034,7 +1037,7 @@ namespace etray_core.gui.screen
                                 this.changeState(State.INIT_HVPS_FR);
                             }
                         }
-                        else
+                        else if (!Util.HW.flagsNotSet(reqHvpsFlag))
                             this.changeState(State.INIT_HVPS_MODE_POS);
                     }
                     else
