@@ -162,7 +162,8 @@ namespace etray_core.gui.screen
 
         /// <summary>
         /// Rotates the focused field. When the field is the day, days that do not exist in the
-        /// chosen month and year are skipped forward.
+        /// chosen month and year are skipped forward; after a month or year change, a day the new
+        /// month lacks steps back to its last day.
         /// </summary>
         public override void upPressEvent(Object sender, EventArgs ea)
         {
@@ -188,6 +189,13 @@ namespace etray_core.gui.screen
                     day.nextValue();
                 }
             }
+            else
+            {
+                while (day.Current.Key > DateTime.DaysInMonth(year.Current.Key, month.Current.Key))
+                {
+                    day.prevValue();
+                }
+            }
         }
 
         /// <summary>
@@ -208,9 +216,9 @@ namespace etray_core.gui.screen
                     break;
             }
 
-            // Only the day is adjusted. A day chosen earlier can become invalid if the month or
-            // year is changed afterwards, and that case is not rechecked here.
-            if (fields.Current == Field.Day)
+            // Only the day is adjusted. A day chosen earlier is stepped back if the month or
+            // year is changed afterwards and no longer allows it.
+            if (fields.Current == Field.Day || fields.Current == Field.Month || fields.Current == Field.Year)
             {
                 while (day.Current.Key > DateTime.DaysInMonth(year.Current.Key, month.Current.Key))
                 {
