@@ -71,7 +71,10 @@ namespace etray_core.gui.screen
             (int)State.MESAUREMENT_SHOOT_RELEASED,
             (int)State.MESAUREMENT_RUNNING,
             (int)State.MEASUREMENT_NOBREAKDOWN,
-            (int)State.MEASUREMENT_NOBREAKDOWN
+            (int)State.MEASUREMENT_HVPS_MODE_PRE,
+            (int)State.MEASUREMENT_HVPS_FR,
+            (int)State.MEASUREMENT_HVPS_LR,
+            (int)State.MEASUREMENT_HVPS_MODE_POS
         };
 
         /// <summary>
@@ -1156,6 +1159,7 @@ namespace etray_core.gui.screen
                     // Taken after the reference voltage command, so the minimum thump time counts
                     // from the start of charging.
                     dtStartChargingTimestamp = DateTime.Now.Ticks;
+                    lastChargeNoShot = false;
                 }
                 else if (state == State.MESAUREMENT_CHARCHING_UP)
                 {
