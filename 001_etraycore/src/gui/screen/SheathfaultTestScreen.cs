@@ -597,6 +597,7 @@ namespace etray_core.gui.screen
                     bm.startMeasurment();
                     hw.Connector.sendMessage(MessageUtil.CreateRefenceVoltageMessage(1));
                     charging = ChargingStep.Wait;
+                    lastTriggerEvent = DateTime.Now.Ticks;
 
                     changeState(SheathfaultTestScreen.State.MEASUREMENT_RUNNING);
                 }
