@@ -393,6 +393,8 @@ namespace etray_core.gui.screen
             
             public void process()
             {
+                try
+                {
                 long startTime = DateTime.Now.Ticks;
 
                 ms.setTlInformation(Screen.getMessage("UpdateByUsb.Step.ProcessLanguage"));
@@ -428,6 +430,12 @@ namespace etray_core.gui.screen
 
                                 
                 ms.processFinish();
+                }
+                catch (Exception ex)
+                {
+                    TraceMonitor.Debug("copy from usb stick failed: " + ex.Message);
+                    ms.processError();
+                }
                 GC.Collect();
             }
 
