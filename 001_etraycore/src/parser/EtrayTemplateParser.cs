@@ -26,7 +26,7 @@ namespace etray_core.parser {
 			string skipToTag=null;
 			StringBuilder sb = new StringBuilder();
 
-			Stream compStream = new FileStream(templateToParse, FileMode.Open);
+			Stream compStream = new FileStream(templateToParse, FileMode.Open, FileAccess.Read);
 
 			//copy in MemoryStream for better seek performance
 			MemoryStream ms = new MemoryStream();
