@@ -38,7 +38,7 @@ namespace etray_core.parser {
 						}
 					}
 					if (reader.NodeType == XmlNodeType.Text) {
-						handler.elementContent(currentElements.Peek(), reader.ReadContentAsString());
+						handler.elementContent(currentElements.Peek(), reader.Value);
 					}
 					// An empty element such as <a/> produces no EndElement node, so its end is
 					// reported right here.
