@@ -572,9 +572,9 @@ namespace etray_analyze
             }
 
             // A saturated sample in the fault trace between the end of that run and the breakdown
-            // means the difference comes from overdrive, not from a breakdown. This index can run
-            // past the fault trace when pos lies near its end.
-            for (int i = lastMax + 5; i < pos + minDistance; i++)
+            // means the difference comes from overdrive, not from a breakdown. The walk stops at
+            // the end of the fault trace.
+            for (int i = lastMax + 5; i < pos + minDistance && i < faulttrace.Length; i++)
             {
                 if (faulttrace[i] >= 126) // Es gibt eine steigende Zäpfel vor dem Breakdown
                 {
@@ -1468,8 +1468,8 @@ namespace etray_analyze
                 return CableEnd.NoCable;
             }
             // A trailing edge longer than 4*h suggests a long tail rather than a clean reflection,
-            // so the previous peak is used. If there is none, the edge is cut to 5*h, and this
-            // index can exceed the buffer.
+            // so the previous peak is used. If there is none, the edge is cut to 5*h, but not past
+            // the end of the buffer.
             if (biggestPeak.forwardReverseX - biggestPeak.peakX > 4 * biggestPeak.h)
             {
                 if (potPeaksPositiveFiltered.Count > 1)
@@ -1479,7 +1479,7 @@ namespace etray_analyze
                 }
                 else
                 {
-                    biggestPeak.forwardReverseX = biggestPeak.peakX + 5 * biggestPeak.h;
+                    biggestPeak.forwardReverseX = Math.Min(biggestPeak.peakX + 5 * biggestPeak.h, buffer.Length - 1);
                     biggestPeak.forwardReverseY = buffer[biggestPeak.forwardReverseX];
                 }
             }
