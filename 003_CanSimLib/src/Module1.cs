@@ -266,9 +266,8 @@ internal partial class Module1 {
                 if ((state_action() != action_t.NONE)) {
                     break;
                 }
-                // The cap stage is skipped if either arm or direct is still not reported after the
-                // move.
-                if (((state_getArmPos() == 0) || (state_getDirectPos() == 0))) {
+                // The cap stage is skipped if neither arm nor direct is reported after the move.
+                if (((state_getArmPos() == 0) && (state_getDirectPos() == 0))) {
                     initState = initState_t.INIT_DONE;
                 }
                 else if ((capSwitchAvailable != 0)) {
