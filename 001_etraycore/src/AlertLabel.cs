@@ -66,6 +66,7 @@ namespace etray_core
             g.DrawString(text, font, (solidBrush == null) ? sb_black : solidBrush, r, sf);
             Graphics gTmp = e.Graphics;
             gTmp.DrawImage(bTmp, 0, 0);
+            g.Dispose();
             fadeCount++;
             
             System.GC.Collect();

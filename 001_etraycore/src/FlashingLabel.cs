@@ -70,6 +70,7 @@ namespace etray_core
 				g.DrawString(text, font, (solidBrush == null)? sb_black : solidBrush, r1, sf);
 			}							
 
+			g.Dispose();
 			g = e.Graphics;
 			g.DrawImage(iTmpc, 0, 0);
 			iTmpc.Dispose();

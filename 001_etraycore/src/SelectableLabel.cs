@@ -106,7 +106,7 @@ namespace etray_core
 
 			Graphics gr = e.Graphics;
 			gr.DrawImage(bmpRing, 0, 0);
-			gr2 = null;
+			gr2.Dispose();
 			bmpRing = null;
 			GC.Collect();
 		}

@@ -141,7 +141,7 @@ namespace etray_core
             }
             Graphics g2 = e.Graphics;
             g2.DrawImage(bm, 0, 0);
-            g = null;
+            g.Dispose();
             bm = null;
             GC.Collect();
         }

@@ -269,7 +269,7 @@ namespace etray_core
             g.DrawString(this.Text, this.Font, sb_black, new Rectangle(0, 0, this.Size.Width, this.Size.Height), this.StringFormat);
             Graphics gr = e.Graphics;
             gr.DrawImage(bmp, 0, 0);
-            g = null;
+            g.Dispose();
             bmp = null;
             System.GC.Collect();
         }
