@@ -121,6 +121,13 @@ namespace etray_core
                 ms.setTlInformationSecond(Screen.getMessage("CopyToUsb.Error.Secound"));
                 ms.processError();
             }
+            catch (UnauthorizedAccessException uaE)
+            {
+                TraceMonitor.LogException(uaE);
+                ms.setTlInformation(Screen.getMessage("CopyToUsb.Error"));
+                ms.setTlInformationSecond(Screen.getMessage("CopyToUsb.Error.Secound"));
+                ms.processError();
+            }
             catch (ThreadAbortException)
             { }
         }
