@@ -236,6 +236,10 @@ namespace etray_core.gui.screen
                 {
                     TraceMonitor.LogException(ioe);
                 }
+                catch (UnauthorizedAccessException uae)
+                {
+                    TraceMonitor.LogException(uae);
+                }
                 finally
                 {
                     returnValue = Directory.Exists(di.FullName);
