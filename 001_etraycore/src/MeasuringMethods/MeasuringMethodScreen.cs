@@ -258,8 +258,9 @@ namespace etray_core.MeasuringMethods
                 {
                     // Without a manual move, the caption reports a position only for a cable end
                     // found open or short. Every other result is shown as not clearly visible.
-                    if (this.calibrationResult.CableEnd == CableEnd.Open ||
-                        this.calibrationResult.CableEnd == CableEnd.Short)
+                    if (this.calibrationResult != null &&
+                        (this.calibrationResult.CableEnd == CableEnd.Open ||
+                         this.calibrationResult.CableEnd == CableEnd.Short))
                     {
                         return String.Format(Screen.getMessage("Locate.CableEndMostLikely"), lengthConverter.valueToString(this.tp.CableEndPos - this.tp.ZeroPointPos));
                     }
