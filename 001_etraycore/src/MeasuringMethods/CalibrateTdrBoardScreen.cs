@@ -197,7 +197,7 @@ namespace etray_core.MeasuringMethods
 
         protected override string getButtonDescription(State state, DynamicStateSupportScreen.Button button)
         {
-            switch (navigation.Current)
+            switch (button)
             {
                 case DynamicStateSupportScreen.Button.CANCEL:
                 case DynamicStateSupportScreen.Button.SMALL_CANCEL:
@@ -370,8 +370,6 @@ namespace etray_core.MeasuringMethods
                         setupCurrentNavigation((long)DynamicStateSupportScreen.Button.SMALL_CANCEL | (long)DynamicStateSupportScreen.Button.NEXT | (long)DynamicStateSupportScreen.Button.STEPBYSTEP_BACK, cameFromBack ? DynamicStateSupportScreen.Button.STEPBYSTEP_BACK : DynamicStateSupportScreen.Button.NEXT);
                 }
             }
-
-            base.processCanMessage(signal);
         }
 
         protected override string getCaptionLabelMessage()
