@@ -107,9 +107,9 @@ namespace etray_core.gui.screen {
             public KeyValuePair<Int32, String> currentValue() {
                 // Every read also publishes the current value to Memory.CableVelocityValue.
                 Memory.getInstance().CableVelocityValue = this.value;
-                // The key truncates value*1000, e.g. 0.6555 gives 655. P1 formats 0.655 as a
+                // The key is value*1000 rounded, e.g. 0.46099999 gives 461. P1 formats 0.655 as a
                 // one-decimal percentage, about 65.5 %.
-                KeyValuePair<Int32, String> kvp = new KeyValuePair<Int32, String>((Int32)(this.value*1000), this.value.ToString("P1"));
+                KeyValuePair<Int32, String> kvp = new KeyValuePair<Int32, String>((Int32)Math.Round(this.value*1000), this.value.ToString("P1"));
 
                 return kvp;
             }
