@@ -51,6 +51,11 @@ namespace etray.tests.Analyzer
                 shifted[i] -= 5;
             Assert.Equal(FaultPosition.Ok, AnalyzerFor(Normal(), shifted).DetermineFaultPosition(30, out pos, out offset, true));
             Assert.Equal(5, offset);
+            // a fault trace that ends a few samples after the breakdown
+            int[] shortFault = new int[405];
+            System.Array.Copy(WithBreakdownAt400(), shortFault, shortFault.Length);
+            Assert.Equal(FaultPosition.Ok, AnalyzerFor(Normal(), shortFault).DetermineFaultPosition(30, out pos, out offset, false));
+            Assert.InRange(pos, 375, 400);
         }
 
         [Fact]
