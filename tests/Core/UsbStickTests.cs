@@ -45,15 +45,21 @@ namespace etray.tests.Core
             }
             fault.Count = 2000;
             fault.Filled = true;
+            // a multishot capture (CSV beside the trace) with a found transformer and no TDR samples
             TraceContainer container = new TraceContainer();
             container.FaultTrace = fault;
+            container.PrimaryWellTrace = new Util.TraceData(2000);
+            container.PulseBoardType = Const.CaptureBoardType.MULTISHOT;
+            container.TransformerList.Add(new Util.TransformerData(5, 80));
             GraphicalTracePlotter.Setup setup = new GraphicalTracePlotter.Setup();
             setup.ZoomFactor = 1;
             setup.ViewPos = new GraphicalTracePlotter.ViewPos { Start = 0, Width = 2000 };
             setup.RateFactor = 80;
-            Util.TraceContainerWriter writer = new Util.TraceContainerWriter(container, 0, 0, 0, 0, false, setup);
+            // the measuring screen saves a clone of its container
+            Util.TraceContainerWriter writer = new Util.TraceContainerWriter(container.clone(), 0, 0, 0, 0, false, setup);
             writer.save();
             Util.TraceInfo stored = writer.getTraceInfo();
+            Assert.NotNull(stored);
             try
             {
                 Screen screen = ScreenFactory.create(ScreenKey.ExportTraceToUSBScreen, etrayScreen.ClientRectangle.Size, etrayScreen);
@@ -71,10 +77,19 @@ namespace etray.tests.Core
                 Assert.True(File.Exists(Path.Combine(traceFolder, stored.FileName + ".bmp")));
                 Assert.Contains(stored.TraceIdAsFormatString + "/" + stored.FileName, File.ReadAllText(Path.Combine(day, "index.html")));
                 Assert.True(File.Exists(Path.Combine(stick, "EtrayTraces", "index.html")));
+
+                Util.readTraceData(stored);
+                Assert.Equal(5, Assert.Single(stored.TraceContainer.TransformerList).Position);
+                string csv = Path.Combine(SettingsSingleton.getInstance().TracePath, string.Format("ETRAY_{0:000000}.csv.gz", stored.TraceId));
+                using (StreamReader r = new StreamReader(new System.IO.Compression.GZipStream(File.OpenRead(csv), System.IO.Compression.CompressionMode.Decompress)))
+                {
+                    Assert.Equal("FaultTrace,", r.ReadLine());
+                    Assert.Equal("128,", r.ReadLine());
+                }
             }
             finally
             {
-                stored.File.Delete();
+                Util.removeTrace(stored);
             }
         }
 
