@@ -93,6 +93,25 @@ namespace etray.tests.Core
             }
         }
 
+        /// <summary>
+        /// With no traces handed on, export and delete keep saying there is nothing to do.
+        /// </summary>
+        [Fact]
+        public void TraceExportAndDeleteWithoutTracesShowTheNoTraceText()
+        {
+            foreach (var (key, text) in new[] { (ScreenKey.ExportTraceToUSBScreen, "CopyToUsb.NoTracesToCopy"), (ScreenKey.DeleteTraceScreen, "RemoveTrace.Remove.NoTraceForDelete") })
+            {
+                Screen screen = ScreenFactory.create(key, etrayScreen.ClientRectangle.Size, etrayScreen);
+                ScreenKeyValueMap none = new ScreenKeyValueMap();
+                none.Add(Const.KEY_TRACES_FOR_PROCESSING, null);
+                none.Add(TraceListFunctionScreen.KEY_CALLED_FROM, ScreenKey.TraceListFunctionScreen);
+                screen.initializeScreen(none);
+                screen.focus();
+                Assert.Equal(Screen.getMessage(text), screen.InformationLabel.Text);
+                screen.Dispose();
+            }
+        }
+
         [Fact]
         public void CableListImportCopiesTheListFromTheStickIntoTheCableLists()
         {
