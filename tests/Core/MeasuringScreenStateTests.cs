@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using etray_core;
 using etray_core.MeasuringMethods;
 using Xunit;
@@ -63,6 +64,32 @@ namespace etray.tests.Core
             screen.okReleaseEvent(null, EventArgs.Empty);
             Assert.True(Poll.Until(() => left != null, screen.update), Description());
             Assert.True(((MeasuringMethodScreen.LocateScreenState)left.Value(MeasuringMethodScreen.KEY_MEASURING_SETTINGS)).JustTDRCableEndConfirmed);
+        }
+
+        /// <summary>
+        /// A trace box that grows after its first paint draws the trace at the new width, and
+        /// leaves the trace free for the next paint.
+        /// </summary>
+        [Fact]
+        public void TraceBoxRedrawsTheTraceAfterGrowingWider()
+        {
+            Util.TraceData trace = new Util.TraceData(SettingsSingleton.getInstance().TdrRangeSize);
+            for (int i = 0; i < trace.TraceBuffer.Length; i++)
+            {
+                trace.TraceBuffer[i] = (byte)(i % 2 == 0 ? 100 : 160); // a zig-zag: every sample a new line
+            }
+            trace.Count = trace.TraceBuffer.Length;
+            trace.Filled = true;
+            using (TracePlotterPictureBox box = new TracePlotterPictureBox())
+            using (Bitmap bitmap = new Bitmap(600, 200))
+            {
+                box.TraceContainer = new TraceContainer { PrimaryWellTrace = trace };
+                box.setSize(new Size(150, 200));
+                box.DrawToBitmap(bitmap, new Rectangle(0, 0, 150, 200));
+                box.setSize(new Size(600, 200));
+                box.DrawToBitmap(bitmap, new Rectangle(0, 0, 600, 200));
+                Assert.False(trace.Locked);
+            }
         }
 
         // the text under the navigation buttons
