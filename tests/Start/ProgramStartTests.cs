@@ -25,7 +25,9 @@ namespace etray.tests.Start
 
         /// <summary>
         /// Joins the classes as Main does, with the settings file shipped beside the program
-        /// (simulated unit), and waits for the main menu.
+        /// (simulated unit), and waits for the main menu. From there the burn-down voltage screen
+        /// pressed OK twice before it is left still starts the burn-down test. (One program start
+        /// per run: the view controller's timer outlives its window.)
         /// </summary>
         [Fact]
         public void MainBringsUpTheMainMenuOnTheMainWindow()
@@ -49,6 +51,16 @@ namespace etray.tests.Start
                 Assert.Equal("MainScreen", ActiveScreen(viewController));
                 // the menu list is on the window
                 Assert.Contains(etrayScreen.Controls.Cast<Control>(), c => c.Visible && c is ScrollingItemList);
+
+                viewController.activateScreen(ScreenKey.BurningSelectVoltageScreen);
+                Assert.True(Poll.Until(() => ActiveScreen(viewController) == "BurningSelectVoltageScreen"), ActiveScreen(viewController));
+                for (int i = 0; i < 2; i++)
+                {
+                    viewController.userEvent(etrayScreen, new KeyDownEventArgs(new KeyEventArgs(Keys.Enter)));
+                    viewController.userEvent(etrayScreen, new KeyUpEventArgs(new KeyEventArgs(Keys.Enter)));
+                }
+                Assert.True(Poll.Until(() => ActiveScreen(viewController) != "BurningSelectVoltageScreen"));
+                Assert.Equal("BurningTestScreen", ActiveScreen(viewController));
             }
             finally
             {
