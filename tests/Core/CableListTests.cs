@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using etray_core;
 using etray_core.gui.screen;
@@ -28,6 +29,32 @@ namespace etray.tests.Core
             finally
             {
                 etrayScreen.Close();
+                SettingsSingleton.makeNull();
+            }
+        }
+
+        /// <summary>
+        /// An instruction file whose TDR mode holds only a trace screen, with its text before the
+        /// live trace switch: the text and the switch are both read, and the mode has no actions.
+        /// </summary>
+        [Fact]
+        public void InstructionTraceScreenKeepsItsTextBeforeTheLiveTraceSwitch()
+        {
+            string file = Path.Combine(CoreSettings.Fresh().InstructionsPath, "TraceScreen.xml");
+            File.WriteAllText(file, "<instructions unitname=\"Test\"><mode type=\"tdr\">"
+                + "<screen type=\"tdrtrace\" cancancel=\"yes\" cangoback=\"no\">Watch the trace.<livetrace>true</livetrace></screen>"
+                + "</mode></instructions>");
+            try
+            {
+                Mode tdr = new InstructionFileReader().parse("TraceScreen.xml", false).getModeByKey("tdr");
+                TdrTraceInstructionScreen screen = (TdrTraceInstructionScreen)Assert.Single(tdr.InstructionScreens);
+                Assert.Equal("Watch the trace.", screen.Message);
+                Assert.True(screen.Livetrace);
+                Assert.Null(tdr.getActionByKey("prepare"));
+            }
+            finally
+            {
+                File.Delete(file);
                 SettingsSingleton.makeNull();
             }
         }
