@@ -11,7 +11,7 @@ namespace etray_core.MeasuringMethods
     /// Declarations of the fields, constants and properties that the other pieces of
     /// MeasuringMethodScreen share, and the constructor. The controls and the hardware access are
     /// created in initializeScreen (MeasuringMethodScreen.Init.cs), the states in
-    /// setupMeasuringMethod (MeasuringMethodScreen.2.cs).
+    /// setupMeasuringMethod (MeasuringMethodScreen.States.cs).
     /// </summary>
     public abstract partial class MeasuringMethodScreen : DynamicStateSupportScreen
     {
