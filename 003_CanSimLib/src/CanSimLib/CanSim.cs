@@ -22,7 +22,7 @@ namespace CanSimLib
 		public CanSim()
 		{
 			mut = new Mutex();
-			Module1.mainInit();
+			TrayFirmware.mainInit();
 
 			simThread = new Thread(delegate() { while (!abort) SimThreadProc(); });
 		}
@@ -43,14 +43,14 @@ namespace CanSimLib
         /// </summary>
         public static void SimThreadProc() {
 			if(DateTime.Compare(DateTime.Now,nextIncrement)> 0) {
-				Module1.TIMER0_OVF_vect();
+				TrayFirmware.TIMER0_OVF_vect();
 				DateTime now = DateTime.Now;
 				nextIncrement = now.AddMilliseconds(16);
 				
 			}
-			Module1.mainLoop();
+			TrayFirmware.mainLoop();
 			// The 15 ms pause is skipped while a TDR start or frame is pending.
-			if(Module1.sendTdrStart == 0 && Module1.sendTdrFrame == 0) {
+			if(TrayFirmware.sendTdrStart == 0 && TrayFirmware.sendTdrFrame == 0) {
                 Thread.Sleep(15);
 			}
 			
@@ -101,9 +101,9 @@ namespace CanSimLib
 				
 			{
 				id = ((Cmd)cmdObjects[index]).id;
-				// The data waits in Module1.outData until getNextMessageOutData reads it, and the
+				// The data waits in TrayFirmware.outData until getNextMessageOutData reads it, and the
 				// next successful call overwrites it.
-				Module1.outData = ((Cmd)cmdObjects[index]).data;
+				TrayFirmware.outData = ((Cmd)cmdObjects[index]).data;
 				((Cmd)cmdObjects[index]).status = 0;
 
 				return id;
@@ -114,7 +114,7 @@ namespace CanSimLib
 		
 		public ulong getNextMessageOutData() {
 			ulong tmp;
-			tmp = Module1.outData;
+			tmp = TrayFirmware.outData;
 			return tmp;
 		}
 	}

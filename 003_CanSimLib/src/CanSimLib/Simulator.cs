@@ -87,31 +87,31 @@ namespace CanSimLib
 				}
 
 				// backfeed power switch on ?
-				ucBkwPwrOn = (byte)(Module1.PORTA & 2);
+				ucBkwPwrOn = (byte)(TrayFirmware.PORTA & 2);
 
 				//set key switch key is in and backfeed switch closed
-				if(ucBkwPwrOn != 0 && (Module1.PINC & 8) != 0) {
+				if(ucBkwPwrOn != 0 && (TrayFirmware.PINC & 8) != 0) {
 					flag = 1;
 				} else {
 					flag = 0;
 				}
 
 				// unit switched on and emergency released
-				if(flag != 0 && (Module1.PINA & 16)  != 0) {
+				if(flag != 0 && (TrayFirmware.PINA & 16)  != 0) {
 					flag = 1;
 				} else {
 					flag = 0;
 				}
 
 				// unit switched on and untit not in reset position
-				if(flag != 0 && (Module1.PINA & 8) != 0) {
+				if(flag != 0 && (TrayFirmware.PINA & 8) != 0) {
 					flag = 1;
 				} else {
 					flag = 0;
 				}
 
 				//unit switched on and HV not switched off
-				if(flag != 0 && (Module1.PINE & 16) != 0) {
+				if(flag != 0 && (TrayFirmware.PINE & 16) != 0) {
 					flag = 1;
 				} else {
 					flag = 0;
@@ -120,8 +120,8 @@ namespace CanSimLib
 				// By here flag is 1 only if PORTA bit 1, PINC bit 3, PINA bits 4 and 3 and PINE
 				// bit 4 are all set. Losing any one of them while PINF bit 3 is set drops the HV
 				// state and zeroes channels 0 and 3.
-				if((Module1.PINF & 8) != 0 && flag == 0) {
-					Module1.PINF =(byte) (Module1.PINF& ~(byte) 0x08);
+				if((TrayFirmware.PINF & 8) != 0 && flag == 0) {
+					TrayFirmware.PINF =(byte) (TrayFirmware.PINF& ~(byte) 0x08);
 					ADvaluesMCP3424_HVS[0]= (ushort) 0;
 					ADvaluesMCP3424_HVS[3]= (ushort) 0;
 					lightsHvOn = false;
@@ -138,12 +138,12 @@ namespace CanSimLib
 						lightsHvOn = false;
 						lightsHvOff =true;
 						// PINF bit 3 stays set after the button is released, until flag drops.
-						Module1.PINF = (byte) (Module1.PINF| (byte) 0x08);
+						TrayFirmware.PINF = (byte) (TrayFirmware.PINF| (byte) 0x08);
 
 						// set high voltage
 						ADvaluesMCP3424_HVS[0] = (ushort) 3500;
 						// Holding HV ON re-arms breakdown tracking on every pass.
-						Module1.breakDownWait = 0;
+						TrayFirmware.breakDownWait = 0;
 						setbreakDownOccured(0);
 
 						// high voltage ready
@@ -156,7 +156,7 @@ namespace CanSimLib
 				}
 
 				// charge discharging unit
-				if((Module1.PINF & 8) != 0) {
+				if((TrayFirmware.PINF & 8) != 0) {
 					lightsHvOn= false;
 				
 					// Key 9 must exist in i2cDS3501. For example, 3500 * 64 / 127 = 1763, plus 2
@@ -165,9 +165,9 @@ namespace CanSimLib
 					maxValue = maxValue + 2;
 
 					
-					if(ADvaluesMCP3424_HVS[3] < maxValue - 10 &&((Module1.PORTA & 4) > 0)) {
+					if(ADvaluesMCP3424_HVS[3] < maxValue - 10 &&((TrayFirmware.PORTA & 4) > 0)) {
                         
-						if (Module1.IsegDualStageHvPS != (byte)0 && (Module1.PORTG & 1) > 0) // dual stage HV supply
+						if (TrayFirmware.IsegDualStageHvPS != (byte)0 && (TrayFirmware.PORTG & 1) > 0) // dual stage HV supply
 						{
 							// The dual stage halves channel 1, so 3500 becomes 1750.
 							ADvaluesMCP3424_HVS[1] = (ushort) (ADvaluesMCP3424_HVS[0] / 2);
@@ -182,7 +182,7 @@ namespace CanSimLib
 						DateTime nextStep = time.AddMilliseconds(100);
 						if(DateTime.Compare(DateTime.Now,nextStep)>0)
 						{
-							if (Module1.IsegDualStageHvPS != (byte)0 && (Module1.PORTG & 1) > 0) // dual stage HV supply
+							if (TrayFirmware.IsegDualStageHvPS != (byte)0 && (TrayFirmware.PORTG & 1) > 0) // dual stage HV supply
 							{
 								ADvaluesMCP3424_HVS[1] = (ushort) (ADvaluesMCP3424_HVS[0] / 2);
 							}
@@ -209,7 +209,7 @@ namespace CanSimLib
 							// Otherwise it is capped at ucKv percent of channel 0, for example
 							// 3500 * 40 / 100 = 1400. A sixth capped step in a row (about 0.6 s)
 							// flags a breakdown and drops the charge to 0.
-							if((Module1.PORTA & 64) == 0) {
+							if((TrayFirmware.PORTA & 64) == 0) {
 							
 								if(!bOpen) {
 									data = 0;
@@ -218,13 +218,13 @@ namespace CanSimLib
 									if(data > decreasingValue) {
 										data = decreasingValue;
 										
-										Module1.breakDownWait+=1;
-										if(Module1.breakDownWait>5) {
+										TrayFirmware.breakDownWait+=1;
+										if(TrayFirmware.breakDownWait>5) {
 											setbreakDownOccured((byte)1);
 											data = 0;
 										}
 									} else {
-										Module1.breakDownWait=0;
+										TrayFirmware.breakDownWait=0;
 									}
 								}
 							}
@@ -242,7 +242,7 @@ namespace CanSimLib
 				}
 
 				// break because of electrical breakdown
-				if((Module1.PORTA & 64) == 0) {
+				if((TrayFirmware.PORTA & 64) == 0) {
 					
 					// This check runs on every 20 ms pass, not only on 100 ms steps, so a charge
 					// above the ucKv limit drops at once and flags a breakdown.
@@ -259,7 +259,7 @@ namespace CanSimLib
 				}
 
 				// discharging unit discharges
-				if((Module1.PORTA & 4) == 0) {
+				if((TrayFirmware.PORTA & 4) == 0) {
 					// Discharge overrides any charge set earlier in the same pass.
 					ADvaluesMCP3424_HVS[3] = (ushort)0;
 				
@@ -270,7 +270,7 @@ namespace CanSimLib
 				if(onOffTimeLag > 0 && !bOnOff) {
 					onOffTimeLag--;
 					if(onOffTimeLag == 0)
-						Module1.PINC =(byte)(Module1.PINC & ~(byte)64);
+						TrayFirmware.PINC =(byte)(TrayFirmware.PINC & ~(byte)64);
 				}
 
 			Thread.Sleep(20);
@@ -509,9 +509,9 @@ namespace CanSimLib
 		public void setFOhm(byte b) {
 			mut.WaitOne();
 			if(b != (byte) 0) {
-				Module1.PINC = (byte)(Module1.PINC | 0x08);
+				TrayFirmware.PINC = (byte)(TrayFirmware.PINC | 0x08);
 			} else {
-				Module1.PINC = (byte)(Module1.PINC & ~ (byte) 0x08);
+				TrayFirmware.PINC = (byte)(TrayFirmware.PINC & ~ (byte) 0x08);
 			}
 			mut.ReleaseMutex();
 		}
@@ -519,9 +519,9 @@ namespace CanSimLib
 		public void setExtSC(byte b) {
 			mut.WaitOne();
 			if(b != 0) {
-				Module1.PINF = (byte)(Module1.PINF|0x04);
+				TrayFirmware.PINF = (byte)(TrayFirmware.PINF|0x04);
 			} else {
-				Module1.PINF = (byte)(Module1.PINF & ~ (byte) 0x04);
+				TrayFirmware.PINF = (byte)(TrayFirmware.PINF & ~ (byte) 0x04);
 			}
 			mut.ReleaseMutex();
 		}
@@ -529,9 +529,9 @@ namespace CanSimLib
 		public void setBackfeed(byte b) {
 			mut.WaitOne();
 			if(b != 0) {
-				Module1.PIND = (byte) (Module1.PIND| 0x08);
+				TrayFirmware.PIND = (byte) (TrayFirmware.PIND| 0x08);
 			} else {
-				Module1.PIND = (byte) (Module1.PIND& ~ (byte) 0x08);
+				TrayFirmware.PIND = (byte) (TrayFirmware.PIND& ~ (byte) 0x08);
 			}
 			mut.ReleaseMutex();
 		}
@@ -539,9 +539,9 @@ namespace CanSimLib
 		public void setKeySwitch(byte b) {
 			mut.WaitOne();
 			if(b != (byte) 0) {
-				Module1.PINA = (byte) (Module1.PINA| 0x10);
+				TrayFirmware.PINA = (byte) (TrayFirmware.PINA| 0x10);
 			} else {
-				Module1.PINA = (byte) (Module1.PINA& ~ (byte) 0x10);
+				TrayFirmware.PINA = (byte) (TrayFirmware.PINA& ~ (byte) 0x10);
 			}
 			mut.ReleaseMutex();
 		}
@@ -549,9 +549,9 @@ namespace CanSimLib
 		public void setEmergency(byte b) {
 			mut.WaitOne();
 			if(b != (byte) 0) {
-				Module1.PINA = (byte) (Module1.PINA| 0x08);
+				TrayFirmware.PINA = (byte) (TrayFirmware.PINA| 0x08);
 			} else {
-				Module1.PINA = (byte) (Module1.PINA& ~ (byte) 0x08);
+				TrayFirmware.PINA = (byte) (TrayFirmware.PINA& ~ (byte) 0x08);
 			}
 			mut.ReleaseMutex();
 		}
@@ -562,7 +562,7 @@ namespace CanSimLib
 				// Pressing sets PINC bit 6 at once and reloads the countdown. Releasing leaves the
 				// bit for SimThreadProc to clear after 100 passes.
 				onOffTimeLag=100;
-				Module1.PINC = (byte) (Module1.PINC| 0x40);
+				TrayFirmware.PINC = (byte) (TrayFirmware.PINC| 0x40);
 				bOnOff = true;
 			}
 			if(b==0) {
@@ -583,9 +583,9 @@ namespace CanSimLib
 		public void setHVOff(byte b) {
 			mut.WaitOne();
 			if(b != 0) {
-				Module1.PINE =(byte) (Module1.PINE| 0x10);
+				TrayFirmware.PINE =(byte) (TrayFirmware.PINE| 0x10);
 			} else {
-				Module1.PINE = (byte) (Module1.PINE& ~ (byte) 0x10);
+				TrayFirmware.PINE = (byte) (TrayFirmware.PINE& ~ (byte) 0x10);
 			}
 			mut.ReleaseMutex();
 
@@ -605,49 +605,49 @@ namespace CanSimLib
 
 		public byte dischargeStrikerOpen() {
 			byte b;
-			b=((byte)((Module1.PORTA & 4) >0?(byte)1:(byte)0));
+			b=((byte)((TrayFirmware.PORTA & 4) >0?(byte)1:(byte)0));
 			return b;
 		}
 
 		public byte hvStrikerOpen() {
-			return (((Module1.PORTA & 64)>0)? (byte)1 : (byte)0);
+			return (((TrayFirmware.PORTA & 64)>0)? (byte)1 : (byte)0);
 		}
 		 
 		public byte backfeedSwitchClosed() {
-			return (((Module1.PORTC & 16) > 0)?(byte)1 : (byte)0);
+			return (((TrayFirmware.PORTC & 16) > 0)?(byte)1 : (byte)0);
 		}
 
 		public byte backfeedDisabled() {
-			return (((Module1.PORTC & 4) >0)) ? (byte)1 : (byte)0;
+			return (((TrayFirmware.PORTC & 4) >0)) ? (byte)1 : (byte)0;
 		}
 
 		public byte HpdInhibit() {
-			return (((Module1.PORTD & 128) >0) ? (byte)1:(byte) 0);
+			return (((TrayFirmware.PORTD & 128) >0) ? (byte)1:(byte) 0);
 		}
 
 		public byte HpdMode() {
-			return (((Module1.PORTG & 1) > 0) ? (byte)1 : (byte)0);
+			return (((TrayFirmware.PORTG & 1) > 0) ? (byte)1 : (byte)0);
 		}
 
 		public byte switchUnitOff() {
 			// Returns 1 only when PORTA bit 0 is an output (DDRA bit 0) driven low.
-			return (byte)((((Module1.PORTA & 1) == 0) && ((Module1.DDRA & 1) != 0))? 1 : 0);
+			return (byte)((((TrayFirmware.PORTA & 1) == 0) && ((TrayFirmware.DDRA & 1) != 0))? 1 : 0);
 		}
 
 		public byte motorDirect() {
-			return Module1.state_getDirectPos();
+			return TrayFirmware.state_getDirectPos();
 		}
 
 		public byte motorArm() {
-			return Module1.state_getArmPos();
+			return TrayFirmware.state_getArmPos();
 		}
 
 		public byte motorParallel() {
-			return Module1.state_getParPos();
+			return TrayFirmware.state_getParPos();
 		}
 
 		public byte motorSerial() {
-			return Module1.state_getSerPos();
+			return TrayFirmware.state_getSerPos();
 		}
 
 		private static string fileName;
@@ -818,7 +818,7 @@ namespace CanSimLib
 		public void setIsegDualStageHvPS(byte b) {
 			mut.WaitOne();
 			// Any non-zero b is stored as 1.
-			Module1.IsegDualStageHvPS = (b > 0) ? (byte) 1: (byte) 0;
+			TrayFirmware.IsegDualStageHvPS = (b > 0) ? (byte) 1: (byte) 0;
 			mut.ReleaseMutex();
 		}
 		

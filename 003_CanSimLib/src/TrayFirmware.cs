@@ -1,4 +1,4 @@
-internal partial class Module1 {
+internal partial class TrayFirmware {
     internal static byte handle;
     internal static ulong outData;
     internal static byte deviceAddr;

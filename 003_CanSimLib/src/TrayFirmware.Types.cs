@@ -1,4 +1,4 @@
-// Types of the tray firmware (the C headers of Module1). The numbers of the enums that travel on
+// Types of the tray firmware (the C headers of TrayFirmware). The numbers of the enums that travel on
 // the bus (hvstate_t, action_t, safetycircuit_t, error_t, selftest_moduleState_t, pulseBoard_t,
 // signal_t, canCmd_t) are the ones the operator program decodes (etray_core Const.HVState,
 // Const.Action, Const.Security, Const.Error, Const.Selftest_ModuleState, Const.CaptureBoardType,
@@ -221,7 +221,7 @@ internal struct item_t {
 
 /// <summary>
 /// Ring of reports (state, error log, safety circuit) waiting to be sent; posRD and posWR of
-/// Module1 index it. Each entry holds the state as it was when the report was made.
+/// TrayFirmware index it. Each entry holds the state as it was when the report was made.
 /// </summary>
 internal struct sendBuffer_t {
     internal const byte SIZE = 16;

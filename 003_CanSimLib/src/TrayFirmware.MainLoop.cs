@@ -15,7 +15,7 @@ using CanSimLib;
 /// ring and the board, LV, HV, self-test and switch-off reports; message_out_tdr carries the TDR
 /// start, trigger and frame messages. Payload byte i is bits 8i..8i+7 of CanSim's ulong.
 /// </remarks>
-internal partial class Module1 {
+internal partial class TrayFirmware {
     internal const byte FW_VERSION = 2;
     internal const byte FW_RELEASE = 5;
     /// <summary>Board revision code as the revision divider reads (an M4 board).</summary>
