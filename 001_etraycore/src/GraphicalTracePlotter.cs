@@ -754,7 +754,6 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 	    Const.CaptureBoardType cbt = SettingsSingleton.getInstance().UnitSettings.CaptureBoardType;
 	    if(sim_mode || (cbt != Const.CaptureBoardType.MULTISHOT))
 	    {
-		// bug 382
 		// 1. If sim_mode is on or not multishot
 		// 		- If view is pinned from startmarker (=> both markers can't be moved)
 		// 			- Calculate new width preserving the end of the trace at the right border of the view
@@ -791,7 +790,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 			this.ViewPos1.Start = convertTimeInBufIdx(zeroPointPos);
 		    }
 		}
-	    } //Bug 382 end
+	    }
 	    else
 	    {
 		this.ViewPos1.Width = (int)(this.TdrRangeSize - (Const.ZOOM_VALUE * this.ZoomFactor));

@@ -2994,7 +2994,7 @@ namespace etray_core
                 w.WriteElementString(Settings.PREFIX, "rate", Settings.NAMESPACE, SettingsSingleton.getInstance().RateUnit.ToString());
                 // The default rate is written with a dot as the decimal separator regardless of
                 // culture. load() also accepts commas, so both forms parse back.
-                w.WriteElementString(Settings.PREFIX, "defaultrate", Settings.NAMESPACE, String.Format("{0}", SettingsSingleton.getInstance().DefaultRate).Replace(',', '.'));//fixed for bug 14611, comma separators instead of dot
+                w.WriteElementString(Settings.PREFIX, "defaultrate", Settings.NAMESPACE, String.Format("{0}", SettingsSingleton.getInstance().DefaultRate).Replace(',', '.'));//fixed, comma separators instead of dot
                 w.WriteElementString(Settings.PREFIX, "delaytime", Settings.NAMESPACE, SettingsSingleton.getInstance().Delaytime.ToString());
                 w.WriteEndElement();
                 

@@ -700,7 +700,6 @@ namespace etray_core {
                     else
                       Logging.AddTextToLog(SettingsSingleton.getInstance().LoggedInUser.ToString() + " logout");
                     SettingsSingleton.getInstance().LoggedInUser = Settings.LoggedInUserType.NONE;
-                    // Add task 650
                     SettingsSingleton.getInstance().CurrentUnitMode = Settings.UnitMode.QuickStep;
                     SettingsSingleton.getInstance().store();
                     Logging.AddTextToLog("Customer mode login");
@@ -776,7 +775,6 @@ namespace etray_core {
           case ScreenKey.SettingsAuthenticationScreen:
             SettingsAuthenticationScreen.SetupSystemAuthenticationEventArgs ssauth = (SettingsAuthenticationScreen.SetupSystemAuthenticationEventArgs)ev;
             if (checkPassword(ssauth.Password)) {
-              // task 281
               if (HardwareControllerSingleton.getInstance().HardwareErrorOccured)
                 activateScreen(ScreenKey.ErrorWarningScreen);
               else
@@ -788,7 +786,6 @@ namespace etray_core {
             }
             break;
           case ScreenKey.SettingsAuthenticationFaildScreen:
-            // task 281
             if (HardwareControllerSingleton.getInstance().HardwareErrorOccured)
               activateScreen(ScreenKey.ErrorWarningScreen);
             else
@@ -1253,7 +1250,7 @@ namespace etray_core {
                         scrStatePersistence.Add(MeasuringMethodScreen.KEY_HIPOT_INFORMATION, lsp);
                         setScreenInformation(ScreenKey.LocateScreenNew, scrStatePersistence);
                         scrStatePersistence = new ScreenKeyValueMap();
-                        // Locate screens need higher reference voltages set with SELECTEDVOLTAGE, task 406.
+                        // Locate screens need higher reference voltages set with SELECTEDVOLTAGE.
                         double newVoltage = lsp.Result == Util.HipotResult.ResultType.BreakdownDetected ? Math.Round(lsp.BreakdownDetectedAtVoltage * Const.REFVOLTAGE_HIGHER_AT_BREAKDOWN_FOR_LOCATE, 1) : lsp.ReferenceVoltageForTest;
                         if (newVoltage > SettingsSingleton.getInstance().UnitSettings.Voltage)
                           newVoltage = SettingsSingleton.getInstance().UnitSettings.Voltage;
@@ -1323,7 +1320,6 @@ namespace etray_core {
                 case HipotTestScreen.Button.NEXT:
                 case HipotTestScreen.Button.OK: {
                     ScreenKey targetScreen = ScreenKey.Main;
-                    // task 466
                     if (SettingsSingleton.getInstance().UnitSettings.Sheathtest) {
                       if (Util.UnitDecoder.isMThump5_SingleStage()) {
                         targetScreen = ScreenKey.SheathPinpointingSelectVoltageScreen;
@@ -1677,19 +1673,19 @@ namespace etray_core {
                     Util.HipotResult icePersistence = ((MeasuringMethodScreen.LocateScreenState)((ScreenKeyValueMap)((MeasuringMethodScreen.MeasurmentScreenEventArgs)ev).StatePersistenz).Value(MeasuringMethodScreen.KEY_MEASURING_SETTINGS)).HipotResult;
                     if (icePersistence != null) {
                       if (icePersistence.Result == Util.HipotResult.ResultType.BreakdownDetected) {
-                        // Locate screens need higher reference voltages set with SELECTEDVOLTAGE, task 406, but limit it to MaxThumpVoltage
+                        // Locate screens need higher reference voltages set with SELECTEDVOLTAGE, but limit it to MaxThumpVoltage
                         double newVoltage = Util.Unit.MaxThumpVoltage;
                         measurementVoltage = newVoltage;
                       }
                     }
                   }
-                  // do not use shadowing reference voltages if user decides, see task 644
+                  // do not use shadowing reference voltages if user decides
                   if (SettingsSingleton.getInstance().MeasurementVoltageAutomatic == false)
                     measurementVoltage = Util.Unit.MeasurementVoltageManual();
 
                   ScreenKeyValueMap scrStatePersistence = new ScreenKeyValueMap();
                   scrStatePersistence.Add(HipotSelectVoltageScreen.SELECTEDVOLTAGE, measurementVoltage);
-                  // ICE, Locate and Sectionalizing screens need higher reference voltages set with SELECTEDVOLTAGE, task 406.
+                  // ICE, Locate and Sectionalizing screens need higher reference voltages set with SELECTEDVOLTAGE.
                   if (ev.ScreenKey == ScreenKey.BurnARMScreen) {
                     combineScreenInformation(ScreenKey.BurnARMChargingScreen, scrStatePersistence);
                     activateScreen(ScreenKey.BurnARMChargingScreen);
@@ -1705,7 +1701,6 @@ namespace etray_core {
               else if ((ev is MeasuringMethodScreen.MeasurmentScreenEventArgs) && (((MeasuringMethodScreen.MeasurmentScreenEventArgs)ev).LastState != null) && ((((MeasuringMethodScreen.MeasurmentScreenEventArgs)ev).LastState).Id.Equals("RESTART_WITH_DIFFRENT_PARAMS"))) {
                 activateScreen(ScreenKey.ICESelectVoltageScreen);
               }
-              // task 568
               else if ((ev is MeasuringMethodScreen.MeasurmentScreenEventArgs) && (((MeasuringMethodScreen.MeasurmentScreenEventArgs)ev).LastState != null) && ((((MeasuringMethodScreen.MeasurmentScreenEventArgs)ev).LastState).Id.Equals("FUNC_CHANGE_RATE_FACTOR_BY_CABLELIST"))) {
                 lastMeasuringMethod = ev.ScreenKey;
                 removeScreenInformation(ScreenKey.CableListScreen);
@@ -1723,7 +1718,7 @@ namespace etray_core {
                   Util.HipotResult sfiPersistenz = ((MeasuringMethodScreen.LocateScreenState)((ScreenKeyValueMap)((MeasuringMethodScreen.MeasurmentScreenEventArgs)ev).StatePersistenz).Value(MeasuringMethodScreen.KEY_MEASURING_SETTINGS)).HipotResult;
                   if (sfiPersistenz != null) {
                     if (sfiPersistenz.Result == Util.HipotResult.ResultType.BreakdownDetected) {
-                      // Locate screens need higher reference voltages set with SELECTEDVOLTAGE, task 406, but limit it to MaxThumpVoltage
+                      // Locate screens need higher reference voltages set with SELECTEDVOLTAGE, but limit it to MaxThumpVoltage
                       newVoltage = sfiPersistenz.BreakdownDetectedAtVoltage + 4d;
                       Double maxThumpVoltage = Util.Unit.MaxThumpVoltage;
                       if (newVoltage > maxThumpVoltage) {
@@ -1731,7 +1726,7 @@ namespace etray_core {
                       }
                     }
                   }
-                  // do not use shadowing reference voltages if user decides, see task 644
+                  // do not use shadowing reference voltages if user decides
                   if (SettingsSingleton.getInstance().MeasurementVoltageAutomatic == false)
                     newVoltage = Util.Unit.MeasurementVoltageManual();
 

@@ -305,7 +305,7 @@ namespace etray_core.MeasuringMethods
                     InformationLabel.Visible = false;
                     lastMeasurementRunNoTrigger = true;
 
-                    /* Fix for #18106 Oszbox: no trigger leads to continious showing EndScreen  */
+                    /* Oszbox: no trigger leads to continious showing EndScreen  */
                     hw.captureStop(true);
 
                     stateEngine.performTo(MEASUREMENT_NO_TRIGGER_RECIEVED);

@@ -29,7 +29,7 @@ namespace etray_core.gui.screen
 			SystemInfo,
 			UnitSettings,
 			CanMonitor, 
-			CalibrateTdrBoard,	// #1231
+			CalibrateTdrBoard,
 			SerialNumber,
 			Logging,
 			LocateOptionSettings,
@@ -104,12 +104,10 @@ namespace etray_core.gui.screen
 			{
 				menuItems.Add(new MenuItem(){key = Field.CanMonitor, value = "CAN monitor", text = "Start CAN monitor tool"});
 				
-				// +++ #1231 +++
 				if (SettingsSingleton.getInstance().UnitSettings.CaptureBoardType != Const.CaptureBoardType.MULTISHOT)
 				{
 					menuItems.Add(new MenuItem(){key = Field.CalibrateTdrBoard, value = "Calibrate TDR board", text = "Adjust pulse amplitudes"});
 				}
-				// --- #1231 ---
 				
 				menuItems.Add(new MenuItem(){key = Field.EtrayTrackerScreen, value = "ETray tracker", text = "Show tracked values"});
 				
