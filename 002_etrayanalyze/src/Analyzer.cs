@@ -1390,8 +1390,7 @@ namespace etray_analyze
             searchPositivePeaksNew(ref buffer, minDistance, ref positivePeaks);
 
             List<peak_t> potPeaksPositive = new List<peak_t>(); // Positive Peaks + IntegralProperties
-            // Despite the name, this list collects both positive and negative peaks.
-            List<peak_t> potPeaksPositiveFiltered = new List<peak_t>(); // Positive Peaks + IntegralProperties (only small)
+            List<peak_t> potPeaksFiltered = new List<peak_t>(); // Positive and negative peaks + IntegralProperties (only small)
 
             foreach (peak_t p in positivePeaks )
             {
@@ -1401,7 +1400,7 @@ namespace etray_analyze
 
                 integralPeak(ref p2);
 
-                potPeaksPositiveFiltered.Add(p2);
+                potPeaksFiltered.Add(p2);
                 potPeaksPositive.Add(p2);
             }
 
@@ -1421,11 +1420,11 @@ namespace etray_analyze
                 integralPeak(ref p2);
 
                 potPeaksNegative.Add(p2);
-                potPeaksPositiveFiltered.Add(p2);
+                potPeaksFiltered.Add(p2);
             }
             negativePeaks = potPeaksNegative;
 
-            potPeaksPositiveFiltered.Sort(ComparePeaksByPeakX);
+            potPeaksFiltered.Sort(ComparePeaksByPeakX);
 
             // Wir holen den allerhöchsten Peak
             peak_t biggestPeak = new peak_t();
@@ -1434,17 +1433,17 @@ namespace etray_analyze
             biggestPeak.peakX = 0;
             biggestPeak.backwardReverseX = 0;
             biggestPeak.forwardReverseX = 0;
-            int i = potPeaksPositiveFiltered.Count - 1;
+            int i = potPeaksFiltered.Count - 1;
             if (i < 0)
             {
                 return CableEnd.NoCable;
             }
-            for ( int j = 0; j < potPeaksPositiveFiltered.Count; )
+            for ( int j = 0; j < potPeaksFiltered.Count; )
             {
-                peak_t p = potPeaksPositiveFiltered[j];
+                peak_t p = potPeaksFiltered[j];
                 if (p.h < minDistance || p.area < 400)
                 {
-                    potPeaksPositiveFiltered.RemoveAt(j);
+                    potPeaksFiltered.RemoveAt(j);
                 }
                 else
                 {
@@ -1457,10 +1456,10 @@ namespace etray_analyze
             biggestPeak.peakX = 0;
             biggestPeak.backwardReverseX = 0;
             biggestPeak.forwardReverseX = 0;
-            i = potPeaksPositiveFiltered.Count - 1;
+            i = potPeaksFiltered.Count - 1;
             if (i >= 0)
             {
-                biggestPeak = potPeaksPositiveFiltered[i];
+                biggestPeak = potPeaksFiltered[i];
             }
             else
             {
@@ -1472,10 +1471,10 @@ namespace etray_analyze
             // the end of the buffer.
             if (biggestPeak.forwardReverseX - biggestPeak.peakX > 4 * biggestPeak.h)
             {
-                if (potPeaksPositiveFiltered.Count > 1)
+                if (potPeaksFiltered.Count > 1)
                 {
-                    i = potPeaksPositiveFiltered.Count - 2;
-                    biggestPeak = potPeaksPositiveFiltered[i];
+                    i = potPeaksFiltered.Count - 2;
+                    biggestPeak = potPeaksFiltered[i];
                 }
                 else
                 {
@@ -1513,10 +1512,10 @@ namespace etray_analyze
             // Wir suchen weiter wenn wir nicht direkt im Kabel liegen
             for (int j = i - 1; j >= 0; j--)
             {
-                if (potPeaksPositiveFiltered[j].peakX < endofTestLead + 20)
+                if (potPeaksFiltered[j].peakX < endofTestLead + 20)
                     break;
 
-                offsetToHighestPoint = potPeaksPositiveFiltered[j].peakY;
+                offsetToHighestPoint = potPeaksFiltered[j].peakY;
                 bool potPosPeak = false;
                 if (offsetToHighestPoint < 0)
                 {
@@ -1524,15 +1523,15 @@ namespace etray_analyze
                     potPosPeak = true;
                 }
 
-                offsetToHighestPoint -= damping[potPeaksPositiveFiltered[j].peakX];
+                offsetToHighestPoint -= damping[potPeaksFiltered[j].peakX];
 
                 //Find biggest peak
                 if ((offsetToHighestPoint > 0 && potPosPeak == false) ||
                     (offsetToHighestPoint > minDistance && potPosPeak != false))
                 {
-                    if (potPeaksPositiveFiltered[j].area > biggestPeak.area)
+                    if (potPeaksFiltered[j].area > biggestPeak.area)
                     {
-                        biggestPeak = potPeaksPositiveFiltered[j];
+                        biggestPeak = potPeaksFiltered[j];
                         for (int ji = 0; ji < biggestPeak.peakX - 1; ji++)
                             damping[ji] += offsetToHighestPoint;
                     }
