@@ -109,27 +109,27 @@ namespace etray_core
                 // This branch mirrors the horizontal branch with the roles of x and y exchanged.
                 double yend = round(y1);
                 double xend = x1 + grad * (yend - y1);
-                double xgap = rfpart(y1 + 0.5);
+                double ygap = rfpart(y1 + 0.5);
                 double ypxl1 = yend;  //this will be used in the main loop
                 double xpxl1 = ipart(xend);
-                plot(g, c, xpxl1, ypxl1, rfpart(xend) * xgap);
-                plot(g, c, xpxl1 + 1, ypxl1, fpart(xend) * xgap);
-                double intery = xend + grad; // first x-intersection for the main loop
+                plot(g, c, xpxl1, ypxl1, rfpart(xend) * ygap);
+                plot(g, c, xpxl1 + 1, ypxl1, fpart(xend) * ygap);
+                double interx = xend + grad; // first x-intersection for the main loop
 
                 //# handle second endpoint
                 yend = round(y2);
                 xend = x2 + grad * (yend - y2);
-                xgap = fpart(y2 + 0.5);
+                ygap = fpart(y2 + 0.5);
                 double ypxl2 = yend;  //this will be used in the main loop
                 double xpxl2 = ipart(xend);
-                plot(g, c, xpxl2, ypxl2, rfpart(xend) * xgap);
-                plot(g, c, xpxl2 + 1, ypxl2, fpart(xend) * xgap);
+                plot(g, c, xpxl2, ypxl2, rfpart(xend) * ygap);
+                plot(g, c, xpxl2 + 1, ypxl2, fpart(xend) * ygap);
 
-                for (double x = ypxl1 + 1; x <= (ypxl2 - 1); x++)
+                for (double y = ypxl1 + 1; y <= (ypxl2 - 1); y++)
                 {
-                    plot(g, c, ipart(intery), x, rfpart(intery));
-                    plot(g, c, ipart(intery) + 1, x, fpart(intery));
-                    intery = intery + grad;
+                    plot(g, c, ipart(interx), y, rfpart(interx));
+                    plot(g, c, ipart(interx) + 1, y, fpart(interx));
+                    interx = interx + grad;
                 }
             }
         }
