@@ -279,8 +279,8 @@ namespace etray_core.MeasuringMethods
         /// Tick times of the last three cursor moves, newest first.
         /// </summary>
         protected long lastEvent;
-        protected long lastEvent_2;
-        protected long lastEvent_3;
+        protected long secondLastEvent;
+        protected long thirdLastEvent;
 
         /// <summary>
         /// Number of quick successive key presses, used to accelerate the cursor.

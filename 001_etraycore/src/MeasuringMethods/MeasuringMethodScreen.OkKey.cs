@@ -605,8 +605,8 @@ namespace etray_core.MeasuringMethods
 			int moveFactor = 1;
 
 			// Keeps the tick times of the last three move events, newest first.
-			lastEvent_3 = lastEvent_2;
-			lastEvent_2 = lastEvent;
+			thirdLastEvent = secondLastEvent;
+			secondLastEvent = lastEvent;
 			lastEvent = DateTime.Now.Ticks;
 
 			// One pixel per step, carrying the sign of value. A fractional value below 1 truncates
