@@ -54,8 +54,8 @@ namespace etray_core
             if (ftArgs.Mode == FullTraceArgs.CaptureMode.FULL_PULSE ||
                 ftArgs.Mode == FullTraceArgs.CaptureMode.FULL_GAIN_PULSE)
             {
-                Const.CaptureBoardType pulsework2 = SettingsSingleton.getInstance().UnitSettings.CaptureBoardType;
-                AbstractPulsewidth pulsewidthWork = PulsewidthFactory.createPulsewidth(pulsework2);
+                Const.CaptureBoardType captureBoardType = SettingsSingleton.getInstance().UnitSettings.CaptureBoardType;
+                AbstractPulsewidth pulsewidthWork = PulsewidthFactory.createPulsewidth(captureBoardType);
                 // create array with count of pulsewidth elements
                 this.pulsewidthIndicesToTry = new byte[pulsewidthWork.Count];
                 // fill array with element indices of all possible pulsewidths

@@ -216,8 +216,8 @@ namespace etray_core.MeasuringMethods
             shootingLabel.Text = "";
             shootingLabel.SolidBrush = new SolidBrush(Color.Red);
             shootingLabel.Visible = false;
-            Size sss = shootingLabel.GetPreferedSize();
-            shootingLabel.Size = new Size(sss.Width + Util.scaledWidth(20), sss.Height + Util.scaledHeight(20));
+            Size preferredSize = shootingLabel.GetPreferedSize();
+            shootingLabel.Size = new Size(preferredSize.Width + Util.scaledWidth(20), preferredSize.Height + Util.scaledHeight(20));
             shootingLabel.Location = new Point(getSettings().DisplaySize.Width / 2 - shootingLabel.Size.Width / 2, okLabel.Location.Y);
 
             etrayScreen.Controls.Add(apb);

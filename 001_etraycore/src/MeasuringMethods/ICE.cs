@@ -375,12 +375,12 @@ namespace etray_core.MeasuringMethods
                         var keyValues = new ScreenKeyValueMap();
                         keyValues.Add(KEY_MEASURING_SETTINGS, getScreenState());
                         keyValues.ScreenKey = this.screenKey;
-                        MeasurmentScreenEventArgs oseas = new MeasurmentScreenEventArgs(Button.START, RESTART_WITH_DIFFRENT_PARAMS);
-                        oseas.StatePersistenz = keyValues;
+                        MeasurmentScreenEventArgs restartEventArgs = new MeasurmentScreenEventArgs(Button.START, RESTART_WITH_DIFFRENT_PARAMS);
+                        restartEventArgs.StatePersistenz = keyValues;
                         // Retry leaves the screen and passes the current ICEScreenState under
                         // KEY_MEASURING_SETTINGS, so the next run can restore the view,
                         // modification and trigger flags.
-                        leaveScreenEvent(oseas);
+                        leaveScreenEvent(restartEventArgs);
 
                         return Transition.TransitionState.NEXT;
                     }

@@ -675,7 +675,7 @@ case Const.UnitType.UN_SmartThump_V2:
         /// </summary>
         public override void updateHVCapabilities()
         {
-            Settings singel = SettingsSingleton.getInstance();
+            Settings settings = SettingsSingleton.getInstance();
 
             if (this.hw.LVInfo.BattVoltage < SettingsSingleton.getInstance().UnitSettings.MinBattLevelForHV)
             {

@@ -92,16 +92,16 @@ namespace etray_core.gui.screen
         {
             base.initializeScreen(sea);
 
-            ScreenKeyValueMap vgmsa = (ScreenKeyValueMap)sea;
+            ScreenKeyValueMap persistedValues = (ScreenKeyValueMap)sea;
 
             // With no persisted state, or no entry for the key, selection falls back to 0, the
             // default entry.
             selectedTestTime = 0;
 
-            if(vgmsa != null) {
+            if(persistedValues != null) {
 
-                if(vgmsa.ContainsKey(SELECTEDTESTTIME)) {
-                    selectedTestTime = (int)vgmsa.Value(SELECTEDTESTTIME);
+                if(persistedValues.ContainsKey(SELECTEDTESTTIME)) {
+                    selectedTestTime = (int)persistedValues.Value(SELECTEDTESTTIME);
                 }
             }
         }
@@ -116,13 +116,13 @@ namespace etray_core.gui.screen
             // Reads the rotating list, not the field, so the value the operator last scrolled to
             // is the one passed on.
             selectedTestTime = rl.Current.Key;
-            ScreenKeyValueMap vgma = new ScreenKeyValueMap();
+            ScreenKeyValueMap keyValues = new ScreenKeyValueMap();
 
-            vgma.Add(SELECTEDTESTTIME, selectedTestTime);
-            vgma.ScreenKey = screenKey;
+            keyValues.Add(SELECTEDTESTTIME, selectedTestTime);
+            keyValues.ScreenKey = screenKey;
 
             ScreenEventArgs sea = new ScreenEventArgs();
-            sea.StatePersistenz = vgma;
+            sea.StatePersistenz = keyValues;
             leaveScreenEvent(sea);
         }     
     }

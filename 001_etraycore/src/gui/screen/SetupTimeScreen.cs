@@ -341,10 +341,10 @@ namespace etray_core.gui.screen
 
             // Util.AdjustTimeForAMOrPM merges the 12-hour values and the AM/PM text into the
             // SystemTime structure that was just read.
-            InteropServicesWrapper.SystemTime rison = Util.AdjustTimeForAMOrPM(hours.DataSource.getCurrentKey(), minutes.DataSource.getCurrentKey(),
+            InteropServicesWrapper.SystemTime localTime = Util.AdjustTimeForAMOrPM(hours.DataSource.getCurrentKey(), minutes.DataSource.getCurrentKey(),
                                                                                seconds.DataSource.getCurrentKey(), st, am_pm.DataSource.currentValue().Value);
             // A true result from SetLocalTime is logged as an error here.
-            if (InteropServicesWrapper.SetLocalTime(ref rison))
+            if (InteropServicesWrapper.SetLocalTime(ref localTime))
             {
                 TraceMonitor.Write("Error occured when set changed time in SetupTimeScreen!");
             }
