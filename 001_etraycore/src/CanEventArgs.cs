@@ -6,7 +6,7 @@ using FS.NetDCU.CanPort;
 namespace etray_core
 {
     /// <summary>
-    /// describes the event that is fired when a can event is received from the oncp-can-port lib
+    /// describes the event that is fired when a can event is received from the FS.NetDCU.CanPort lib
     /// </summary>
     public class CanEventArgs : EventArgs
     {
