@@ -32,7 +32,7 @@ namespace etray_core
         public static double fpart(double x)
         {
             // return x - floor(x)
-            return (double)(x - System.Math.Floor(x));
+            return x - System.Math.Floor(x);
         }
         public static double rfpart(double x)
         {

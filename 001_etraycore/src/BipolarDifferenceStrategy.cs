@@ -38,7 +38,7 @@ namespace etray_core
 
             uint numTotalSamples = Convert.ToUInt32(faultTraceConv.Count);
             // Integer division drops the fraction, e.g. a sum of 10 over 4 samples gives 2.
-            return (uint)sumOfSampleDiffs / numTotalSamples;
+            return sumOfSampleDiffs / numTotalSamples;
         }
     }
 }

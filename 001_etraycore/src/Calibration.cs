@@ -881,7 +881,7 @@ namespace etray_core
                         }
                         // Integer division comes first: xPos 2001 gives 2001 / 4 * 3 = 1500
                         // samples. The range is then held at 400 samples or more.
-                        _range.requestTraceTimeUSec(Convert.ToDouble((int)xPos / 4 *3 * _range.MIN_SAMPLE_PERIOD_USEC));
+                        _range.requestTraceTimeUSec(Convert.ToDouble(xPos / 4 *3 * _range.MIN_SAMPLE_PERIOD_USEC));
                         if (_range.SamplesPerTrace < 400)
                         {
                             _range.requestTraceTimeUSec(Convert.ToDouble(400 * _range.MIN_SAMPLE_PERIOD_USEC));

@@ -821,7 +821,7 @@ public class GraphicalTracePlotter: etray_core.ITracePlotter, System.IDisposable
 	    // The clamps run in this order: start not below 0, width not above the range, start moved
 	    // back so the view ends at the range end, then the minimum width.
 	    if (this.ViewPos1.Start < 0) this.ViewPos1.Start = 0;
-	    if (this.ViewPos1.Width > this.TdrRangeSize) this.ViewPos1.Width = (int)(this.TdrRangeSize);
+	    if (this.ViewPos1.Width > this.TdrRangeSize) this.ViewPos1.Width = this.TdrRangeSize;
 	    if ((this.ViewPos1.Start + this.ViewPos1.Width) > this.TdrRangeSize)
 		this.ViewPos1.Start = (this.TdrRangeSize - this.ViewPos1.Width);
 	    if (this.ViewPos1.Width < Const.MIN_VIEW_WIDTH) this.ViewPos1.Width = Const.MIN_VIEW_WIDTH;

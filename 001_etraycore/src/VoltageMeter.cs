@@ -241,7 +241,7 @@ namespace etray_core
                     bTmp.FillPolygon(new SolidBrush(Color.Red), pointerPoints);
 
                     format.Alignment = StringAlignment.Center;
-                    bTmp.DrawString(String.Format("{0:0.0}", selectedMaxKv) + "kV", SettingsSingleton.getInstance().getSmallFont, new SolidBrush(Color.Red), (int)x4, (int)(y4 - SettingsSingleton.getInstance().getSmallFont.Size - 10 * SettingsSingleton.getInstance().GraphicScale.Height), format);
+                    bTmp.DrawString(String.Format("{0:0.0}", selectedMaxKv) + "kV", SettingsSingleton.getInstance().getSmallFont, new SolidBrush(Color.Red), x4, (int)(y4 - SettingsSingleton.getInstance().getSmallFont.Size - 10 * SettingsSingleton.getInstance().GraphicScale.Height), format);
 
                 }
 
