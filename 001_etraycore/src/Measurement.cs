@@ -243,9 +243,9 @@ namespace etray_core
             HVInfo last = LastMeasurment;
 
             //Anything about errors
-            if ((HardwareControllerSingleton.getInstance().Flags & 0x8000) != 0)
+            if ((HardwareControllerSingleton.getInstance().Flags & Const.STATE_HVPS_UREF_OVERTEMP) != 0)
                 return Event.HVPS_OVERTEMP;
-            if ((HardwareControllerSingleton.getInstance().Flags & 0x4000) != 0)
+            if ((HardwareControllerSingleton.getInstance().Flags & Const.STATE_HVPS_UREF_FAILED) != 0)
                 return Event.HVPS_FAILURE;
 
 

@@ -119,7 +119,7 @@ namespace etray_core {
         lastOperatingTimeUpdate = DateTime.Now.Ticks;
       }
 
-      if (((hw.Flags & 256) == 256) && SettingsSingleton.getInstance().UnitSettings.Backfeed) {
+      if (((hw.Flags & Const.STATE_BACKFEED) == Const.STATE_BACKFEED) && SettingsSingleton.getInstance().UnitSettings.Backfeed) {
         if (activeScreen != null) {
           if (activeScreen.ScreenKey == ScreenKey.BackfeedWarningScreen) {
             return;

@@ -399,7 +399,7 @@ namespace etray_core.gui.screen
             }
             // Bit 15 of the hardware flags (32768) is checked on every state message, in any
             // state. Each time it is set, stopMeasurement runs again.
-            if (signal.SignalTyp == Const.Signal.SI_STATE && (HardwareControllerSingleton.getInstance().Flags & 32768) == 32768)
+            if (signal.SignalTyp == Const.Signal.SI_STATE && (HardwareControllerSingleton.getInstance().Flags & Const.STATE_HVPS_UREF_OVERTEMP) == Const.STATE_HVPS_UREF_OVERTEMP)
             {
                 this.stopMeasurement(Screen.getMessage("HVPS.Overtemp.Warning.InfoLabel"), BurningTestScreen.State.MEASUREMENT_HVPS_OVERTEMP);
             }
@@ -670,7 +670,7 @@ namespace etray_core.gui.screen
                                 {
                                     // Flag 1024 indicates low range and 2048 full range. The range
                                     // command is sent only if the required bit is not already set.
-                                    if ((this.hw.Flags & 1024) != 1024)
+                                    if ((this.hw.Flags & Const.STATE_HVPS_LR) != Const.STATE_HVPS_LR)
                                     {
                                         this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(true));
                                         this.changeState(BurningTestScreen.State.INIT_HVPS_LR);
@@ -680,7 +680,7 @@ namespace etray_core.gui.screen
                                         this.changeState(BurningTestScreen.State.INIT_HVPS_MODE_POST);
                                     }
                                 }
-                                else if ((this.hw.Flags & 2048) != 2048)
+                                else if ((this.hw.Flags & Const.STATE_HVPS_FR) != Const.STATE_HVPS_FR)
                                 {
                                     this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(false));
                                     this.changeState(BurningTestScreen.State.INIT_HVPS_FR);
@@ -690,7 +690,7 @@ namespace etray_core.gui.screen
                                     this.changeState(BurningTestScreen.State.INIT_HVPS_MODE_POST);
                                 }
                             }
-                            else if ((this.hw.Flags & 2048) != 2048)
+                            else if ((this.hw.Flags & Const.STATE_HVPS_FR) != Const.STATE_HVPS_FR)
                             {
                                 this.hw.Connector.sendMessage(MessageUtil.CreateHpdMessage(false));
                                 this.changeState(BurningTestScreen.State.INIT_HVPS_FR);
@@ -708,14 +708,14 @@ namespace etray_core.gui.screen
                 }
                 else if (this.state == BurningTestScreen.State.INIT_HVPS_FR)
                 {
-                    if ((this.hw.Flags & 2048) == 2048 && (this.hw.State.Action == Const.Action.AC_None || this.hw.State.Action == Const.Action.AC_WaitingForNominal))
+                    if ((this.hw.Flags & Const.STATE_HVPS_FR) == Const.STATE_HVPS_FR && (this.hw.State.Action == Const.Action.AC_None || this.hw.State.Action == Const.Action.AC_WaitingForNominal))
                     {
                         this.changeState(BurningTestScreen.State.INIT_HVPS_MODE_POST);
                     }
                 }
                 else if (this.state == BurningTestScreen.State.INIT_HVPS_LR)
                 {
-                    if ((this.hw.Flags & 1024) == 1024 && (this.hw.State.Action == Const.Action.AC_None || this.hw.State.Action == Const.Action.AC_WaitingForNominal))
+                    if ((this.hw.Flags & Const.STATE_HVPS_LR) == Const.STATE_HVPS_LR && (this.hw.State.Action == Const.Action.AC_None || this.hw.State.Action == Const.Action.AC_WaitingForNominal))
                     {
                         this.changeState(BurningTestScreen.State.INIT_HVPS_MODE_POST);
                     }

@@ -177,8 +177,8 @@ namespace etray_core.gui.screen {
         protected string getCapFlagStatus() {
             // Flags are checked in priority order: the bypass bit (65536) wins over 16 and 32, and
             // 16 wins over 32 if both are set.
-            if (((_hw.State.Flags & 65536) 
-                        == 65536)) {
+            if (((_hw.State.Flags & Const.STATE_CAPBYPASS_POS) 
+                        == Const.STATE_CAPBYPASS_POS)) {
                 return "Cap Bypass";
             }
             else {

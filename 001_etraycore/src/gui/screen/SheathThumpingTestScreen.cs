@@ -549,7 +549,7 @@ namespace etray_core.gui.screen
             // This flag bit is checked on every state signal regardless of the current state. It
             // triggers overtemperature handling even during initialisation or in an end state.
             if (signal.SignalTyp == Const.Signal.SI_STATE &&
-                (HardwareControllerSingleton.getInstance().Flags & 32768) == 32768)
+                (HardwareControllerSingleton.getInstance().Flags & Const.STATE_HVPS_UREF_OVERTEMP) == Const.STATE_HVPS_UREF_OVERTEMP)
             {
                 overtempDetected();
             }

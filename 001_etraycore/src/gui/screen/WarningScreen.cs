@@ -78,7 +78,7 @@ namespace etray_core.gui.screen {
         public override void update() {
             // Flashing is turned off before leaving so the label stops before the screen is torn
             // down.
-            if ((HardwareControllerSingleton.getInstance().Flags & 256) != 256) {
+            if ((HardwareControllerSingleton.getInstance().Flags & Const.STATE_BACKFEED) != Const.STATE_BACKFEED) {
                 tb.Enabled = false;
                 this.leaveScreenEvent(new ScreenEventArgs());
             }
