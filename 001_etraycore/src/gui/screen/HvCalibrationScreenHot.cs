@@ -99,14 +99,8 @@ namespace etray_core.gui.screen
         {
             bool storeInSettings = true;
 
-            // Captures the measured monitor voltage at the moment of leaving, for the
-            // maximum-voltage screen only.
-            if (this.ScreenKey == ScreenKey.HvOffsetScreenMaxkV)
-            {
-                Screen.getSettings().FullVoltageMon = HardwareControllerSingleton.getInstance().HVInfo.UMon;
-                Screen.getSettings().store();
-            }
-
+            // UpdateOffset captures the measured monitor voltage for the maximum-voltage screen
+            // only.
             UpdateOffset(storeInSettings);
 
             ScreenEventArgs sea = new ScreenEventArgs();
