@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using etray_core;
 using etray.tests.Core;
@@ -26,8 +27,9 @@ namespace etray.tests.Start
         /// <summary>
         /// Joins the classes as Main does, with the settings file shipped beside the program
         /// (simulated unit), and waits for the main menu. From there the burn-down voltage screen
-        /// pressed OK twice before it is left still starts the burn-down test. (One program start
-        /// per run: the view controller's timer outlives its window.)
+        /// pressed OK twice before it is left still starts the burn-down test. (The view
+        /// controller's timer outlives its window, which ends the program; it is stopped here so
+        /// that it does not run on into later tests.)
         /// </summary>
         [Fact]
         public void MainBringsUpTheMainMenuOnTheMainWindow()
@@ -65,6 +67,7 @@ namespace etray.tests.Start
             finally
             {
                 etrayScreen.Close();
+                ((Timer)typeof(ViewController).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewController)).Stop();
                 HardwareControllerSingleton.makeNull();
                 SettingsSingleton.makeNull();
             }
