@@ -787,6 +787,20 @@ namespace etray_core
                                         MinBattLevelForHV = this.MinBattLevelForHV,
                                         OvertempDetection = this.OvertempDetection,
                                         lowPassFilteringCutoffFrequency = this.lowPassFilteringCutoffFrequency,
+                                        lowPassFilteringMethod = this.lowPassFilteringMethod,
+                                        lowPassFilteringCoefficientCalculation = this.lowPassFilteringCoefficientCalculation,
+                                        highPassFilteringAttenuation = this.highPassFilteringAttenuation,
+                                        highPassFilteringCoefficientCalculation = this.highPassFilteringCoefficientCalculation,
+                                        lowPassFilteringKValue = this.lowPassFilteringKValue,
+                                        highPassFilteringKValue = this.highPassFilteringKValue,
+                                        VRefStartIgnoreSeconds = this.VRefStartIgnoreSeconds,
+                                        MinimumSurgeRate = this.MinimumSurgeRate,
+                                        MaximumSurgeRate = this.MaximumSurgeRate,
+                                        BurnARMCooldownMinutes = this.BurnARMCooldownMinutes,
+                                        BurnARMTimeoutMinutes = this.BurnARMTimeoutMinutes,
+                                        MinBurnXfmrVoltageKV = this.MinBurnXfmrVoltageKV,
+                                        DutyCycleOffTimeMins = this.DutyCycleOffTimeMins,
+                                        DutyCycleOnTimeMins = this.DutyCycleOnTimeMins,
 
                                         BurnARM = this.BurnARM
                                     };
@@ -837,6 +851,7 @@ namespace etray_core
             unitconfig_voltage_hipot,
             unitconfig_voltage_thumping,
             unitconfig_voltage_sheathvoltage,
+            unitconfig_sheathvoltage,
             unitconfig_dualstage,
             unitconfig_capacitor,
             unitconfig_upgrade,
@@ -2294,6 +2309,9 @@ namespace etray_core
             {
                 this.unitConfig.Capacitor = (short)intvalue;
             }
+            // Units other than SmartThump store the sheath voltage directly under unitconfig.
+            if (configMap.ContainsKey(ConfigKeys.unitconfig_sheathvoltage))
+                configMap[ConfigKeys.unitconfig_voltage_sheathvoltage] = configMap[ConfigKeys.unitconfig_sheathvoltage];
             if (configMap.ContainsKey(ConfigKeys.unitconfig_voltage_sheathvoltage))
             {
                 // Only 0..5 is accepted. The SheathVoltage getter then clamps against the limits

@@ -125,9 +125,6 @@ namespace etray_core.gui.screen
             {
                 valueChangedEvent(this, new EventArgs());
             }
-            // Every step writes the setting at once, so finishScreen usually finds no difference
-            // left to save.
-            _iKValueSetting.save(_KValue);
         }
 
         public KeyValuePair<int, String> currentValue()

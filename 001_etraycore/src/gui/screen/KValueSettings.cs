@@ -79,8 +79,8 @@ namespace etray_core.gui.screen
         }
 
         /// <summary>
-        /// Reads the live setting instead of _oldValue, so a value saved with each step counts as
-        /// the old value from then on.
+        /// Reads the live setting instead of _oldValue, so a value saved on ok counts as the old
+        /// value from then on.
         /// </summary>
         public override double getOldValue()
         {
