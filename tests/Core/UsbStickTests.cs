@@ -138,6 +138,55 @@ namespace etray.tests.Core
             }
         }
 
+        /// <summary>
+        /// The measurements go to a CSV file named after the unit and the date; when that file
+        /// cannot be written, the screen says that the export failed.
+        /// </summary>
+        [Fact]
+        public void MeasurementExportWritesTheCsvFileOrTellsTheFailure()
+        {
+            // the hipot screen's container of measurements, which is internal to the program
+            Type type = typeof(Settings).Assembly.GetType("etray_core.DataContainer");
+            object measurements = Activator.CreateInstance(type);
+            type.GetMethod("setDevice").Invoke(measurements, new object[] { "Hipot" });
+            type.GetMethod("addMeasurement").Invoke(measurements, new object[] { "00:01", 20.0, 0.5, "00:01", "00:59" });
+            string folder = Path.Combine(stick, "csv_export");
+            foreach (bool blocked in new[] { false, true })
+            {
+                if (blocked)
+                {
+                    // a folder where the file has to go
+                    string csv = Directory.GetFiles(folder).Single();
+                    Assert.Contains("\"Hipot\"", File.ReadAllText(csv));
+                    File.Delete(csv);
+                    Directory.CreateDirectory(csv);
+                }
+                Screen screen = ScreenFactory.create(ScreenKey.ExportMeasurementsToCSVScreen, etrayScreen.ClientRectangle.Size, etrayScreen);
+                ScreenKeyValueMap map = new ScreenKeyValueMap();
+                map.Add(Const.KEY_MEASUREMENTS_FOR_CSV_EXPORT, measurements);
+                screen.initializeScreen(map);
+                screen.focus();
+                screen.okReleaseEvent(null, EventArgs.Empty);
+                screen.update();
+                Assert.Equal(Screen.getMessage(blocked ? "CopyToUsb.Error" : "CopyToUsb.ExportFinish"), screen.InformationLabel.Text);
+                screen.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Template text outside the tags reaches the exported page as written, whatever its
+        /// characters.
+        /// </summary>
+        [Fact]
+        public void ExportTemplateTextIsCopiedAsWritten()
+        {
+            string template = Path.Combine(stick, "page.tmpl");
+            string page = Path.Combine(stick, "page.html");
+            File.WriteAllText(template, "<h1><EtrayPagetitle></h1> Kabelmantel ≥ 5 MΩ");
+            new etray_core.parser.EtrayTemplateParser().parse(new ExportTraceHtmlGenerator(null, null, null), template, new StreamWriter(page));
+            Assert.Equal("<h1>Etray traces!!</h1> Kabelmantel ≥ 5 MΩ", File.ReadAllText(page));
+        }
+
         private ScrollingItemList FindList()
         {
             return etrayScreen.Controls.OfType<ScrollingItemList>().FirstOrDefault(c => c.Visible);

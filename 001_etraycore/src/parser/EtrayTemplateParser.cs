@@ -26,20 +26,14 @@ namespace etray_core.parser {
 			string skipToTag=null;
 			StringBuilder sb = new StringBuilder();
 
-			Stream compStream = new FileStream(templateToParse, FileMode.Open, FileAccess.Read);
-
-			//copy in MemoryStream for better seek performance
-			MemoryStream ms = new MemoryStream();
+			//read the decoded text into memory for seeking back to markers
+			string template = File.ReadAllText(templateToParse);
+			int position = 0;
 			int b;
-			while ((b = compStream.ReadByte()) != -1)
-				ms.WriteByte((Byte)b);
-			ms.Flush();ms.Position=0;
-			compStream.Close();
-			compStream = ms;
 
 
 
-			while ((b = compStream.ReadByte()) != -1) {
+			while ((b = position < template.Length ? template[position++] : -1) != -1) {
 				// Text gathered since the last tag is written when a '<' arrives. If an earlier
 				// '<' had no matching '>', that '<' is written back as text.
 				if (b == '<') {//begin of tag  or xml comment
@@ -78,11 +72,11 @@ namespace etray_core.parser {
 									// LASTMARKER replays the template from that point. The mark
 									// stays until REMOVEMARKER, and Peek or Pop on an empty stack
 									// throws.
-									positionStack.Push(compStream.Position);
+									positionStack.Push(position);
 									sb = new StringBuilder();
 									break;
 								case ParserCmd.LASTMARKER:
-									compStream.Position = positionStack.Peek();
+									position = (int)positionStack.Peek();
 									sb = new StringBuilder();
 									break;
 								case ParserCmd.REMOVEMARKER:

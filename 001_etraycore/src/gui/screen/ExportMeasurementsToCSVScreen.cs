@@ -284,6 +284,8 @@ namespace etray_core.gui.screen
             {
                 enableNavigation(Navigation.OK, Button.OK);
                 descriptionLabel.Text = getMessage("General.Continue");
+                InformationLabel.Text = getMessage("CopyToUsb.Error");
+                InformationSecondLabel.Text = getMessage("CopyToUsb.Error.Second");
                 state = State.FINISH;
             }
             else if (state == State.USB_UNKNOWN)
