@@ -4,8 +4,8 @@ namespace etray_core.Capture
     public class CaptureOptionCollectorFactory
     {
         /// <summary>
-        /// The condition is inverted: an enabled live capture gets an empty option list, and
-        /// LiveUpdateCaptureOption is added only when live capture is disabled.
+        /// The list holds the options to reject: an enabled live capture rejects none, and
+        /// LiveUpdateCaptureOption is rejected only when live capture is disabled.
         /// </summary>
         public static CaptureOptionCollector createLiveUpdateCollector(bool liveCaptureEnabled)
         {

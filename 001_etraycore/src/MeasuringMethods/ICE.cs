@@ -391,16 +391,11 @@ namespace etray_core.MeasuringMethods
                                 {
                                     CaptionLabel.Text = txtCaptionShiftTrace(CursorFunctionState.Resolution.Large);
                                     // On the first shift, the capture is copied into
-                                    // PrimaryWellTrace. On later shifts, FaultTrace is restored
-                                    // from that copy, so every shift starts from the same trace.
-                                    // TraceOffset is reset to 0 each time.
+                                    // PrimaryWellTrace; the capture itself stays in FaultTrace
+                                    // with its gain index. TraceOffset is reset to 0 each time.
                                     if (tp.TraceContainer.PrimaryWellTrace == null)
                                     {
                                         tp.TraceContainer.PrimaryWellTrace = tp.TraceContainer.FaultTrace.clone();
-                                    }
-                                    else
-                                    {
-                                        tp.TraceContainer.FaultTrace = tp.TraceContainer.PrimaryWellTrace.clone();
                                     }
                                     tp.TraceOffset = 0d;
                                     tp.TraceMoving = true;
@@ -859,8 +854,7 @@ namespace etray_core.MeasuringMethods
                 }
             }
 
-            // The map is used here without a null check, unlike the checks above.
-            var locSS = map.ContainsKey(KEY_MEASURING_SETTINGS) ?
+            var locSS = map != null && map.ContainsKey(KEY_MEASURING_SETTINGS) ?
                                     (ICEScreenState)map.Value(KEY_MEASURING_SETTINGS) : null;
 
             if (locSS != null)

@@ -74,9 +74,8 @@ namespace etray_core.MeasuringMethods
                 // automatic zoom.
                 lastItermRange = 0;
 
-                // The status labels are created once and reused on later calibrations. The
-                // callback is wired only when IntermStatus1st is created, so it is not wired again
-                // on reuse.
+                // The status labels are created once and reused on later calibrations; the
+                // callback is wired on every calibration, as StopCalibration clears it.
                 if (IntermStatus1st == null)
                 {
                     IntermStatus1st = new TextLabel();
@@ -88,13 +87,12 @@ namespace etray_core.MeasuringMethods
                     // = 190.
                     IntermStatus1st.Location = new Point(5, SettingsSingleton.getInstance().DisplaySize.Height - 2 * IntermStatus1st.Size.Height);
                     etrayScreen.Controls.Add(IntermStatus1st);
-
-                    Calibration.getInstance().MessageCallback = delegate(String text)
-                    {
-                        IntermStatus1st.Invoke(new Screen.UpdateTextCallback(this.IntermStatus1st.setText), new Object[] { text });
-                    };
-
                 }
+
+                Calibration.getInstance().MessageCallback = delegate(String text)
+                {
+                    IntermStatus1st.Invoke(new Screen.UpdateTextCallback(this.IntermStatus1st.setText), new Object[] { text });
+                };
 
                 IntermStatus1st.Text = "";
 

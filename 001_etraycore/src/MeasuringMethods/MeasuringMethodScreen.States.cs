@@ -303,8 +303,9 @@ namespace etray_core.MeasuringMethods
                     lastItermRange = 0;
                     if (this.IntermStatus1st == null)
                     {
-                        // The status labels are created once and reused on later calibrations. The
-                        // message callback is attached only at creation.
+                        // The status labels are created once and reused on later calibrations; the
+                        // message callback is attached on every calibration, as it is detached
+                        // when the calibration ends.
                         IntermStatus1st = new TextLabel();
                         this.IntermStatus1st.Font = Screen.getSettings().getSmallFont;
                         this.IntermStatus1st.Size = new System.Drawing.Size(SettingsSingleton.getInstance().DisplaySize.Width, 25);
@@ -313,13 +314,12 @@ namespace etray_core.MeasuringMethods
                         IntermStatus1st.Location = new System.Drawing.Point(5, (Screen.getSettings().DisplaySize.Height - 2 * this.IntermStatus1st.Size.Height));
 
                         etrayScreen.Controls.Add(IntermStatus1st);
-                        Calibration ca = Calibration.getInstance();
-                        ca.MessageCallback = delegate(String text)
-                        {
-                            this.IntermStatus1st.Invoke(new Screen.UpdateTextCallback(IntermStatus1st.setText), new object[] { text });
-                        };
-
                     }
+                    Calibration ca = Calibration.getInstance();
+                    ca.MessageCallback = delegate(String text)
+                    {
+                        this.IntermStatus1st.Invoke(new Screen.UpdateTextCallback(IntermStatus1st.setText), new object[] { text });
+                    };
                     IntermStatus1st.Text = "";
                     this.IntermStatus1st.Visible = true;
                     this.IntermStatus1st.BringToFront();
