@@ -63,13 +63,13 @@ namespace etray.tests.Core
             {
                 etray_core.Screen screen = ScreenFactory.create(ScreenKey.FilteringKValueScreen, etrayScreen.ClientRectangle.Size, etrayScreen);
                 ScreenKeyValueMap map = new ScreenKeyValueMap();
-                map.Add(FilterParameters.FILTER_SELECTION, FilterSelection.LowPass);
+                map.Add(FilterParameters.FILTER_SELECTION, FilterSelection.HighPass);
                 screen.initializeScreen(map);
                 screen.focus();
                 screen.downPressEvent(null, EventArgs.Empty);
-                Assert.Equal(Const.TDR_KVALUE_MAX, settings.UnitSettings.LowPassFilteringKValue);
+                Assert.Equal(Const.TDR_KVALUE_MAX, settings.UnitSettings.HighPassFilteringKValue);
                 screen.okReleaseEvent(null, EventArgs.Empty);
-                Assert.Equal(Const.TDR_KVALUE_MAX - Const.TDR_KVALUE_INCREMENT, settings.UnitSettings.LowPassFilteringKValue, 6);
+                Assert.Equal(Const.TDR_KVALUE_MAX - Const.TDR_KVALUE_INCREMENT, settings.UnitSettings.HighPassFilteringKValue, 6);
             }
             finally
             {

@@ -34,15 +34,8 @@ namespace etray.tests.Start
         [Fact]
         public void MainBringsUpTheMainMenuOnTheMainWindow()
         {
-            // other tests store their own settings beside the program: start from the shipped file
-            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "001_etraycore", "data", "etray-settings.xml");
-            File.Copy(shipped, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etray-settings.xml"), true);
-            SettingsSingleton.makeNull();
-            HardwareControllerSingleton.makeNull();
-            Settings settings = SettingsSingleton.getInstance();
-            Assert.True(settings.SimulateBackend);
-
-            HardwareController hw = HardwareControllerSingleton.getInstance();
+            HardwareController hw = ShippedUnit();
+            Assert.True(SettingsSingleton.getInstance().SimulateBackend);
             EtrayScreen etrayScreen = new EtrayScreen();
             ViewController viewController = new ViewController(etrayScreen, hw);
             try
@@ -66,11 +59,29 @@ namespace etray.tests.Start
             }
             finally
             {
-                etrayScreen.Close();
-                ((Timer)typeof(ViewController).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewController)).Stop();
-                HardwareControllerSingleton.makeNull();
-                SettingsSingleton.makeNull();
+                Close(etrayScreen, viewController);
             }
+        }
+
+        /// <summary>
+        /// The settings file shipped beside the program (simulated unit), as Main reads it: other
+        /// tests store their own settings there.
+        /// </summary>
+        internal static HardwareController ShippedUnit()
+        {
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "001_etraycore", "data", "etray-settings.xml");
+            File.Copy(shipped, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "etray-settings.xml"), true);
+            SettingsSingleton.makeNull();
+            HardwareControllerSingleton.makeNull();
+            return HardwareControllerSingleton.getInstance();
+        }
+
+        internal static void Close(EtrayScreen etrayScreen, ViewController viewController)
+        {
+            etrayScreen.Close();
+            ((Timer)typeof(ViewController).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewController)).Stop();
+            HardwareControllerSingleton.makeNull();
+            SettingsSingleton.makeNull();
         }
     }
 }
